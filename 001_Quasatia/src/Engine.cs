@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+using Quasatia.Physics;
+using Quasatia.Physics.Dynamics;
+using Quasatia.Physics.Input;
+using Quasatia.Physics.Collision;
+using Quasatia.Physics.Common;
+
+using ProjectMercury;
+using ProjectMercury.Emitters;
+using ProjectMercury.Modifiers;
+using ProjectMercury.Renderers;
+
+using Nuclex.Input;
+
+using Lidgren.Network;
+
+using Dialogue;
+
+namespace Quasatia
+{
+    public partial class Engine : GameScreen
+    {
+        private sealed partial class m
+        {
+            #region Ray callback
+
+            public float RayCallback(Fixture fixture, Vector2 point, Vector2 normal, float fraction)
+            {
+                // && binds tighter than ||, so each side checks its own nulls.
+                if (self != null && self.FixtureList.Contains(fixture) || target != null && target.FixtureList != null && target.FixtureList.Contains(fixture)) //the raycast ignores the source and target fixture lists
+                {
+                    return 1;
+                }
+
+                // The cast throws if the body's UserData is not an Entity.
+                Entity ent = (Entity)fixture.Body.UserData; //the entity that the fixture belongs to
+
+                if (ent.Type is EntityType.BRUSH) //blocks
+                {
+                    Brush brush = ent as Brush;
+
+                    if (!brush.OneSided && brush.Solid) //only two-sided & solid brushes can block light
+                    {
+                        Blocked = true; //light reached a two-sided solid brush; noone can see through wall
+                    }
+                }
+
+                else if (ent.Type is EntityType.OBJECT) //objects
+                {
+                    GameObject obj = ent as GameObject;
+
+                    if (obj.Class.Type is GameObjectType.DOOR)
+                    {
+                        if (!obj.Sealed)
+                        {
+                            // For example, with StartPosition.Y 200 and Height 64, only hits with
+                            // Y above 168 block.
+                            if (!IgnoreDoor && point.Y > (obj.StartPosition.Y - obj.Height / 2f)) //doors block vision depending of the spot on their surface that the ray reached
+                            {
+                                Blocked = true;
+                            }
+
+                            // Recorded for any unsealed door that is hit, even when IgnoreDoor is
+                            // set or the hit point does not block.
+                            if (self != null && self.UserData.Type is EntityType.CHARACTER)
+                            {
+                                (self.UserData as Character).FocusBlocked_door = (GameObject)fixture.Body.UserData; //the focusing character discovered a closed door
+                            }
+                        }
+                        
+                        else
+                        {
+                            Blocked = true; //sealed doors are always opaque
+                        }
+                    }
+
+                    else if (obj.Class.Type is GameObjectType.DESTROYABLE && !obj.Class.TopOnly)
+                    {
+                        if (!obj.Broken)
+                        {
+                            Blocked = true;
+                        }
+                    }
+
+                    else if (obj.Class.Type is GameObjectType.BOAT && obj.Layer != Layer.GAME)
+                    {
+                        Blocked = true; //boats block vision
+
+                        if (self != null && self.UserData.Type is EntityType.CHARACTER && (self.UserData as Character).Class.IgnoreBoatCollision) //characters that ignore boat collision see through the boat
+                        {
+                            // This also clears a block set by an earlier fixture in the same cast.
+                            Blocked = false;
+                        }
+                    }
+
+                    else if (self != null && self.UserData.Type is EntityType.CHARACTER)
+                    {
+                        (self.UserData as Character).FocusBlocked_objects = true; //the focusing character discovered a blocking object
+                    }
+                }
+
+                // Blocked is never cleared here, so once set, every later reported fixture also
+                // moves Sight and clips the ray.
+                if (Blocked)
+                {
+                    Sight = point; //the ray was blocked and this is the location of the block
+                    
+                    hits++;
+                    // Returning the fraction clips the ray at this point, so only closer fixtures
+                    // are reported after this one.
+                    return fraction; //truncated ray
+                }
+
+                // Returning 1 leaves the ray at full length, so the cast keeps looking past this
+                // fixture.
+                return 1;
+            }
+
+            #endregion
+        }
+    }
+}
