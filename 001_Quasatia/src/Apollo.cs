@@ -120,12 +120,12 @@ namespace Quasatia
 				{
 					if (!C.OffhandInventory.InventorySlotsDictionary.ContainsKey("Shields\\Aspis"))
 						InventoryFunc.AddItem(C, "Shields\\Aspis");
-					if (C.OffhandInventory.CurrentItem.ShieldSize == EquipmentShieldSize.NONE)
+					if (C.OffhandInventory.CurrentItem.ShieldSize == ShieldSize.NONE)
 						InventoryFunc.SwitchToItem(C, C.OffhandInventory.InventorySlots[1].Items[0].Item);
 				}
 				else
 				{
-					if (C.OffhandInventory.CurrentItem.ShieldSize != EquipmentShieldSize.NONE)
+					if (C.OffhandInventory.CurrentItem.ShieldSize != ShieldSize.NONE)
 						InventoryFunc.SwitchToItem(C, C.OffhandInventory.InventorySlots[0].Items[0].Item);
 				}
 				Brush Brush = Ent.Engine.EntityByTagOrID("darkness") as Brush;

@@ -16,10 +16,9 @@ namespace Quasatia
     /// <param name="Owner">The controller for the character whose animations are being cycled.</param>
     public delegate void AnimationFunc(Controls Owner);
     /// <summary>
-    /// UpdateFunc has the same signature as AnimationFunc, so a method that fits one also fits the
-    /// other. Only the field it is stored in tells the two roles apart.
+    /// UpdateFunc runs each frame for an entity, before its own update.
     /// </summary>
-    public delegate void UpdateFunc(Controls Owner);
+    public delegate void UpdateFunc(Entity Owner);
     /// <summary>
     /// This class holds delegate fields, which XmlSerializer cannot handle, and has no
     /// [Serializable] mark. Its values come through the constructor.

@@ -21,7 +21,6 @@ using Nuclex.Input;
 
 using Lidgren.Network;
 
-using Dialogue;
 
 namespace Quasatia
 {

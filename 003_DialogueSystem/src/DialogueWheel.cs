@@ -120,7 +120,7 @@ namespace DialogueSystem
             // Choose
             if (highlightedChoice != -1 && highlightedChoice < entries.Count) {
                 if (entries[highlightedChoice] != null) {
-                    if (input.IsDialogueChooseBranch()) {
+                    if (input.IsDialogueChooseBranch(null)) {
                         SelectBranch(highlightedChoice);
                     }
                 }

@@ -67,14 +67,14 @@ namespace DialogueSystem
             Listener.Position = Microsoft.Xna.Framework.Vector3.Zero;
             // These paths are relative to the working directory, not to Content.RootDirectory, so
             // the program must be started from the folder containing Dialog.
-            AudEngine = new AudioEngine("Dialog\\VoiceCompiled\\voice.xgs");
-            SoundBank = new SoundBank(AudEngine, "Dialog\\VoiceCompiled\\Voices.xsb");
-            WaveBank = new WaveBank(AudEngine, "Dialog\\VoiceCompiled\\Voices.xwb");
+            AudEngine = new AudioEngine("Dialog/VoiceCompiled/voice.xgs");
+            SoundBank = new SoundBank(AudEngine, "Dialog/VoiceCompiled/Voices.xsb");
+            WaveBank = new WaveBank(AudEngine, "Dialog/VoiceCompiled/Voices.xwb");
 
             // Create list for test functionality to play soundcues directly
             DialogSoundCueList = new HashSet<string>();
             // Read voice.xap for list if Sound cues. Add to DialogSoundCueList HashSet.
-            FileInfo f = new FileInfo("Dialog\\VoiceCompiled\\voice.xap");
+            FileInfo f = new FileInfo("Dialog/VoiceCompiled/voice.xap");
             StreamReader sr = f.OpenText();
 
             string s;

@@ -51,13 +51,13 @@ namespace DialogueSystem
             investigateTopics = new List<DialogueWheel.WheelEntry>();
 
             // Slots used for investigate topics, in the order they are handed out; holds at most
-            // five.
+            // five. Taken as the first five of the hub's six slots, in the enum's order.
             investigatePositions = new BranchPosition[5];
-            investigatePositions[0] = BranchPosition.TopCenter;
-            investigatePositions[1] = BranchPosition.TopRight;
-            investigatePositions[2] = BranchPosition.Center;
-            investigatePositions[3] = BranchPosition.TopLeft;
-            investigatePositions[4] = BranchPosition.BottomRight;
+            investigatePositions[0] = BranchPosition.UpRight;
+            investigatePositions[1] = BranchPosition.Right;
+            investigatePositions[2] = BranchPosition.DownRight;
+            investigatePositions[3] = BranchPosition.DownLeft;
+            investigatePositions[4] = BranchPosition.Left;
 
             investigateEntry = new DialogueWheel.WheelEntry("DW_INVESTIGATE", "Investigate");
             returnEntry = new DialogueWheel.WheelEntry("DW_RETURN", "Return");

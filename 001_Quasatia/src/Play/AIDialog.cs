@@ -284,7 +284,7 @@ namespace Quasatia.Play
                     ch.ShowAllGestureText = true;
                 }
 
-                if (C.dialogueplayer.currentState == DialogueSystem.DialoguePlayer.DialogueState.finished)
+                if (C.dialogueplayer.currentState == DialogueSystem.DialoguePlayer.DialogueState.Stopped)
                 {
                     // StopDialogTime 0 means no end has been scheduled yet. The first finished
                     // frame schedules it and returns, and later frames wait until it passes.
@@ -361,7 +361,7 @@ namespace Quasatia.Play
                 }
                 else
                 {
-                    if (C.dialogueplayer.branchPlayer.State == DialogueSystem.BranchPlayer.BranchPlayerState.finished)
+                    if (C.dialogueplayer.branchPlayer.State == DialogueSystem.BranchPlayer.BranchPlayerState.Stopped)
                     {
                         // A new branch has produced lines, so any pending end delay is cancelled.
                         C.StopDialogTime = 0;
@@ -481,7 +481,7 @@ namespace Quasatia.Play
                             }
                         }
                     }
-                    else if (C.dialogueplayer.hubPlayer.State == DialogueSystem.HubPlayer.HubPlayerState.running || C.dialogueplayer.hubPlayer.State == DialogueSystem.HubPlayer.HubPlayerState.ending)
+                    else if (C.dialogueplayer.hubPlayer.State == DialogueSystem.HubPlayer.HubPlayerState.WaitingForInput || C.dialogueplayer.hubPlayer.State == DialogueSystem.HubPlayer.HubPlayerState.Stopped)
                     {
                         // With no shop open, the wheel sits 200 scaled pixels above the bottom of
                         // the screen. With a shop, it sits below the list: centre + 110 + 25 per
@@ -508,7 +508,7 @@ namespace Quasatia.Play
                         {
                             // The shop is set up only on the first running frame and only when no
                             // shop is already open.
-                            if (C.dialogueplayer.hubPlayer.LastState != DialogueSystem.HubPlayer.HubPlayerState.running)
+                            if (C.dialogueplayer.hubPlayer.LastState != DialogueSystem.HubPlayer.HubPlayerState.WaitingForInput)
                             {
                                 Engine.BuySelection = 0;
                                 Engine.SellMode = false;
@@ -663,9 +663,9 @@ namespace Quasatia.Play
             {
                 // Outside a dialogue, the player is forced to finished so it cannot resume by
                 // itself.
-                if (C.dialogueplayer.currentState != DialogueSystem.DialoguePlayer.DialogueState.finished)
+                if (C.dialogueplayer.currentState != DialogueSystem.DialoguePlayer.DialogueState.Stopped)
                 {
-                    C.dialogueplayer.currentState = DialogueSystem.DialoguePlayer.DialogueState.finished;
+                    C.dialogueplayer.currentState = DialogueSystem.DialoguePlayer.DialogueState.Stopped;
                 }
             }
 

@@ -324,7 +324,7 @@ namespace Quasatia.Play {
             // instead of running twice.
             C.State = CharacterState.DEAD;
             if (C.dialogueplayer != null)
-                if (C.dialogueplayer.branchPlayer.State == DialogueSystem.BranchPlayer.BranchPlayerState.Speaking)
+                if (C.dialogueplayer.branchPlayer.State == DialogueSystem.BranchPlayer.BranchPlayerState.Playing)
                     C.dialogueplayer.branchPlayer.Stop();
             #region /// Grabbing
             if (C.Grabbing != null)

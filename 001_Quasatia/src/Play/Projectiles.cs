@@ -11,7 +11,7 @@ namespace Quasatia.Play
         public static void WeldJoint_Broke(Joint arg1, float arg2)
         {
             // BodyA holds the stuck projectile and BodyB the thing it is stuck in.
-            Quasatia.Play.GameObject userData = (Quasatia.Play.GameObject) arg1.BodyA.UserData;
+            GameObject userData = (GameObject) arg1.BodyA.UserData;
             Entity entity = arg1.BodyB.UserData;
             if (entity.Type == EntityType.CHARACTER)
             {
@@ -28,7 +28,7 @@ namespace Quasatia.Play
             userData.WeldJoint = null;
         }
 
-        public static void ProjectileUpdate(Quasatia.Play.Entity Ent)
+        public static void ProjectileUpdate(Entity Ent)
         {
             Vector2 toOwner;
             Emitter erosEmitter;
@@ -130,7 +130,7 @@ namespace Quasatia.Play
             }
         }
 
-        public static void ProjectileDie(Quasatia.Play.Entity Ent)
+        public static void ProjectileDie(Entity Ent)
         {
             GameObject gameObject = (GameObject) Ent;
             // The joint is removed from the world before the entity so no joint is left pointing

@@ -723,7 +723,7 @@ namespace Quasatia.Play
             {
                 // Object dialogs are driven here. Once finished, the entity is cleared, which is
                 // why the lockbox check below tests for null again.
-                if (Player.dialogueplayer.currentState == DialogueSystem.DialoguePlayer.DialogueState.Finished)
+                if (Player.dialogueplayer.currentState == DialogueSystem.DialoguePlayer.DialogueState.Stopped)
                 {
                     Player.InDialog = false;
                     Player.DialogEntity = null;

@@ -261,7 +261,7 @@ namespace Quasatia.Play
         public override void DrawHud(Engine Engine)
         {
             if (dialogplayer == null) return;
-            if (dialogplayer.currentState == DialoguePlayer.DialogueState.Speaking)
+            if (dialogplayer.currentState == DialoguePlayer.DialogueState.PlayingBranch)
             {
                 Engine.HudFadeIn = 1f;
                 LastDialog = "";

@@ -1,0 +1,450 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Quasatia.Physics;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Content;
+using Demina;
+using ProjectMercury;
+using Krypton.Lights;
+using Quasatia.Physics.Dynamics;
+using Quasatia.Physics.Dynamics.Joints;
+using DialoguePipeline;
+using DialogueSystem;
+
+namespace Quasatia
+{
+    public partial class Engine
+    {
+        private sealed partial class m
+        {
+            public Body self;
+            public Body target;
+            public bool Blocked;
+            public bool IgnoreDoor;
+            public Vector2 Sight;
+            public int hits;
+        }
+
+        public virtual void AddServerCharacters()
+        {
+            // TODO(issue 5)
+        }
+
+        public virtual Vector2 SelectSpawnpoint(string Color)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public virtual void SpecialTriggers(string Trigger)
+        {
+            // TODO(issue 5)
+        }
+
+        public virtual Character AddClient(long ID, Character NewPlayer)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public virtual void DrawCursor()
+        {
+            // TODO(issue 5)
+        }
+
+        public ScreenManager _screenManager;
+        public Character Player;
+        public double Time;
+        public double RealTime;
+        public double MapTime;
+        public Effect HudShader;
+        public string Levelname;
+        public List<GameObject> WaypointList;
+        public GameTime GameTime;
+        public List<GameObject> GameObjectsList;
+        public List<Entity> Entities;
+        public List<Entity> LevelScriptObjectiveEntities;
+        public List<Character> CharacterList;
+        public List<SoundEffectEnt> SoundEffectEntities;
+        public Dictionary<string, List<Entity>> EntityTagDict;
+        public Camera2D Camera;
+        public World World;
+        public SinglePlayerMap CurrentSinglePlayerMap;
+        public InputState input;
+        public SavedGame SavedGame;
+        public double TotalGameTime;
+        public List<WeaponAlert> WeaponAlerts;
+        public float Drunken;
+        public float DrunkenLerp;
+        public Vector2 ScreenOffset;
+        public Minimap Minimap;
+        public Thread backgroundThread;
+        public ManualResetEvent backgroundThreadExit;
+        public bool ObserveMode;
+        public AudioListener listener;
+        public Vector2 LookAround;
+        public Character GodDeath;
+        public string DivineRiseMap;
+        public string DivineRiseTag;
+        public Character LastDialogCutsceneChar;
+        public Entity ItemSelect;
+        public List<Character> LocalPlayers;
+        public Vector2 CurrentCameraZoneOffset;
+        public float InWaterSound;
+        public List<DelayedEvent> DelayedEvents;
+        public DebugViewXNA DebugView;
+        public double EscapeDeathStarted;
+        public double EndedGameTime;
+        public double SlowmoEventTime;
+        public List<ItemBuy> ItemSelectItems;
+        public List<Character> PossiblePlayers;
+        public WorldmapSection CurrentWorldmapSection;
+        public LevelSection LevelSection;
+        public double NextTorchReminder;
+        public int FragLimit;
+        public int TimeLimit;
+        public string Host;
+        public WeaponsMode Weaponsmode;
+        public GamemodeOnline Gamemode;
+        public List<GameObject> Spawnpoints;
+        public int Elimination_RoundNumber;
+        public List<Character> BotPlayers;
+        public List<Character> NetPlayers;
+        public object physicsSimLock;
+        public System.Diagnostics.Stopwatch StopWatch;
+        public string LevelSwitch;
+        public SpriteBatch Spritebatch;
+        public NetworkManager Network;
+        public QuasatiaType QuasatiaNetworkMode;
+        public Difficulty Difficulty;
+        public bool Cutscene;
+        public bool StartedGame;
+        public string StartpointTag;
+        public bool GameScreenFadeLong;
+        public float HudFadeIn;
+        public bool LocalDMMode;
+        public List<Entity> OffScreenRemoveEntities;
+        public bool ArenaTutorialMode;
+        public bool isHost;
+        public bool isClient;
+        public bool otherScreenHasFocus;
+        public static Engine instance;
+
+        public bool IsTriggered(string Trigger)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public Entity EntityByTagOrID(string TagOrID)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public Character CharacterByClassTag(string ClassTag)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public void AddLevelTrigger(string Trigger)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddWorldTrigger(string Trigger)
+        {
+            // TODO(issue 5)
+        }
+
+        public void RemoveLevelTrigger(string Trigger)
+        {
+            // TODO(issue 5)
+        }
+
+        public void RemoveEntity(Entity Ent)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddEntity(Entity Ent)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddEntity(Entity Ent, bool Network)
+        {
+            // TODO(issue 5)
+        }
+
+        public Vector2 Raycast(Vector2 From, Vector2 To, Body Self, Body Target)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public void PlaySound(string Cue, Entity Ent)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AutoSave()
+        {
+            // TODO(issue 5)
+        }
+
+        public void Switchmap(string Level, string StartTag, bool Fade)
+        {
+            // TODO(issue 5)
+        }
+
+        public void QuickLoad()
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddConsoleText(string Text)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddConsoleText(string Text, bool b, ConsoleTextType Type)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddConsoleText(string Text, bool b1, bool b2, ConsoleTextType Type, string TriggerToRemove)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddConsoleText(string Text, bool b1, bool b2, ConsoleTextType Type, string TriggerToRemove, Texture2D Button)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddDevConsoleText(string Text)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddNetworkConsoleText(string Text)
+        {
+            // TODO(issue 5)
+        }
+
+        public void DrawBorderedGameText(string Text, Vector2 Pos, bool Center, string s, float f1, float Alpha, float Amount, bool b1, bool b2, bool b3)
+        {
+            // TODO(issue 5)
+        }
+
+        public void DrawGameText(string Text, Vector2 Pos)
+        {
+            // TODO(issue 5)
+        }
+
+        public void DrawGameText(string Text, Vector2 Pos, bool Center, bool b, float Alpha)
+        {
+            // TODO(issue 5)
+        }
+
+        public void RunEvent(Character C, Event Ev)
+        {
+            // TODO(issue 5)
+        }
+
+        public void RunEvent(Character C, Event Ev, bool b)
+        {
+            // TODO(issue 5)
+        }
+
+        public SavedLevel SaveLevel(bool b)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public void LoadLevel(string Levelname)
+        {
+            // TODO(issue 5)
+        }
+
+        public void ClearLevel()
+        {
+            // TODO(issue 5)
+        }
+
+        public void ProcessLevel()
+        {
+            // TODO(issue 5)
+        }
+
+        public void StartLevel()
+        {
+            // TODO(issue 5)
+        }
+
+        public bool ObjectZoneCheckContains(GameObject Zone, Vector2 Position)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public void BackgroundLoaderWorkerThread()
+        {
+            // TODO(issue 5)
+        }
+
+        public void UpdateItemBuy()
+        {
+            // TODO(issue 5)
+        }
+
+        public void IngameMenu()
+        {
+            // TODO(issue 5)
+        }
+
+        public List<string> FoundRecipes;
+        public LevelScript CurrentLevelScript;
+        public Thread physicsThread;
+        public int RedScore;
+        public int BlueScore;
+
+        public GameObject SpawnObject(string Classfile, Vector2 Position, bool b)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public void SetCollision(Body body)
+        {
+            // TODO(issue 5)
+        }
+
+        public void PlayCharacterSound(string Sound, Character C, float Volume, CharacterClass Class)
+        {
+            // TODO(issue 5)
+        }
+
+        public void PlaySound(string Cue, Entity Ent, float Volume, bool b1, bool b2, bool b3, Cue Previous, bool b4, out Cue Result)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public bool IsTriggered(string Trigger, Character C)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public void PlaySound(string Cue, Entity Ent, float Volume, bool b1, bool b2)
+        {
+            // TODO(issue 5)
+        }
+
+        public void PlaySound(string Cue, Entity Ent, Vector2 Position)
+        {
+            // TODO(issue 5)
+        }
+
+        public double DelayCameraRealTime;
+        public bool MapMode;
+        public bool EndedGame;
+    }
+
+    public class LevelScript
+    {
+        public string Section;
+
+        public LevelScript()
+        {
+        }
+
+        public virtual void SetupFunctions(Entity Ent)
+        {
+            // TODO(issue 5)
+        }
+
+        public virtual void Trigger(Engine Engine, string Trigger)
+        {
+            // TODO(issue 5)
+        }
+
+        public virtual void Update(Engine Engine)
+        {
+            // TODO(issue 5)
+        }
+
+        public virtual void StartLevel(Engine Engine)
+        {
+            // TODO(issue 5)
+        }
+
+        public virtual void LoadContent(Engine Engine)
+        {
+            // TODO(issue 5)
+        }
+
+        public virtual void DrawHud(Engine Engine)
+        {
+            // TODO(issue 5)
+        }
+    }
+
+    public class Minimap
+    {
+        public List<Vector2> FoundPositions;
+        public bool NewFoundPosition;
+        public bool MinimapMode;
+        public bool MinimapForced;
+        public TextureBounds map_store_item;
+        public TextureBounds map_store_weapon;
+        public TextureBounds map_store_potion;
+        public TextureBounds map_store_armor;
+        public TextureBounds map_store_blackmarket;
+        public TextureBounds map_store_trainer;
+        public TextureBounds map_switch;
+    }
+
+    public class DelayedEvent
+    {
+        public Character Character;
+        public Event Trigger;
+        public double Time;
+    }
+
+    public class NetworkManager
+    {
+        public void ServerStart()
+        {
+            // TODO(issue 5)
+        }
+
+        public void ClientStart(string Host)
+        {
+            // TODO(issue 5)
+        }
+
+        public void ServerBotRemoved(Character C)
+        {
+            // TODO(issue 5)
+        }
+    }
+
+    public class WeaponAlert
+    {
+        public double Time;
+    }
+
+    public class DebugViewXNA
+    {
+        public DebugViewFlags Flags;
+    }
+}

@@ -1,0 +1,283 @@
+using System;
+
+namespace Quasatia
+{
+    public enum AIState
+    {
+        STATIONARY,
+        SCARED,
+        WANDER_SCARED,
+        COMBAT,
+        NULL,
+        WANDER,
+        WANDER_RUN,
+        WANDER_RUN_CONTINUE,
+        GOTO,
+        RETURN,
+        ONGUARD,
+        FINDHELP,
+        ITEM_PICKUP,
+        ITEM_PRECHARGE,
+        FINDENEMY,
+    }
+
+    [Flags]
+    public enum AIType
+    {
+        PLAYER = 1,
+        HAWK = 2,
+    }
+
+    public enum ArmorType
+    {
+        None,
+    }
+
+    public enum BoneSetupType
+    {
+    }
+
+    public enum BreakEffect
+    {
+    }
+
+    public enum CharIconType
+    {
+        WEAPONS,
+        RECIPES,
+        ARMOR,
+        UPGRADE,
+        BLACKMARKET,
+        SHOP,
+    }
+
+    public enum CharacterState
+    {
+        DEAD,
+        UP,
+        FLYING,
+        GROUND,
+        RIDING,
+    }
+
+    public enum CharacterType
+    {
+        GIANT,
+        SENTRY,
+        UNGULATE,
+        HUMANOID,
+        VERMIN,
+        BIRD,
+        DOG,
+        FISH,
+    }
+
+    public enum CombatState
+    {
+        THROWING,
+        WAYPOINTS,
+    }
+
+    public enum ConsoleTextType
+    {
+        ObjectiveText,
+    }
+
+    public enum CursorType
+    {
+        NONE,
+        MELEE,
+        THROW,
+        TALK,
+    }
+
+    public enum Difficulty
+    {
+        Hard,
+    }
+
+    public enum EntityType
+    {
+        OBJECT,
+        CHARACTER,
+        BRUSH,
+    }
+
+    public enum EntryType
+    {
+        LoadLastSave,
+        Game,
+        SetControls,
+        GamepadMode,
+        Separator,
+        Screen,
+        SendStats,
+        EffectsVolume,
+        MusicVolume,
+        VoiceVolume,
+        DialogText,
+        Resolution,
+        FullScreen,
+        VSync,
+        Shadows,
+        BackItem,
+        VideoApply,
+        SelectProfile,
+        LoadGameScreen,
+        NewProfileScreen,
+        NewGame,
+        Online,
+        LocalOptions,
+        Credits,
+        ExitItem,
+    }
+
+
+    public enum GameObjectType
+    {
+        DESTROYABLE,
+        BOAT,
+        DOOR,
+        MOVER,
+        LOCKBOX,
+        HOSTILEZONE,
+        THREATENZONE,
+        DARKNESSZONE,
+        SPAWNPOINT_RED,
+        SPAWNPOINT_BLUE,
+        SPAWNPOINT,
+        SIGNPOST,
+        DIFFICULTYSELECT,
+        COMPASS,
+        CLAYHUMAN,
+        FOUNTAIN,
+        SWITCH,
+        CONCH,
+        QUAKESTONE,
+        LEVELDOOR,
+        SAMELEVELDOOR,
+        SHRINE,
+        ELEVATOR,
+    }
+
+    public enum GamemodeOnline
+    {
+        Team_Deathmatch,
+        Elimination,
+        DeathMatch,
+        Free_For_All,
+    }
+
+    public enum HitEffect
+    {
+    }
+
+    public enum InteractType
+    {
+        NONE,
+        HANDS,
+        TALK,
+        STORE_WEAPONS,
+        STORE_POTION,
+        STORE_ARMOUR,
+        STORE_TRAINER,
+        STORE_BLACKMARKET,
+        STORE_ITEMS,
+        PICKUP,
+        FOUNTAIN,
+        SWITCH,
+        DOOR_SEALED_KEY,
+        DOOR_SEALED,
+        DOOR_COMBAT,
+        DOOR_LOCKED,
+        LEVELDOOR,
+        DOOR,
+        ELEVATOR_DOWN,
+        ELEVATOR_UP,
+    }
+
+    public enum InventoryGroup
+    {
+    }
+
+    public enum InventoryType
+    {
+    }
+
+    [Flags]
+    public enum Layer
+    {
+        GAME = 1,
+        HORIZON3 = 2,
+        HORIZON2 = 4,
+        HORIZON1 = 8,
+        BACKGROUND = 16,
+        FOREGROUND = 32,
+        FULLBRIGHT = 64,
+    }
+
+    public enum MouseControl
+    {
+        Directional,
+    }
+
+    public enum MusicType
+    {
+    }
+
+    [Flags]
+    public enum PotionType
+    {
+        NONE = 0,
+        COUNTERLIGHTNING = 1,
+        WIND = 2,
+        FULLSHIELD = 4,
+        FLY = 8,
+        SUNLIGHT = 16,
+    }
+
+    public enum ProjectileHit
+    {
+    }
+
+    public enum ProjectileTrail
+    {
+        GHOST,
+        FIRE,
+        SPIN,
+        DOT,
+    }
+
+    public enum QuasatiaType
+    {
+        ONLINE,
+    }
+
+    public enum ShieldSize
+    {
+        SMALL,
+        MEDIUM,
+        NONE,
+    }
+
+    public enum TriggerType
+    {
+    }
+
+    public enum UpgradeType
+    {
+    }
+
+    public enum WaypointType
+    {
+    }
+
+    public enum WeaponAIType
+    {
+    }
+
+    public enum WeaponsMode
+    {
+        Classes,
+    }
+}

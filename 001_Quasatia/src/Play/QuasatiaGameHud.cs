@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Content;
+using Demina;
+using ProjectMercury;
+using Krypton.Lights;
+using Quasatia.Physics.Dynamics;
+using Quasatia.Physics.Dynamics.Joints;
+using DialoguePipeline;
+using DialogueSystem;
+
+namespace Quasatia.Play
+{
+    public partial class QuasatiaGame
+    {
+        public void DrawHealthBar(Vector2 Pos, TextureBounds Bar, TextureBounds Box, TextureBounds BoxEnd, float Width, float Value, bool b1, float Alpha, bool b2)
+        {
+            // TODO(issue 5)
+        }
+
+        public void DrawObjectiveLabel(Vector2 Pos, string Text, SpriteFont Font, TextureBounds Label, TextureBounds Cap, float Scale, float Alpha1, float Alpha2, Texture2D Icon, bool b)
+        {
+            // TODO(issue 5)
+        }
+
+        public void DrawLevelnameLabel(string Text, float Alpha)
+        {
+            // TODO(issue 5)
+        }
+
+        public void DrawScoreboard(Vector2 Place, string Team, Color Color)
+        {
+            // TODO(issue 5)
+        }
+
+        public void AddTempLight(float Size, Vector2 Position, Color? Color)
+        {
+            // TODO(issue 5)
+        }
+
+        public QuasatiaGame(string Level, bool b)
+        {
+        }
+
+        public QuasatiaGame(string Level, bool b, string Host)
+        {
+        }
+
+        public TopBoxes TopBoxes;
+        public List<string> FoundBlackmarketItems;
+        public bool ItemSelectItems_Free;
+        public int ItemSelectItems_OriginalCount;
+        public Rectangle ScreenLayer;
+        public Vector2 NewMousePosition;
+
+        public int SortCharactersByScore(Character a, Character b)
+        {
+            // TODO(issue 5)
+            throw new NotImplementedException();
+        }
+
+        public Texture2D White;
+        public bool IsSwitchingLevel;
+        public bool IsNewGame;
+        public bool AutoSaved;
+        public bool GameScreenFade;
+        public float GameScreenFadeTransition;
+        public bool ObserveModeNoViewChange;
+        public bool GameScreenFadeWhite;
+        public bool DeadMenuShown;
+        public float HudAlpha;
+        public float HudOffHandAlpha;
+        public float HudArmorAlpha;
+        public float HudCoinAlpha;
+        public float HealthAlpha;
+        public float ArmorAlpha;
+        public float LastPurchaseItemAlpha;
+        public int HealthNectarAmount;
+        public int ArmorRepairAmount;
+        public TextureBounds cursor_crosshair;
+        public TextureBounds cussor_crosshair_range;
+        public TextureBounds cursor_grab;
+        public TextureBounds cursor_grabfar;
+        public TextureBounds cursor_grabbed;
+        public TextureBounds cursor_talk;
+        public TextureBounds cursor_door;
+        public TextureBounds cursor_door_combat;
+        public TextureBounds cursor_door_locked;
+        public TextureBounds cursor_door_sealed;
+        public TextureBounds cursor_door_sealed_key;
+        public TextureBounds cursor_elevator_up;
+        public TextureBounds cursor_elevator_down;
+        public TextureBounds cursor_menu;
+        public TextureBounds cursor_rejuv;
+        public TextureBounds shield;
+        public TextureBounds shield_out;
+        public TextureBounds shield_cracked;
+        public TextureBounds shieldmed;
+        public TextureBounds shieldmed_cracked;
+        public TextureBounds shieldmed_out;
+        public TextureBounds shieldsmall;
+        public TextureBounds shieldsmall_cracked;
+        public TextureBounds shieldsmall_out;
+        public TextureBounds MeleeDirection;
+        public TextureBounds healthbar;
+        public TextureBounds healthbarbox;
+        public TextureBounds namebar;
+        public TextureBounds hudbar;
+        public TextureBounds divider;
+        public TextureBounds lifebar;
+        public TextureBounds lifebarwater;
+        public TextureBounds lifebarbox;
+        public TextureBounds lifeboxbarEnd;
+        public TextureBounds armorbar;
+        public TextureBounds staminabar;
+        public TextureBounds armorbox;
+        public TextureBounds armorboxEnd;
+        public TextureBounds ui_coinbox;
+        public TextureBounds ui_coinbox_cap;
+        public TextureBounds ui_coinbox_fill;
+        public Texture2D ui_bottomtile;
+        public Texture2D headcrossout;
+        public TextureBounds ui_potiontimer;
+        public TextureBounds ui_bowblock;
+        public TextureBounds ui_bowblock_gamepad;
+        public TextureBounds ui_bowbox;
+        public TextureBounds ui_keyblock;
+        public TextureBounds ui_keybox;
+        public TextureBounds ui_potionblock;
+        public TextureBounds ui_potionblock_gamepad;
+        public TextureBounds ui_potionbox;
+        public TextureBounds ui_shieldblock;
+        public TextureBounds ui_shieldblock_gamepad;
+        public TextureBounds ui_shieldbox;
+        public TextureBounds ui_swordblock_gamepad;
+        public TextureBounds ui_swordblock;
+        public TextureBounds ui_swordbox;
+        public TextureBounds ui_miscbox;
+        public TextureBounds ui_trapbox;
+        public TextureBounds ui_trapblock;
+        public TextureBounds ui_trapblock_gamepad;
+        public TextureBounds ui_itembox_cap;
+        public Texture2D ui_itembox_fill;
+        public TextureBounds ui_hppotion;
+        public TextureBounds ui_hppotion_double;
+        public TextureBounds ui_armor;
+        public TextureBounds ui_armor_double;
+        public TextureBounds ui_hppotionbox;
+        public TextureBounds ui_hppotionbox_gamepad;
+        public TextureBounds ui_hppotionbox_cap;
+        public TextureBounds ui_hppotionbox_fill;
+        public TextureBounds ui_powerbox;
+        public TextureBounds ui_selectorbox_fill;
+        public TextureBounds ui_selectorbox_cap;
+        public TextureBounds ui_objbox_cap;
+        public Texture2D ui_objbox_fill;
+        public TextureBounds ui_armourbox;
+        public TextureBounds ui_strengthbar;
+        public TextureBounds ui_ammocount;
+        public TextureBounds ui_dpad_gamepad;
+        public TextureBounds ui_crackoverlay;
+        public TextureBounds ui_ldm;
+        public TextureBounds ui_ldm_kills;
+        public TextureBounds ui_scoreboard;
+        public TextureBounds ui_scoreboard_cap;
+        public TextureBounds ui_scoreboard_deaths;
+        public TextureBounds ui_scoreboard_ping;
+        public TextureBounds ui_scoreboard_portrait;
+        public TextureBounds ui_scoreboard_score;
+        public TextureBounds ui_objective_label;
+        public TextureBounds ui_objective_label_cap;
+        public TextureBounds loading_cog;
+        public TextureBounds ui_objective_label2;
+        public TextureBounds ui_objective_label_cap2;
+        public TextureBounds UseNectarButton;
+        public bool SavePlayerOnClear;
+        public bool ScoreboardMode;
+        public int BuySelection;
+        public bool SellMode;
+    }
+}

@@ -1,0 +1,440 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+namespace Quasatia
+{
+    public enum ScreenState
+    {
+        TransitionOn,
+        Active,
+        TransitionOff,
+        Hidden,
+    }
+
+    /// <summary>
+    /// One layer of the screen stack: it fades on, takes input while on top, and fades off when
+    /// it exits.
+    /// </summary>
+    public class GameScreen
+    {
+        public bool IsPopup;
+        public TimeSpan TransitionOnTime { get; set; }
+        public TimeSpan TransitionOffTime { get; set; }
+        /// <summary>
+        /// 1 is fully off, 0 fully on.
+        /// </summary>
+        public float TransitionPosition { get; protected set; } = 1;
+        public ScreenState ScreenState { get; protected set; } = ScreenState.TransitionOn;
+        public bool IsExiting { get; set; }
+        public ScreenManager ScreenManager { get; set; }
+
+        public float TransitionAlpha
+        {
+            get { return 1f - TransitionPosition; }
+        }
+
+        public virtual void LoadContent()
+        {
+        }
+
+        public virtual void UnloadContent()
+        {
+        }
+
+        public virtual void HandleInput(InputState input)
+        {
+        }
+
+        public virtual void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+        {
+            if (IsExiting)
+            {
+                ScreenState = ScreenState.TransitionOff;
+                if (!UpdateTransition(gameTime, TransitionOffTime, 1))
+                    ScreenManager.RemoveScreen(this);
+            }
+            else if (coveredByOtherScreen)
+            {
+                ScreenState = UpdateTransition(gameTime, TransitionOffTime, 1) ? ScreenState.TransitionOff : ScreenState.Hidden;
+            }
+            else
+            {
+                ScreenState = UpdateTransition(gameTime, TransitionOnTime, -1) ? ScreenState.TransitionOn : ScreenState.Active;
+            }
+        }
+
+        /// <summary>
+        /// Moves TransitionPosition towards its end; false once it is there.
+        /// </summary>
+        private bool UpdateTransition(GameTime gameTime, TimeSpan time, int direction)
+        {
+            float delta = time == TimeSpan.Zero ? 1 : (float)(gameTime.ElapsedGameTime.TotalMilliseconds / time.TotalMilliseconds);
+            TransitionPosition = MathHelper.Clamp(TransitionPosition + delta * direction, 0, 1);
+            return direction < 0 ? TransitionPosition > 0 : TransitionPosition < 1;
+        }
+
+        public virtual void Draw(GameTime gameTime)
+        {
+        }
+
+        public void ExitScreen()
+        {
+            if (TransitionOffTime == TimeSpan.Zero)
+                ScreenManager.RemoveScreen(this);
+            else
+                IsExiting = true;
+        }
+    }
+
+    public class MenuEntry
+    {
+        public string Text;
+        /// <summary>
+        /// Main and campaign menus pass true; their entries use the large font.
+        /// </summary>
+        public bool Large;
+        public string Level;
+        public string StartTag;
+        public EntryType Type;
+        public MenuScreen SubMenu;
+        public Rectangle Bounds;
+    }
+
+    /// <summary>
+    /// A list of entries in a sidebar; each EntryType has its action. Toggles and volumes change
+    /// the settings, Screen opens a submenu, BackItem and Escape leave.
+    /// </summary>
+    public class MenuScreen : GameScreen
+    {
+        public string Title;
+        public List<MenuEntry> Entries = new List<MenuEntry>();
+        public int SelectedEntry;
+        public bool IsMainMenu;
+        public float SidebarScale = 1f;
+        public float SidebarWidth = 200f;
+        public Action OnExiting;
+
+        public MenuScreen(string Title)
+        {
+            this.Title = Title;
+            TransitionOnTime = TimeSpan.FromSeconds(0.5);
+            TransitionOffTime = TimeSpan.FromSeconds(0.5);
+        }
+
+        public void AddMenuItem(string Text, bool b, string Level)
+        {
+            AddMenuItem(Text, b, Level, EntryType.Game);
+        }
+
+        public void AddMenuItem(string Text, bool b, string Level, EntryType Type)
+        {
+            AddMenuItem(Text, b, Level, Type, null);
+        }
+
+        public void AddMenuItem(string Text, bool b, string Level, EntryType Type, string StartTag)
+        {
+            Entries.Add(new MenuEntry { Text = Text, Large = b, Level = Level, Type = Type, StartTag = StartTag });
+        }
+
+        public void AddMenuItem(string Text, bool b, EntryType Type)
+        {
+            AddMenuItem(Text, b, null, Type);
+        }
+
+        public void AddMenuItem(string Text, bool b, EntryType Type, MenuScreen SubMenu)
+        {
+            Entries.Add(new MenuEntry { Text = Text, Large = b, Type = Type, SubMenu = SubMenu });
+        }
+
+        public void AddMenuItem(string Text, EntryType Type)
+        {
+            AddMenuItem(Text, false, null, Type);
+        }
+
+        /// <summary>
+        /// The text an entry shows, with the setting's value after it.
+        /// </summary>
+        public string EntryText(MenuEntry Entry)
+        {
+            GameConfig config = ScreenManager.GameConfig;
+            switch (Entry.Type)
+            {
+                case EntryType.GamepadMode: return Entry.Text + " " + OnOff(config.GamepadMode);
+                case EntryType.SendStats: return Entry.Text + " " + OnOff(config.SendStats);
+                case EntryType.EffectsVolume: return Entry.Text + " " + config.EffectsVolume;
+                case EntryType.MusicVolume: return Entry.Text + " " + config.MusicVolume;
+                case EntryType.VoiceVolume: return Entry.Text + " " + config.VoiceVolume;
+                case EntryType.DialogText: return Entry.Text + " " + OnOff(config.DialogText);
+                case EntryType.Resolution: return Entry.Text + " " + config.Width + "x" + config.Height;
+                case EntryType.FullScreen: return Entry.Text + " " + OnOff(config.FullScreen);
+                case EntryType.VSync: return Entry.Text + " " + OnOff(config.VSync);
+                case EntryType.Shadows: return Entry.Text + " " + OnOff(config.Shadows);
+                default: return Entry.Text;
+            }
+        }
+
+        private static string OnOff(bool Value)
+        {
+            return Value ? "On" : "Off";
+        }
+
+        public override void HandleInput(InputState input)
+        {
+            if (Entries.Count == 0)
+                return;
+            if (Entries[SelectedEntry].Type == EntryType.Separator)
+                MoveSelection(1);
+            if (input.IsNewKeyPress(Keys.Up) || input.IsNewButtonPress(Buttons.DPadUp, 0))
+                MoveSelection(-1);
+            if (input.IsNewKeyPress(Keys.Down) || input.IsNewButtonPress(Buttons.DPadDown, 0))
+                MoveSelection(1);
+
+            for (int i = 0; i < Entries.Count; i++)
+            {
+                if (Entries[i].Type != EntryType.Separator && Entries[i].Bounds.Contains(input.Cursor) && input.IsMouseMoved())
+                    SelectedEntry = i;
+            }
+
+            MenuEntry entry = Entries[SelectedEntry];
+            if (input.IsNewKeyPress(Keys.Left) || input.IsNewButtonPress(Buttons.DPadLeft, 0))
+                ChangeValue(entry, -1);
+            else if (input.IsNewKeyPress(Keys.Right) || input.IsNewButtonPress(Buttons.DPadRight, 0))
+                ChangeValue(entry, 1);
+            else if (input.IsNewKeyPress(Keys.Enter) || input.IsNewKeyPress(Keys.Space) || input.IsNewButtonPress(Buttons.A, 0)
+                || (input.IsNewLeftClick() && entry.Bounds.Contains(input.Cursor)))
+                SelectEntry(entry);
+            else if (!IsMainMenu && (input.IsNewKeyPress(Keys.Escape) || input.IsNewButtonPress(Buttons.B, 0)))
+                Leave();
+        }
+
+        private void MoveSelection(int Step)
+        {
+            do
+            {
+                SelectedEntry = (SelectedEntry + Step + Entries.Count) % Entries.Count;
+            }
+            while (Entries[SelectedEntry].Type == EntryType.Separator);
+        }
+
+        public void Leave()
+        {
+            if (OnExiting != null)
+                OnExiting();
+            ExitScreen();
+        }
+
+        /// <summary>
+        /// Left and right step volumes and the resolution; other entries act as when chosen.
+        /// </summary>
+        public void ChangeValue(MenuEntry Entry, int Step)
+        {
+            GameConfig config = ScreenManager.GameConfig;
+            switch (Entry.Type)
+            {
+                case EntryType.EffectsVolume: config.EffectsVolume = MathHelper.Clamp(config.EffectsVolume + Step, 0, 10); break;
+                case EntryType.MusicVolume:
+                    config.MusicVolume = MathHelper.Clamp(config.MusicVolume + Step, 0, 10);
+                    ScreenManager.Soundtrack.SetVolume();
+                    break;
+                case EntryType.VoiceVolume: config.VoiceVolume = MathHelper.Clamp(config.VoiceVolume + Step, 0, 10); break;
+                case EntryType.Resolution:
+                    List<DisplayMode> modes = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes
+                        .GroupBy(m => m.Width * 100000 + m.Height).Select(g => g.First()).OrderBy(m => m.Width).ThenBy(m => m.Height).ToList();
+                    if (modes.Count == 0)
+                        break;
+                    int index = modes.FindIndex(m => m.Width == config.Width && m.Height == config.Height);
+                    DisplayMode mode = modes[(index + Step + modes.Count) % modes.Count];
+                    config.Width = mode.Width;
+                    config.Height = mode.Height;
+                    break;
+                default: SelectEntry(Entry); break;
+            }
+        }
+
+        public void SelectEntry(MenuEntry Entry)
+        {
+            GameConfig config = ScreenManager.GameConfig;
+            switch (Entry.Type)
+            {
+                case EntryType.Screen: ScreenManager.AddScreen(Entry.SubMenu); break;
+                case EntryType.BackItem: Leave(); break;
+                case EntryType.ExitItem: ScreenManager.Game.Exit(); break;
+                case EntryType.GamepadMode: config.GamepadMode = !config.GamepadMode; break;
+                case EntryType.SendStats: config.SendStats = !config.SendStats; break;
+                case EntryType.DialogText: config.DialogText = !config.DialogText; break;
+                case EntryType.FullScreen: config.FullScreen = !config.FullScreen; break;
+                case EntryType.VSync: config.VSync = !config.VSync; break;
+                case EntryType.Shadows: config.Shadows = !config.Shadows; break;
+                case EntryType.EffectsVolume:
+                case EntryType.MusicVolume:
+                case EntryType.VoiceVolume:
+                    ChangeValue(Entry, 1);
+                    break;
+                case EntryType.Resolution: ChangeValue(Entry, 1); break;
+                case EntryType.VideoApply:
+                    GraphicsDeviceManager graphics = ScreenManager.GraphicsManager;
+                    graphics.PreferredBackBufferWidth = config.Width;
+                    graphics.PreferredBackBufferHeight = config.Height;
+                    graphics.IsFullScreen = config.FullScreen;
+                    graphics.SynchronizeWithVerticalRetrace = config.VSync;
+                    graphics.ApplyChanges();
+                    ScreenManager.CreateFinalRenderTarget();
+                    break;
+                case EntryType.SetControls:
+                    MenuScreen controls = new MenuScreen("Set Controls");
+                    Start.ControlsMenu(controls, ScreenManager);
+                    controls.AddMenuItem("Back", false, EntryType.BackItem);
+                    ScreenManager.AddScreen(controls);
+                    break;
+                case EntryType.Online:
+                case EntryType.LocalOptions:
+                    // TODO(issue 7)
+                    break;
+                case EntryType.Credits:
+                    // No credits ship with the game.
+                    break;
+                default:
+                    // TODO(issue 5)
+                    break;
+            }
+        }
+
+        public override void Draw(GameTime gameTime)
+        {
+            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+            SpriteFonts fonts = ScreenManager.Fonts;
+            float alpha = TransitionAlpha;
+            float scale = ScreenManager.ScreenScale * SidebarScale;
+            float width = SidebarWidth * scale;
+            float height = ScreenManager.ScreenSize.Y;
+
+            spriteBatch.Begin();
+            spriteBatch.Draw(ScreenManager.BlankTexture, new Rectangle(0, 0, (int)width, (int)height), Color.Black * 0.7f * alpha);
+            Vector2 position = new Vector2(20 * scale, 60 * scale);
+            if (!string.IsNullOrEmpty(Title))
+            {
+                spriteBatch.DrawString(fonts.CapitalisTypOasis24Bold, Title, position, Color.Gold * alpha);
+                position.Y += fonts.CapitalisTypOasis24Bold.LineSpacing * 1.5f;
+            }
+            for (int i = 0; i < Entries.Count; i++)
+            {
+                MenuEntry entry = Entries[i];
+                SpriteFont font = entry.Large ? fonts.CapitalisTypOasis24 : fonts.TimesNewRoman19;
+                string text = EntryText(entry);
+                Vector2 size = font.MeasureString(text);
+                entry.Bounds = new Rectangle((int)position.X, (int)position.Y, (int)size.X, (int)size.Y);
+                Color color = entry.Type == EntryType.Separator ? Color.Gray : (i == SelectedEntry ? Color.Gold : Color.White);
+                spriteBatch.DrawString(font, text, position, color * alpha);
+                position.Y += font.LineSpacing * 1.1f;
+            }
+            if (IsMainMenu)
+                spriteBatch.DrawString(fonts.TimesNewRoman12, ScreenManager.VersionText, new Vector2(20 * scale, height - 30 * scale), Color.Gray * alpha);
+            spriteBatch.End();
+        }
+    }
+
+    /// <summary>
+    /// Shows the game's name for its delay, then, once the game content has loaded, hands over
+    /// to the main menu.
+    /// </summary>
+    public class LogoScreen : GameScreen
+    {
+        private TimeSpan _delay;
+        private TimeSpan _shown;
+        private SpriteFont _font;
+
+        public LogoScreen(TimeSpan Delay)
+        {
+            _delay = Delay;
+            TransitionOnTime = TimeSpan.FromSeconds(0.5);
+            TransitionOffTime = TimeSpan.FromSeconds(0.5);
+        }
+
+        public override void LoadContent()
+        {
+            _font = ScreenManager.Content.Load<SpriteFont>("Fonts/CapitalisTypOasis_32");
+        }
+
+        public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+        {
+            base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+            _shown += gameTime.ElapsedGameTime;
+            if (!IsExiting && _shown >= _delay && ScreenManager.GameContentLoaded)
+            {
+                ExitScreen();
+                ((Start)ScreenManager.Game).MainMenu();
+            }
+        }
+
+        public override void Draw(GameTime gameTime)
+        {
+            string text = "Quasatia";
+            Vector2 size = _font.MeasureString(text);
+            ScreenManager.SpriteBatch.Begin();
+            ScreenManager.SpriteBatch.DrawString(_font, text, ScreenManager.ScreenCenter - size / 2, Color.White * TransitionAlpha);
+            ScreenManager.SpriteBatch.End();
+        }
+    }
+
+    /// <summary>
+    /// A notice over the other screens; continuing closes it and builds the main menu again.
+    /// </summary>
+    public class MessageBoxScreen : GameScreen
+    {
+        public string Message;
+
+        public MessageBoxScreen(string Message)
+        {
+            this.Message = Message;
+            IsPopup = true;
+        }
+
+        public override void HandleInput(InputState input)
+        {
+            if (input.IsNewKeyPress(Keys.Enter) || input.IsNewKeyPress(Keys.Space) || input.IsNewKeyPress(Keys.Escape)
+                || input.IsNewButtonPress(Buttons.A, 0) || input.IsNewLeftClick())
+                Continue();
+        }
+
+        public void Continue()
+        {
+            ExitScreen();
+            ((Start)ScreenManager.Game).MainMenu();
+        }
+
+        public override void Draw(GameTime gameTime)
+        {
+            SpriteFont font = ScreenManager.Fonts.TimesNewRoman16;
+            string text = WrapText(font, Message, ScreenManager.ScreenSize.X * 0.6f) + "\n\nContinue";
+            Vector2 size = font.MeasureString(text);
+            Vector2 position = ScreenManager.ScreenCenter - size / 2;
+            Rectangle box = new Rectangle((int)position.X - 20, (int)position.Y - 20, (int)size.X + 40, (int)size.Y + 40);
+
+            ScreenManager.FadeBackBufferToBlack(0.6f);
+            ScreenManager.SpriteBatch.Begin();
+            ScreenManager.SpriteBatch.Draw(ScreenManager.BlankTexture, box, Color.Black * 0.8f);
+            ScreenManager.SpriteBatch.DrawString(font, text, position, Color.White);
+            ScreenManager.SpriteBatch.End();
+        }
+
+        private static string WrapText(SpriteFont Font, string Text, float Width)
+        {
+            string result = "", line = "";
+            foreach (string word in Text.Split(' '))
+            {
+                if (line.Length > 0 && Font.MeasureString(line + " " + word).X > Width)
+                {
+                    result += line + "\n";
+                    line = word;
+                }
+                else
+                    line = line.Length > 0 ? line + " " + word : word;
+            }
+            return result + line;
+        }
+    }
+}
