@@ -70,6 +70,7 @@ namespace Quasatia
         public Texture2D buttonBack;
         public Dictionary<string, Color> PlayerColors;
         public SoundBank SoundBank;
+        public WaveBank WaveBank;
         public string LastLevel;
         public Vector2 ScreenSize;
         public Vector2 ScreenCenter;
@@ -122,6 +123,9 @@ namespace Quasatia
             Fonts = new SpriteFonts(Content);
             UIDict = new UIDictionary(Content, "UI/ui-atlas");
             LoadClasses = new LoadClasses(this);
+            AudEngine = new AudioEngine("Content/Audio/Quasatia.xgs");
+            WaveBank = new WaveBank(AudEngine, "Content/Audio/Sounds.xwb");
+            SoundBank = new SoundBank(AudEngine, "Content/Audio/Sounds.xsb");
             GameContentLoaded = true;
         }
 
@@ -204,6 +208,8 @@ namespace Quasatia
             Input.Update(this);
             if (ScreenEffects != null)
                 ScreenEffects.Update(gameTime);
+            if (GameContentLoaded)
+                AudEngine.Update();
 
             _screensToUpdate.Clear();
             _screensToUpdate.AddRange(_screens);
