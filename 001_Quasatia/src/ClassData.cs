@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -15,6 +17,11 @@ using DialogueSystem;
 
 namespace Quasatia
 {
+    /// <summary>
+    /// Per-type settings that Character.Class points to, read from a class file by
+    /// LoadClasses.LoadCharacterFile.
+    /// </summary>
+    [Serializable]
     public class CharacterClass
     {
         public float Health;
@@ -30,7 +37,7 @@ namespace Quasatia
         public float ItemSpawnTypeDropRate;
         public string ItemDrop;
         public string ClassTag;
-        public List<string> ItemDrops;
+        public List<string> ItemDrops = new List<string>();
         public string NoDeathUnlessTriggered;
         public Event EventOnSelfDeath;
         public Event EventOnDeath;
@@ -71,8 +78,8 @@ namespace Quasatia
 
     public static class Classes
     {
-        public static Dictionary<string, CharacterClass> CharacterClasses;
-        public static Dictionary<string, GameObjectClass> GameObjectClasses;
+        public static Dictionary<string, CharacterClass> CharacterClasses = new Dictionary<string, CharacterClass>();
+        public static Dictionary<string, GameObjectClass> GameObjectClasses = new Dictionary<string, GameObjectClass>();
     }
 
     public class LoadClasses
@@ -84,19 +91,75 @@ namespace Quasatia
             _screenManager = screenManager;
         }
 
+        /// <summary>
+        /// Reads Content/Classes/Characters/File.xml into Classes.CharacterClasses[File]; a
+        /// missing file adds nothing.
+        /// </summary>
         public void LoadCharacterFile(string File)
         {
-            // TODO(issue 5)
+            System.Xml.Linq.XElement Xml = ReadClassFile("Characters", File);
+            if (Xml != null)
+                Classes.CharacterClasses[File] = (CharacterClass)new XmlSerializer(typeof(CharacterClass)).Deserialize(Xml.CreateReader());
         }
 
+        /// <summary>
+        /// Reads Content/Classes/Objects/File.xml into Classes.GameObjectClasses[File]; a missing
+        /// file adds nothing, so callers can test for the key afterwards.
+        /// </summary>
         public void LoadGameObjectClassFile(string File)
         {
-            // TODO(issue 5)
+            System.Xml.Linq.XElement Xml = ReadClassFile("Objects", File);
+            if (Xml == null)
+                return;
+            GameObjectClass Class = (GameObjectClass)new XmlSerializer(typeof(GameObjectClass)).Deserialize(Xml.CreateReader());
+            // The name a class is loaded by is its Classfile (callers look it up by that), and the
+            // part after the folder its Classname; neither comes from a base file.
+            Class.Classfile = File;
+            Class.Classname = File.Substring(File.LastIndexOf('\\') + 1);
+            Classes.GameObjectClasses[File] = Class;
         }
 
+        /// <summary>
+        /// Loads every class file of Content/Classes/Objects/Armor not loaded yet, as Armor\name.
+        /// </summary>
         public void LoadArmorClasses()
         {
-            // TODO(issue 5)
+            string Folder = Path.Combine(AppContext.BaseDirectory, _screenManager.Content.RootDirectory, "Classes", "Objects", "Armor");
+            foreach (string FilePath in Directory.GetFiles(Folder, "*.xml"))
+            {
+                string File = @"Armor\" + Path.GetFileNameWithoutExtension(FilePath);
+                if (!Classes.GameObjectClasses.ContainsKey(File))
+                    LoadGameObjectClassFile(File);
+            }
+        }
+
+        /// <summary>
+        /// A class file's XML, or null if there is none. A file whose BaseFile names another class
+        /// of its folder starts from that one: the base's elements, each replaced by the file's own.
+        /// </summary>
+        private System.Xml.Linq.XElement ReadClassFile(string Folder, string File)
+        {
+            System.Xml.Linq.XElement Xml;
+            try
+            {
+                using (Stream Stream = TitleContainer.OpenStream(Path.Combine(_screenManager.Content.RootDirectory, "Classes", Folder, File.Replace('\\', '/') + ".xml")))
+                    Xml = System.Xml.Linq.XElement.Load(Stream);
+            }
+            catch (FileNotFoundException)
+            {
+                return null;
+            }
+
+            System.Xml.Linq.XElement BaseFile = Xml.Element("BaseFile");
+            System.Xml.Linq.XElement Base = BaseFile == null ? null : ReadClassFile(Folder, BaseFile.Value);
+            if (Base == null)
+                return Xml;
+            foreach (System.Xml.Linq.XElement Element in Xml.Elements())
+            {
+                System.Xml.Linq.Extensions.Remove(Base.Elements(Element.Name));
+                Base.Add(Element);
+            }
+            return Base;
         }
     }
 
@@ -134,25 +197,41 @@ namespace Quasatia
     {
     }
 
+    /// <summary>
+    /// The campaign's maps: their display names, and the worldmap sections that group them.
+    /// </summary>
+    [Serializable]
     public class SingleplayerSettings
     {
         public string[][] SeaMaps;
-        public List<Map> SinglePlayerMaps;
+        public List<Map> SinglePlayerMaps = new List<Map>();
+        public List<WorldmapSection> WorldmapSections = new List<WorldmapSection>();
+
+        public static SingleplayerSettings Load(ContentManager Content)
+        {
+            using (Stream stream = TitleContainer.OpenStream(Path.Combine(Content.RootDirectory, "Settings", "Singleplayer.xml")))
+                return (SingleplayerSettings)new XmlSerializer(typeof(SingleplayerSettings)).Deserialize(stream);
+        }
     }
 
+    [Serializable]
     public class Map
     {
         public string FileName;
         public string Name;
     }
 
+    [Serializable]
     public class WorldmapSection
     {
         public string Name;
+        public List<SinglePlayerMap> Maps = new List<SinglePlayerMap>();
     }
 
+    [Serializable]
     public class SinglePlayerMap
     {
+        public string FileName;
         public bool NoAutoSaveAtStart;
         public bool AllowTravelInCombat;
     }
@@ -163,14 +242,25 @@ namespace Quasatia
         public float Height;
     }
 
+    /// <summary>
+    /// A profile's saved game: the world triggers, the levels as they were left, and where the
+    /// player is.
+    /// </summary>
+    [Serializable]
     public class SavedGame
     {
         public double TotalGameTime;
-        public List<SavedLevel> Levels;
+        public string CurrentLevel;
+        public List<string> WorldTriggers = new List<string>();
+        public List<string> OpenLevels = new List<string>();
+        public List<SavedLevel> Levels = new List<SavedLevel>();
     }
 
+    [Serializable]
     public class SavedLevel
     {
         public string Levelname;
+        public List<string> Triggers = new List<string>();
+        public List<Entity> Entities = new List<Entity>();
     }
 }

@@ -56,7 +56,6 @@ namespace Quasatia
             // TODO(issue 5)
         }
 
-        public ScreenManager _screenManager;
         public Character Player;
         public double Time;
         public double RealTime;
@@ -134,110 +133,6 @@ namespace Quasatia
         public bool otherScreenHasFocus;
         public static Engine instance;
 
-        public bool IsTriggered(string Trigger)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
-
-        public Entity EntityByTagOrID(string TagOrID)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
-
-        public Character CharacterByClassTag(string ClassTag)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
-
-        public void AddLevelTrigger(string Trigger)
-        {
-            // TODO(issue 5)
-        }
-
-        public void AddWorldTrigger(string Trigger)
-        {
-            // TODO(issue 5)
-        }
-
-        public void RemoveLevelTrigger(string Trigger)
-        {
-            // TODO(issue 5)
-        }
-
-        public void RemoveEntity(Entity Ent)
-        {
-            // TODO(issue 5)
-        }
-
-        public void AddEntity(Entity Ent)
-        {
-            // TODO(issue 5)
-        }
-
-        public void AddEntity(Entity Ent, bool Network)
-        {
-            // TODO(issue 5)
-        }
-
-        public Vector2 Raycast(Vector2 From, Vector2 To, Body Self, Body Target)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
-
-        public void PlaySound(string Cue, Entity Ent)
-        {
-            // TODO(issue 5)
-        }
-
-        public void AutoSave()
-        {
-            // TODO(issue 5)
-        }
-
-        public void Switchmap(string Level, string StartTag, bool Fade)
-        {
-            // TODO(issue 5)
-        }
-
-        public void QuickLoad()
-        {
-            // TODO(issue 5)
-        }
-
-        public void AddConsoleText(string Text)
-        {
-            // TODO(issue 5)
-        }
-
-        public void AddConsoleText(string Text, bool b, ConsoleTextType Type)
-        {
-            // TODO(issue 5)
-        }
-
-        public void AddConsoleText(string Text, bool b1, bool b2, ConsoleTextType Type, string TriggerToRemove)
-        {
-            // TODO(issue 5)
-        }
-
-        public void AddConsoleText(string Text, bool b1, bool b2, ConsoleTextType Type, string TriggerToRemove, Texture2D Button)
-        {
-            // TODO(issue 5)
-        }
-
-        public void AddDevConsoleText(string Text)
-        {
-            // TODO(issue 5)
-        }
-
-        public void AddNetworkConsoleText(string Text)
-        {
-            // TODO(issue 5)
-        }
-
         public void DrawBorderedGameText(string Text, Vector2 Pos, bool Center, string s, float f1, float Alpha, float Amount, bool b1, bool b2, bool b3)
         {
             // TODO(issue 5)
@@ -249,53 +144,6 @@ namespace Quasatia
         }
 
         public void DrawGameText(string Text, Vector2 Pos, bool Center, bool b, float Alpha)
-        {
-            // TODO(issue 5)
-        }
-
-        public void RunEvent(Character C, Event Ev)
-        {
-            // TODO(issue 5)
-        }
-
-        public void RunEvent(Character C, Event Ev, bool b)
-        {
-            // TODO(issue 5)
-        }
-
-        public SavedLevel SaveLevel(bool b)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
-
-        public void LoadLevel(string Levelname)
-        {
-            // TODO(issue 5)
-        }
-
-        public void ClearLevel()
-        {
-            // TODO(issue 5)
-        }
-
-        public void ProcessLevel()
-        {
-            // TODO(issue 5)
-        }
-
-        public void StartLevel()
-        {
-            // TODO(issue 5)
-        }
-
-        public bool ObjectZoneCheckContains(GameObject Zone, Vector2 Position)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
-
-        public void BackgroundLoaderWorkerThread()
         {
             // TODO(issue 5)
         }
@@ -316,40 +164,12 @@ namespace Quasatia
         public int RedScore;
         public int BlueScore;
 
-        public GameObject SpawnObject(string Classfile, Vector2 Position, bool b)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
-
         public void SetCollision(Body body)
         {
             // TODO(issue 5)
         }
 
         public void PlayCharacterSound(string Sound, Character C, float Volume, CharacterClass Class)
-        {
-            // TODO(issue 5)
-        }
-
-        public void PlaySound(string Cue, Entity Ent, float Volume, bool b1, bool b2, bool b3, Cue Previous, bool b4, out Cue Result)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
-
-        public bool IsTriggered(string Trigger, Character C)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
-
-        public void PlaySound(string Cue, Entity Ent, float Volume, bool b1, bool b2)
-        {
-            // TODO(issue 5)
-        }
-
-        public void PlaySound(string Cue, Entity Ent, Vector2 Position)
         {
             // TODO(issue 5)
         }
@@ -400,7 +220,7 @@ namespace Quasatia
 
     public class Minimap
     {
-        public List<Vector2> FoundPositions;
+        public List<Vector2> FoundPositions = new List<Vector2>();
         public bool NewFoundPosition;
         public bool MinimapMode;
         public bool MinimapForced;

@@ -31,14 +31,20 @@ namespace Quasatia
     public enum ArmorType
     {
         None,
+        Cuirass,
+        Helmet,
     }
 
     public enum BoneSetupType
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     public enum BreakEffect
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     public enum CharIconType
@@ -53,19 +59,19 @@ namespace Quasatia
 
     public enum CharacterState
     {
-        DEAD,
+        GROUND,
         UP,
         FLYING,
-        GROUND,
         RIDING,
+        DEAD,
     }
 
     public enum CharacterType
     {
+        HUMANOID,
         GIANT,
         SENTRY,
         UNGULATE,
-        HUMANOID,
         VERMIN,
         BIRD,
         DOG,
@@ -80,6 +86,7 @@ namespace Quasatia
 
     public enum ConsoleTextType
     {
+        Normal,
         ObjectiveText,
     }
 
@@ -93,6 +100,7 @@ namespace Quasatia
 
     public enum Difficulty
     {
+        Normal,
         Hard,
     }
 
@@ -170,6 +178,8 @@ namespace Quasatia
 
     public enum HitEffect
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     public enum InteractType
@@ -198,10 +208,14 @@ namespace Quasatia
 
     public enum InventoryGroup
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     public enum InventoryType
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     [Flags]
@@ -223,6 +237,8 @@ namespace Quasatia
 
     public enum MusicType
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     [Flags]
@@ -238,6 +254,8 @@ namespace Quasatia
 
     public enum ProjectileHit
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     public enum ProjectileTrail
@@ -250,30 +268,39 @@ namespace Quasatia
 
     public enum QuasatiaType
     {
+        OFFLINE,
         ONLINE,
     }
 
     public enum ShieldSize
     {
+        NONE,
         SMALL,
         MEDIUM,
-        NONE,
     }
 
     public enum TriggerType
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     public enum UpgradeType
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     public enum WaypointType
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     public enum WeaponAIType
     {
+        // No value is named in the code; XmlSerializer needs one for the default.
+        None,
     }
 
     public enum WeaponsMode

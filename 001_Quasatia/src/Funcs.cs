@@ -45,8 +45,7 @@ namespace Quasatia
 
         public static string KeyToString(KeyBind Bind)
         {
-            // TODO(issue 6)
-            throw new NotImplementedException();
+            return Bind.Key.ToString();
         }
 
         /// <summary>
@@ -199,10 +198,12 @@ namespace Quasatia
 
     public static class ControlsFunc
     {
+        /// <summary>
+        /// The bound key, or the bound button on the first gamepad, is held.
+        /// </summary>
         public static bool IsDown(InputState input, KeyBind Bind)
         {
-            // TODO(issue 5)
-            throw new NotImplementedException();
+            return input.CurrentKeyboardState.IsKeyDown(Bind.Key) || input.GamePadState.IsButtonDown(Bind.Button);
         }
     }
 

@@ -23,7 +23,7 @@ namespace Quasatia
         /// <summary>
         /// Where the settings file, profiles, saved games and the log are kept.
         /// </summary>
-        public static string DataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Quasatia");
+        public static string DataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Quasatia");
         public const string SavedGameExtension = ".sav";
 
         public List<GameScreen> _screens = new List<GameScreen>();
@@ -82,6 +82,15 @@ namespace Quasatia
             GameConfig = GameConfig.Load();
             Content = new ThreadSafeContentManager(game.Services, "Content");
             Soundtrack = new Soundtrack(this);
+            ButtonTextures = new Dictionary<Buttons, TextureBounds>();
+            // TODO(issue 6): read from and saved with the settings.
+            KeysBinds = new Dictionary<string, KeyBind>
+            {
+                { "Look Around", new KeyBind { Key = Keys.LeftShift, Button = Buttons.RightStick } },
+                { "Map", new KeyBind { Key = Keys.Tab, Button = Buttons.Back } },
+                { "Use Nectar", new KeyBind { Key = Keys.Q, Button = Buttons.Y } },
+                { "Switch Offhand", new KeyBind { Key = Keys.R, Button = Buttons.LeftShoulder } },
+            };
         }
 
         protected override void LoadContent()
@@ -123,6 +132,7 @@ namespace Quasatia
             Fonts = new SpriteFonts(Content);
             UIDict = new UIDictionary(Content, "UI/ui-atlas");
             LoadClasses = new LoadClasses(this);
+            SingleplayerSettings = SingleplayerSettings.Load(Content);
             AudEngine = new AudioEngine("Content/Audio/Quasatia.xgs");
             WaveBank = new WaveBank(AudEngine, "Content/Audio/Sounds.xwb");
             SoundBank = new SoundBank(AudEngine, "Content/Audio/Sounds.xsb");
@@ -156,6 +166,24 @@ namespace Quasatia
                     return GameConfig.Profile;
                 return ProfileList.Count > 0 ? ProfileList[0] : null;
             }
+        }
+
+        /// <summary>
+        /// Makes a new profile, "Player 1" or the next free number, and makes it current.
+        /// </summary>
+        public string NewProfile()
+        {
+            GetProfiles();
+            int number = 1;
+            while (ProfileList.Contains("Player " + number))
+                number++;
+            string name = "Player " + number;
+            Directory.CreateDirectory(Path.Combine(ProfilesPath, name));
+            GetProfiles();
+            GameConfig.Profile = name;
+            GameConfig.Save();
+            SavedGameListRefreshNeeded = true;
+            return name;
         }
 
         public void GetProfiles()
@@ -275,6 +303,14 @@ namespace Quasatia
             get { return Path.Combine(ScreenManager.DataPath, "log.txt"); }
         }
 
+        /// <summary>
+        /// A line for the console to show.
+        /// </summary>
+        public void AddText(string Text)
+        {
+            Log.Add(Text);
+        }
+
         public void AddErrorToLog(string Text)
         {
             Log.Add(DateTime.Now.ToString("s") + " " + Text);
@@ -338,6 +374,10 @@ namespace Quasatia
     {
         public bool Enabled;
         public int CombatTime;
+        public string TriggeredMusic;
+        public bool TriggeredMusicKeepOnReturn;
+        public bool IntenseCombat;
+        public double VictoryTime;
         private ScreenManager _screenManager;
 
         public Soundtrack(ScreenManager screenManager)

@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Quasatia.Play;
 
 namespace Quasatia
 {
@@ -290,6 +291,40 @@ namespace Quasatia
                     controls.AddMenuItem("Back", false, EntryType.BackItem);
                     ScreenManager.AddScreen(controls);
                     break;
+                case EntryType.NewGame:
+                case EntryType.NewProfileScreen:
+                    ScreenManager.NewProfile();
+                    StartGame(new QuasatiaGame("village-act1", false) { IsNewGame = true });
+                    break;
+                case EntryType.Game:
+                    StartGame(new QuasatiaGame(Entry.Level, false) { StartpointTag = Entry.StartTag });
+                    break;
+                case EntryType.LoadLastSave:
+                    ScreenManager.SavedGameListRefreshNeeded = true;
+                    ScreenManager.GetCurrentProfileSavedGames();
+                    if (Entry.Level != null || ScreenManager.SavedGameList.Count > 0)
+                        StartGame(QuasatiaGame.FromSave(Engine.ReadSavedGame(ScreenManager.CurrentProfile, Entry.Level ?? ScreenManager.SavedGameList[0])));
+                    break;
+                case EntryType.SelectProfile:
+                    MenuScreen profiles = new MenuScreen("Select Profile");
+                    ScreenManager.GetProfiles();
+                    foreach (string profile in ScreenManager.ProfileList)
+                        profiles.AddMenuItem(profile, true, profile, EntryType.LoadGameScreen);
+                    profiles.AddMenuItem("Back", true, EntryType.BackItem);
+                    ScreenManager.AddScreen(profiles);
+                    break;
+                case EntryType.LoadGameScreen:
+                    if (Entry.Level != null)
+                        config.Profile = Entry.Level;
+                    MenuScreen saves = new MenuScreen("Load Game");
+                    ScreenManager.GetProfiles();
+                    ScreenManager.SavedGameListRefreshNeeded = true;
+                    ScreenManager.GetCurrentProfileSavedGames();
+                    foreach (string save in ScreenManager.SavedGameList)
+                        saves.AddMenuItem(save, true, save, EntryType.LoadLastSave);
+                    saves.AddMenuItem("Back", true, EntryType.BackItem);
+                    ScreenManager.AddScreen(saves);
+                    break;
                 case EntryType.Online:
                 case EntryType.LocalOptions:
                     // TODO(issue 7)
@@ -297,10 +332,17 @@ namespace Quasatia
                 case EntryType.Credits:
                     // No credits ship with the game.
                     break;
-                default:
-                    // TODO(issue 5)
-                    break;
             }
+        }
+
+        /// <summary>
+        /// The game screen takes the place of the menus.
+        /// </summary>
+        public void StartGame(QuasatiaGame Game)
+        {
+            foreach (GameScreen screen in ScreenManager._screens.ToArray())
+                ScreenManager.RemoveScreen(screen);
+            ScreenManager.AddScreen(Game);
         }
 
         public override void Draw(GameTime gameTime)
@@ -386,6 +428,10 @@ namespace Quasatia
     public class MessageBoxScreen : GameScreen
     {
         public string Message;
+        /// <summary>
+        /// Start.Crash's notice leads back to the main menu; a level's message only closes.
+        /// </summary>
+        public bool ReturnToMainMenu = true;
 
         public MessageBoxScreen(string Message)
         {
@@ -403,7 +449,8 @@ namespace Quasatia
         public void Continue()
         {
             ExitScreen();
-            ((Start)ScreenManager.Game).MainMenu();
+            if (ReturnToMainMenu)
+                ((Start)ScreenManager.Game).MainMenu();
         }
 
         public override void Draw(GameTime gameTime)

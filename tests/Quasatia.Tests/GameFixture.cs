@@ -19,6 +19,11 @@ namespace Quasatia.Tests
     public sealed class TestGame
     {
         private static TestGame _shared;
+        /// <summary>
+        /// Every game stays referenced: a collected game's finalizer would take its window away
+        /// from under the others.
+        /// </summary>
+        private static System.Collections.Generic.List<TestGame> _games = new System.Collections.Generic.List<TestGame>();
 
         public static TestGame Shared
         {
@@ -68,6 +73,7 @@ namespace Quasatia.Tests
 
         public TestGame(params string[] args)
         {
+            _games.Add(this);
             Start.AllowConsoleAccess = false;
             OnGameThread(() =>
             {

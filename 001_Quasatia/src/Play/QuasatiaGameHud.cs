@@ -42,12 +42,39 @@ namespace Quasatia.Play
             // TODO(issue 5)
         }
 
-        public QuasatiaGame(string Level, bool b)
+        /// <summary>
+        /// A game on the level; Host is set to host it online.
+        /// </summary>
+        public QuasatiaGame(string Level, bool Host)
         {
+            Levelname = Level;
+            isHost = Host;
+            if (Host)
+                QuasatiaNetworkMode = QuasatiaType.ONLINE;
+            TransitionOnTime = TimeSpan.FromSeconds(1);
+            TransitionOffTime = TimeSpan.FromSeconds(1);
         }
 
+        /// <summary>
+        /// A client of the game hosted at the address.
+        /// </summary>
         public QuasatiaGame(string Level, bool b, string Host)
+            : this(Level, b)
         {
+            isClient = true;
+            this.Host = Host;
+            QuasatiaNetworkMode = QuasatiaType.ONLINE;
+        }
+
+        /// <summary>
+        /// The saved game's level, as it was saved.
+        /// </summary>
+        public static QuasatiaGame FromSave(SavedGame Saved)
+        {
+            QuasatiaGame game = new QuasatiaGame(Saved.CurrentLevel, false);
+            game.SavedGame = Saved;
+            game.TotalGameTime = Saved.TotalGameTime;
+            return game;
         }
 
         public TopBoxes TopBoxes;
@@ -66,9 +93,6 @@ namespace Quasatia.Play
         public Texture2D White;
         public bool IsSwitchingLevel;
         public bool IsNewGame;
-        public bool AutoSaved;
-        public bool GameScreenFade;
-        public float GameScreenFadeTransition;
         public bool ObserveModeNoViewChange;
         public bool GameScreenFadeWhite;
         public bool DeadMenuShown;
@@ -177,7 +201,6 @@ namespace Quasatia.Play
         public TextureBounds ui_objective_label2;
         public TextureBounds ui_objective_label_cap2;
         public TextureBounds UseNectarButton;
-        public bool SavePlayerOnClear;
         public bool ScoreboardMode;
         public int BuySelection;
         public bool SellMode;

@@ -1,0 +1,287 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using Quasatia.Physics.Dynamics;
+using Quasatia.Play;
+using Path = System.IO.Path;
+
+namespace Quasatia
+{
+    /// <summary>
+    /// The running level: each frame's update, saving and loading, level switches and sounds.
+    /// </summary>
+    public partial class Engine
+    {
+        public bool GameScreenFade;
+        public float GameScreenFadeTransition = 1f;
+        public bool SavePlayerOnClear;
+        public bool AutoSaved;
+        public List<ConsoleText> ConsoleTexts = new List<ConsoleText>();
+        /// <summary>
+        /// A character with nothing else to go by walks at this speed, in physics units a second.
+        /// </summary>
+        public const float WalkSpeed = 10f;
+
+        /// <summary>
+        /// Runs the physics stand-in's step, each entity's PreUpdate delegates and its own update,
+        /// and the level script's Update.
+        /// </summary>
+        public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+        {
+            base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+            GameTime = gameTime;
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            RealTime += elapsed;
+            if (!StartedGame || IsExiting)
+                return;
+
+            lock (physicsSimLock)
+            {
+                Time += elapsed * World.SlowMo;
+                MapTime += elapsed * World.SlowMo;
+                TotalGameTime += elapsed;
+                World.Step(elapsed);
+
+                foreach (Entity ent in Entities.ToArray())
+                {
+                    if (ent.Disabled || ent.Engine != this)
+                        continue;
+                    if (ent is Character)
+                        UpdateCharacter((Character)ent);
+                    else if (ent is GameObject && ((GameObject)ent).Projectile)
+                    {
+                        GameObject G = (GameObject)ent;
+                        Projectiles.ProjectileUpdate(G);
+                        if (G.RemoveTime != 0 && G.RemoveTime < Time)
+                            Projectiles.ProjectileDie(G);
+                    }
+                }
+                if (CurrentLevelScript != null)
+                    CurrentLevelScript.Update(this);
+            }
+            if (Camera != null)
+                Camera.Update(gameTime);
+        }
+
+        /// <summary>
+        /// A character's update: its PreUpdate and Control delegates, death once its health is
+        /// gone, and its Controls moving its body (walking; flying up and down too).
+        /// </summary>
+        public void UpdateCharacter(Character C)
+        {
+            if (C.PreUpdate != null)
+                C.PreUpdate(C);
+            if (C.Control != null)
+                C.Control(C);
+            if (C.ControlLogic != null)
+                C.ControlLogic(C);
+            if (C.State != CharacterState.DEAD && C.Health <= 0 && C.MaxHealth > 0)
+                C.Die(C);
+            if (C.State == CharacterState.DEAD || C.Body == null)
+                return;
+
+            Controls controls = C.Controls;
+            float across = (controls.right ? 1 : 0) - (controls.left ? 1 : 0);
+            float down = (controls.down ? 1 : 0) - (controls.up ? 1 : 0);
+            if (across != 0)
+                C.FacingLeft = across < 0;
+            if (C.State == CharacterState.FLYING)
+                C.Body.LinearVelocity = new Vector2(across, down) * C.Class.Maxspeed_Fly;
+            else
+                C.Body.LinearVelocity = new Vector2(across * WalkSpeed, C.Body.LinearVelocity.Y);
+        }
+
+        /// <summary>
+        /// The point where a line from From to To is first blocked (by a wall, a closed door, an
+        /// unbroken object), or Vector2.Zero for a clear line. Self's and Target's own fixtures
+        /// never block.
+        /// </summary>
+        public Vector2 Raycast(Vector2 From, Vector2 To, Body Self, Body Target)
+        {
+            m ray = new m();
+            ray.self = Self;
+            ray.target = Target;
+            World.RayCast(ray.RayCallback, From, To);
+            return ray.Blocked ? ray.Sight : Vector2.Zero;
+        }
+
+        /// <summary>
+        /// Whether the position lies inside the zone object's box.
+        /// </summary>
+        public bool ObjectZoneCheckContains(GameObject Zone, Vector2 Position)
+        {
+            Vector2 half = new Vector2(Zone.Class.Width, Zone.Class.Height) / 2;
+            Vector2 offset = Position - Zone.Position;
+            return Math.Abs(offset.X) <= half.X && Math.Abs(offset.Y) <= half.Y;
+        }
+
+        /// <summary>
+        /// Starts the fade to another level; the fade ends in QuasatiaGame.SwitchLevel, which
+        /// keeps this level in the saved game and places the player at StartTag.
+        /// </summary>
+        public void Switchmap(string Level, string StartTag, bool Fade)
+        {
+            LevelSwitch = Level;
+            StartpointTag = StartTag;
+            SavePlayerOnClear = true;
+            GameScreenFade = true;
+            if (!Fade)
+                GameScreenFadeTransition = 0;
+        }
+
+        /// <summary>
+        /// Waits out a level switch on its own thread, until SwitchLevel is done.
+        /// </summary>
+        public void BackgroundLoaderWorkerThread()
+        {
+            backgroundThreadExit.WaitOne();
+        }
+
+        /// <summary>
+        /// The level as it is now: its triggers and its entities, the player among them when
+        /// WithPlayer is set.
+        /// </summary>
+        public SavedLevel SaveLevel(bool WithPlayer)
+        {
+            SavedLevel saved = new SavedLevel();
+            saved.Levelname = Levelname;
+            saved.Triggers.AddRange(LevelTriggers);
+            foreach (Entity ent in Entities)
+                if (WithPlayer || ent != Player)
+                    saved.Entities.Add(ent);
+            return saved;
+        }
+
+        public static string SavedGameFile(string Profile, string Name)
+        {
+            return Path.Combine(ScreenManager.ProfilesPath, Profile, Name + ScreenManager.SavedGameExtension);
+        }
+
+        /// <summary>
+        /// Writes the saved game, with this level as it is now, to the current profile.
+        /// </summary>
+        public void AutoSave()
+        {
+            AutoSaved = true;
+            SavedGame.Levels.RemoveAll(l => l.Levelname == Levelname);
+            SavedGame.Levels.Add(SaveLevel(true));
+            SavedGame.TotalGameTime = TotalGameTime;
+            SavedGame.CurrentLevel = Levelname;
+            string profile = ScreenManager.CurrentProfile ?? ScreenManager.NewProfile();
+            Directory.CreateDirectory(Path.Combine(ScreenManager.ProfilesPath, profile));
+            using (FileStream stream = File.Create(SavedGameFile(profile, Levelname)))
+                SavedGameSerializer.Serialize(stream, SavedGame);
+            ScreenManager.SavedGameListRefreshNeeded = true;
+        }
+
+        public static SavedGame ReadSavedGame(string Profile, string Name)
+        {
+            using (FileStream stream = File.OpenRead(SavedGameFile(Profile, Name)))
+                return (SavedGame)SavedGameSerializer.Deserialize(stream);
+        }
+
+        /// <summary>
+        /// Starts the level again from the profile's newest save, or from its start when there is
+        /// none.
+        /// </summary>
+        public void QuickLoad()
+        {
+            ScreenManager.SavedGameListRefreshNeeded = true;
+            ScreenManager.GetCurrentProfileSavedGames();
+            QuasatiaGame game;
+            if (ScreenManager.SavedGameList.Count > 0)
+                game = QuasatiaGame.FromSave(ReadSavedGame(ScreenManager.CurrentProfile, ScreenManager.SavedGameList[0]));
+            else
+                game = new QuasatiaGame(Levelname, false) { StartpointTag = StartpointTag };
+            ScreenManager.RemoveScreen(this);
+            ScreenManager.AddScreen(game);
+        }
+
+        public void PlaySound(string Cue, Entity Ent)
+        {
+            ScreenManager.SoundBank.PlayCue(Cue);
+        }
+
+        public void PlaySound(string Cue, Entity Ent, Vector2 Position)
+        {
+            ScreenManager.SoundBank.PlayCue(Cue);
+        }
+
+        public void PlaySound(string Cue, Entity Ent, float Volume, bool b1, bool b2)
+        {
+            ScreenManager.SoundBank.PlayCue(Cue);
+        }
+
+        public void PlaySound(string Cue, Entity Ent, float Volume, bool b1, bool b2, bool b3, Cue Previous, bool b4, out Cue Result)
+        {
+            Result = ScreenManager.SoundBank.GetCue(Cue);
+            Result.Play();
+        }
+
+        public void AddConsoleText(string Text)
+        {
+            AddConsoleText(Text, false, ConsoleTextType.Normal);
+        }
+
+        public void AddConsoleText(string Text, bool Flash, ConsoleTextType Type)
+        {
+            AddConsoleText(Text, Flash, false, Type, null, null);
+        }
+
+        public void AddConsoleText(string Text, bool Flash, bool b2, ConsoleTextType Type, string TriggerToRemove)
+        {
+            AddConsoleText(Text, Flash, b2, Type, TriggerToRemove, null);
+        }
+
+        /// <summary>
+        /// A line the game screen shows for a while; an objective line stays until its trigger
+        /// is set.
+        /// </summary>
+        public void AddConsoleText(string Text, bool Flash, bool b2, ConsoleTextType Type, string TriggerToRemove, Texture2D Button)
+        {
+            ConsoleText line = new ConsoleText();
+            line.Text = Text;
+            line.time = RealTime + 5;
+            line.flashalpha = Flash ? 1 : 0;
+            line.ConsoleTextType = Type;
+            line.TriggerToRemove = TriggerToRemove;
+            line.Button = Button;
+            ConsoleTexts.Add(line);
+        }
+
+        public void AddDevConsoleText(string Text)
+        {
+            if (ScreenManager.GameConfig.DeveloperMode)
+                AddConsoleText(Text);
+        }
+
+        public void AddNetworkConsoleText(string Text)
+        {
+            AddConsoleText(Text);
+        }
+
+        /// <summary>
+        /// With no art, the level shows each entity's box around the player.
+        /// </summary>
+        public override void Draw(GameTime gameTime)
+        {
+            Vector2 center = Player != null ? Player.Position : Camera._currentPosition;
+            Spritebatch.Begin();
+            foreach (Entity ent in Entities)
+            {
+                if (ent.Body == null || ent.Body.FixtureList.Count == 0)
+                    continue;
+                Vector2 half = ent.Body.FixtureList[0].HalfSize;
+                Vector2 topLeft = ConvertUnits.ToDisplayUnits(ent.Position - half - center) + ScreenManager.ScreenCenter;
+                Vector2 size = ConvertUnits.ToDisplayUnits(half * 2);
+                Color color = ent == Player ? Color.Gold : (ent is Character ? Color.IndianRed : Color.SlateGray);
+                Spritebatch.Draw(ScreenManager.BlankTexture, new Rectangle((int)topLeft.X, (int)topLeft.Y, (int)size.X, (int)size.Y), color * TransitionAlpha);
+            }
+            Spritebatch.End();
+        }
+    }
+}
