@@ -152,12 +152,13 @@ namespace Quasatia
         }
 
         /// <summary>
-        /// The player goes to the startpoint (the entity tagged StartpointTag, else "Start"),
-        /// unless the level comes back from the saved game; then the level script starts.
+        /// The player goes to the startpoint (the entity tagged StartpointTag, else "Start"); a
+        /// level resumed from the saved game with no startpoint keeps the player where it was.
+        /// Then the level script starts.
         /// </summary>
         public void StartLevel()
         {
-            if (Player != null && !_loadedFromSave)
+            if (Player != null && (StartpointTag != null || !_loadedFromSave))
             {
                 Entity start = EntityByTagOrID(StartpointTag ?? "Start");
                 if (start != null)

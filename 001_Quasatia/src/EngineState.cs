@@ -17,7 +17,7 @@ using DialogueSystem;
 
 namespace Quasatia
 {
-    public partial class Engine
+    public abstract partial class Engine
     {
         private sealed partial class m
         {
@@ -29,32 +29,16 @@ namespace Quasatia
             public int hits;
         }
 
-        public virtual void AddServerCharacters()
-        {
-            // TODO(issue 5)
-        }
+        // The game screen (QuasatiaGame) gives these.
+        public abstract void AddServerCharacters();
 
-        public virtual Vector2 SelectSpawnpoint(string Color)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
+        public abstract Vector2 SelectSpawnpoint(string Color);
 
-        public virtual void SpecialTriggers(string Trigger)
-        {
-            // TODO(issue 5)
-        }
+        public abstract void SpecialTriggers(string Trigger);
 
-        public virtual Character AddClient(long ID, Character NewPlayer)
-        {
-            // TODO(issue 5)
-            throw new NotImplementedException();
-        }
+        public abstract Character AddClient(long ID, Character NewPlayer);
 
-        public virtual void DrawCursor()
-        {
-            // TODO(issue 5)
-        }
+        public abstract void DrawCursor();
 
         public Character Player;
         public double Time;
@@ -135,27 +119,27 @@ namespace Quasatia
 
         public void DrawBorderedGameText(string Text, Vector2 Pos, bool Center, string s, float f1, float Alpha, float Amount, bool b1, bool b2, bool b3)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public void DrawGameText(string Text, Vector2 Pos)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public void DrawGameText(string Text, Vector2 Pos, bool Center, bool b, float Alpha)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public void UpdateItemBuy()
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public void IngameMenu()
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public List<string> FoundRecipes;
@@ -166,12 +150,12 @@ namespace Quasatia
 
         public void SetCollision(Body body)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public void PlayCharacterSound(string Sound, Character C, float Volume, CharacterClass Class)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public double DelayCameraRealTime;
@@ -187,34 +171,29 @@ namespace Quasatia
         {
         }
 
+        // A level script overrides the hooks it needs; the others do nothing.
         public virtual void SetupFunctions(Entity Ent)
         {
-            // TODO(issue 5)
         }
 
         public virtual void Trigger(Engine Engine, string Trigger)
         {
-            // TODO(issue 5)
         }
 
         public virtual void Update(Engine Engine)
         {
-            // TODO(issue 5)
         }
 
         public virtual void StartLevel(Engine Engine)
         {
-            // TODO(issue 5)
         }
 
         public virtual void LoadContent(Engine Engine)
         {
-            // TODO(issue 5)
         }
 
         public virtual void DrawHud(Engine Engine)
         {
-            // TODO(issue 5)
         }
     }
 
@@ -244,17 +223,17 @@ namespace Quasatia
     {
         public void ServerStart()
         {
-            // TODO(issue 5)
+            // TODO(issue 7)
         }
 
         public void ClientStart(string Host)
         {
-            // TODO(issue 5)
+            // TODO(issue 7)
         }
 
         public void ServerBotRemoved(Character C)
         {
-            // TODO(issue 5)
+            // TODO(issue 7)
         }
     }
 

@@ -114,27 +114,27 @@ namespace Quasatia
     {
         public static void AddItem(Character C, string Classfile)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static void SwitchToItem(Character C, GameObjectClass Item)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static void RemoveItem(Character C, GameObjectClass Item)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static void GiveCoins(Character C, float Amount)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static int SortItemBuyByPrice(ItemBuy a, ItemBuy b)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
             throw new NotImplementedException();
         }
     }
@@ -143,7 +143,7 @@ namespace Quasatia
     {
         public static void WeaponPickup(GameObject G, Character C)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
     }
 
@@ -151,12 +151,12 @@ namespace Quasatia
     {
         public static void BreakableBodyBreak(GameObject G)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static void ItemDrop(Character C, string SpawnType, bool b)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
     }
 
@@ -164,17 +164,17 @@ namespace Quasatia
     {
         public static void Think(Entity Ent)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static void Interact(Entity Ent, Character C, GameObjectClass Item, bool Force)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static void Hear(Entity Ent, Entity Source, Vector2 Position)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
     }
 
@@ -182,17 +182,17 @@ namespace Quasatia
     {
         public static void PositionBonesToAnimation(Character C, bool b)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static void ToggleBones(Character C, bool On)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static void PositionAnimationToBones(Character C)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
     }
 
@@ -209,30 +209,35 @@ namespace Quasatia
 
     public static class Particles
     {
+        /// <summary>
+        /// Triggers the effect at every unit along the line.
+        /// </summary>
         public static void TriggerLine(Character C, ParticleEffect Effect, Vector2 From, Vector2 To)
         {
-            // TODO(issue 5)
+            int steps = Math.Max(1, (int)Vector2.Distance(From, To));
+            for (int i = 0; i <= steps; i++)
+                Effect.Trigger(Vector2.Lerp(From, To, i / (float)steps));
         }
 
-        public static ParticleEffect background_invuln_fire;
-        public static ParticleEffect divine_gateopen;
-        public static ParticleEffect goddeath_zeus;
-        public static ParticleEffect bleed;
-        public static ParticleEffect item_midascoins;
-        public static ParticleEffect item_forgehammer;
-        public static ParticleEffect playerhit_light;
-        public static ParticleEffect object_hit_small;
-        public static ParticleEffect impact_collision;
-        public static ParticleEffect bleed_explosion_feathers;
-        public static ParticleEffect bleed_explosion_chunks;
-        public static ParticleEffect dust_spawn;
-        public static ParticleEffect flora_explosion;
-        public static ParticleEffect corpse_dissipate;
-        public static ParticleEffect weapontrail_eros;
-        public static ParticleEffect weapontrail;
-        public static ParticleEffect weapontrail_ghostsmoke;
-        public static ParticleEffect throw_spin_trail;
-        public static ParticleEffect weapontrail2;
-        public static ParticleEffect divine_glow;
+        public static ParticleEffect background_invuln_fire = new ParticleEffect();
+        public static ParticleEffect divine_gateopen = new ParticleEffect();
+        public static ParticleEffect goddeath_zeus = new ParticleEffect();
+        public static ParticleEffect bleed = new ParticleEffect();
+        public static ParticleEffect item_midascoins = new ParticleEffect();
+        public static ParticleEffect item_forgehammer = new ParticleEffect();
+        public static ParticleEffect playerhit_light = new ParticleEffect();
+        public static ParticleEffect object_hit_small = new ParticleEffect();
+        public static ParticleEffect impact_collision = new ParticleEffect();
+        public static ParticleEffect bleed_explosion_feathers = new ParticleEffect();
+        public static ParticleEffect bleed_explosion_chunks = new ParticleEffect();
+        public static ParticleEffect dust_spawn = new ParticleEffect();
+        public static ParticleEffect flora_explosion = new ParticleEffect();
+        public static ParticleEffect corpse_dissipate = new ParticleEffect();
+        public static ParticleEffect weapontrail_eros = new ParticleEffect();
+        public static ParticleEffect weapontrail = new ParticleEffect();
+        public static ParticleEffect weapontrail_ghostsmoke = new ParticleEffect();
+        public static ParticleEffect throw_spin_trail = new ParticleEffect();
+        public static ParticleEffect weapontrail2 = new ParticleEffect();
+        public static ParticleEffect divine_glow = new ParticleEffect();
     }
 }

@@ -136,6 +136,16 @@ namespace Quasatia
             AudEngine = new AudioEngine("Content/Audio/Quasatia.xgs");
             WaveBank = new WaveBank(AudEngine, "Content/Audio/Sounds.xwb");
             SoundBank = new SoundBank(AudEngine, "Content/Audio/Sounds.xsb");
+            dialogContent = new ThreadSafeContentManager(Game.Services, "Content");
+            WaveBank_dialog = new WaveBank(AudEngine, "Content/Audio/Dialog.xwb");
+            SoundBank_dialog = new SoundBank(AudEngine, "Content/Audio/Dialog.xsb");
+            // The dialogue cues are the Cue names of Dialog.xap: a "Name = ...;" line two lines
+            // after a line "Cue", as 003's Game1 reads voice.xap.
+            DialogSoundCueList = new HashSet<string>();
+            string[] xap = File.ReadAllLines("Content/Audio/Dialog.xap");
+            for (int i = 2; i < xap.Length; i++)
+                if (xap[i - 2].Trim() == "Cue")
+                    DialogSoundCueList.Add(xap[i].Trim().Replace("Name = ", "").TrimEnd(';'));
             GameContentLoaded = true;
         }
 

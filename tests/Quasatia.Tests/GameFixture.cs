@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -109,10 +110,15 @@ namespace Quasatia.Tests
                 Game.Components.Add(driver);
                 Game.Run();
                 Game.Components.Remove(driver);
+                // MonoGame's SDL platform keeps its exit count after Run returns, which would end
+                // the next Run after one frame.
+                object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+                platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(platform, 0);
                 if (driver.Error != null)
                     driver.Error.Throw();
                 if (driver.Step < steps.Length)
-                    throw new TimeoutException();
+                    throw new TimeoutException("Ran " + driver.Step + " of " + steps.Length + " steps; screens: "
+                        + string.Join(", ", ScreenManager._screens.Select(x => x.GetType().Name)));
             });
         }
 

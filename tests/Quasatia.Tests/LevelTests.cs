@@ -110,5 +110,111 @@ namespace Quasatia.Tests
             Assert.IsType<OlympusGates>(level.CurrentLevelScript);
             Assert.True(level.IsTriggered("Act1-end") && level.IsTriggered("Act2-start") && level.IsTriggered("Act2-end"));
         }
+
+        [Fact]
+        public void TriggersOutliveALevelSwitchAndTheLevelComesBackAsLeft()
+        {
+            TestGame.NewDataFolder();
+            WriteLevel("test-a", Hero(0), Marker("Start", 1), Marker("from-b", 7));
+            WriteLevel("test-b", Hero(0), Marker("Start", 2));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "test-a", null);
+            bool back = false;
+
+            game.Run(() =>
+            {
+                level.AddLevelTrigger("a-lever");
+                level.AddWorldTrigger("met-zeus");
+                level.Switchmap("test-b", "Start", false);
+            }, () => { }, () =>
+            {
+                Assert.Equal("test-b", level.Levelname);
+                Assert.False(level.IsTriggered("a-lever"));
+                Assert.True(level.IsTriggered("met-zeus"));
+                level.Switchmap("test-a", "from-b", false);
+            }, () => { }, () => back = true);
+
+            Assert.True(back);
+            Assert.Equal("test-a", level.Levelname);
+            Assert.True(level.IsTriggered("a-lever"));
+            Assert.Equal(new Vector2(7, 0), level.Player.Position);
+        }
+
+        [Fact]
+        public void SpawnedObjectsAreFoundByTagOrID()
+        {
+            TestGame.NewDataFolder();
+            WriteLevel("test-spawn", Hero(0), Marker("Start", 1));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "test-spawn", null);
+            GameObject spawned = null;
+
+            game.Run(() => spawned = level.SpawnObject(@"Consumables\PotionHealth", new Vector2(3, 4), false));
+
+            Assert.Same(spawned, level.EntityByTagOrID(spawned.ID.ToString()));
+            Assert.Same(level.Player, level.EntityByTagOrID(level.Player.ID.ToString()));
+            Assert.Contains(spawned, level.GameObjectsList);
+            Assert.Null(level.EntityByTagOrID("no-such-tag"));
+            Assert.NotEqual(level.Player.ID, spawned.ID);
+        }
+
+        [Fact]
+        public void RaycastIsBlockedByASealedOrClosedDoorAndClearPastAnOpenOne()
+        {
+            TestGame.NewDataFolder();
+            WriteLevel("test-doors", Hero(0), Door("sealed", 5, true), Door("closed", 5, false), Door("open", 5, false));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "test-doors", null);
+            Vector2 sealedHit = Vector2.Zero, closedHit = Vector2.Zero, openHit = Vector2.One;
+
+            game.Run(() =>
+            {
+                GameObject sealedDoor = (GameObject)level.EntityByTagOrID("sealed");
+                GameObject closedDoor = (GameObject)level.EntityByTagOrID("closed");
+                GameObject openDoor = (GameObject)level.EntityByTagOrID("open");
+                closedDoor.Position = new Vector2(5, 20);
+                openDoor.Position = new Vector2(5, 40);
+                sealedHit = level.Raycast(new Vector2(0, 0), new Vector2(10, 0), level.Player.Body, null);
+                closedHit = level.Raycast(new Vector2(0, 20), new Vector2(10, 20), level.Player.Body, null);
+                // Raised by its height, the open door is above the line.
+                openDoor.Position = new Vector2(5, 36);
+                openHit = level.Raycast(new Vector2(0, 40), new Vector2(10, 40), level.Player.Body, null);
+            });
+
+            Assert.Equal(4.5f, sealedHit.X, 3);
+            Assert.Equal(4.5f, closedHit.X, 3);
+            Assert.Equal(Vector2.Zero, openHit);
+        }
+
+        [Fact]
+        public void ApolloScriptHearsItsTriggerAndUpdates()
+        {
+            TestGame.NewDataFolder();
+            WriteLevel("Apollo", Hero(0), new SoundEffectEnt { Tag = "PartySounds" });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "Apollo", null);
+
+            game.Run(() => level.AddLevelTrigger("Apollo-Attacking"), () => { });
+
+            Assert.IsType<Apollo>(level.CurrentLevelScript);
+            Assert.Null(level.EntityByTagOrID("PartySounds"));
+            Assert.True(level.Cutscene);
+        }
+
+        [Fact]
+        public void AthenaScriptTurnsTheSpinnersOnWithItsTrigger()
+        {
+            TestGame.NewDataFolder();
+            WriteLevel("Athena", Hero(0), Marker("spin1", 1), Marker("spin2", 2), Marker("spin3", 3), new SoundEffectEnt { Tag = "spinsound" });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "Athena", null);
+            bool before = true;
+
+            game.Run(() => before = ((GameObject)level.EntityByTagOrID("spin1")).On, () => level.AddWorldTrigger("obj-athena"), () => { });
+
+            Assert.False(before);
+            Assert.True(((GameObject)level.EntityByTagOrID("spin3")).On);
+            Assert.Equal(1, ((SoundEffectEnt)level.EntityByTagOrID("spinsound")).IngameVolume);
+        }
     }
 }

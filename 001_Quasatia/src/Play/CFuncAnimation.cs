@@ -17,19 +17,23 @@ namespace Quasatia.Play
 {
     internal partial class CFunc
     {
+        /// <summary>
+        /// Plays the animation; CustomAnimationTime is when it ends.
+        /// </summary>
         public static void SetCustomAnimation(Character C, string Animation)
         {
-            // TODO(issue 5)
+            C.animationPlayer.TransitionToAnimation(Animation, 0, false);
+            C.CustomAnimationTime = C.Engine.Time + GetAnimationTime(C, C.animationPlayer, Animation);
         }
 
         public static void SetLocalPlayer(Character C, int GamepadPlayer)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public static bool CheckPickup(Character C, GameObject G)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
             throw new NotImplementedException();
         }
 

@@ -19,27 +19,32 @@ namespace Quasatia.Play
     {
         public void DrawHealthBar(Vector2 Pos, TextureBounds Bar, TextureBounds Box, TextureBounds BoxEnd, float Width, float Value, bool b1, float Alpha, bool b2)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public void DrawObjectiveLabel(Vector2 Pos, string Text, SpriteFont Font, TextureBounds Label, TextureBounds Cap, float Scale, float Alpha1, float Alpha2, Texture2D Icon, bool b)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public void DrawLevelnameLabel(string Text, float Alpha)
         {
-            // TODO(issue 5)
+            // TODO(issue 6)
         }
 
         public void DrawScoreboard(Vector2 Place, string Team, Color Color)
         {
-            // TODO(issue 5)
+            // TODO(issue 7)
         }
 
+        public List<TempLight> TempLights = new List<TempLight>();
+
+        /// <summary>
+        /// A light that shrinks away; the lighting stand-in draws no light.
+        /// </summary>
         public void AddTempLight(float Size, Vector2 Position, Color? Color)
         {
-            // TODO(issue 5)
+            TempLights.Add(new TempLight { Light = new Krypton.Lights.Light2D(), ShrinkRate = Size });
         }
 
         /// <summary>
@@ -86,7 +91,7 @@ namespace Quasatia.Play
 
         public int SortCharactersByScore(Character a, Character b)
         {
-            // TODO(issue 5)
+            // TODO(issue 7)
             throw new NotImplementedException();
         }
 
