@@ -149,6 +149,19 @@ namespace Quasatia
             }
             if (carried != null)
                 AddEntity(carried);
+
+            // Links saved as IDs become the entities they name; an object with waypoint links
+            // is a waypoint.
+            foreach (GameObject G in GameObjectsList)
+            {
+                if (G.WaypointIDList != null)
+                {
+                    WaypointList.Add(G);
+                    G.WaypointList = G.WaypointIDList.Select(id => Entities.Find(e => e.ID == id)).OfType<GameObject>().ToList();
+                }
+                if (G.TransformWith != null)
+                    G.TransformWithIngame = G.TransformWith.Select(id => Entities.Find(e => e.ID == id)).Where(e => e != null).ToList();
+            }
         }
 
         /// <summary>
@@ -346,8 +359,8 @@ namespace Quasatia
         {
             if (LevelTriggers.Contains(Trigger))
                 return;
-            LevelTriggers.Add(Trigger);
             Triggered(Trigger);
+            LevelTriggers.Add(Trigger);
         }
 
         /// <summary>
@@ -357,10 +370,13 @@ namespace Quasatia
         {
             if (SavedGame.WorldTriggers.Contains(Trigger))
                 return;
-            SavedGame.WorldTriggers.Add(Trigger);
             Triggered(Trigger);
+            SavedGame.WorldTriggers.Add(Trigger);
         }
 
+        /// <summary>
+        /// The hooks hear a trigger before it is set, as SpecialTriggers and Zeus.Trigger test.
+        /// </summary>
         private void Triggered(string Trigger)
         {
             SpecialTriggers(Trigger);

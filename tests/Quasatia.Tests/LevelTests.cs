@@ -119,6 +119,7 @@ namespace Quasatia.Tests
             WriteLevel("test-b", Hero(0), Marker("Start", 2));
             TestGame game = TestGame.Shared;
             QuasatiaGame level = StartLevel(game, "test-a", null);
+            Assert.Equal(new Vector2(1, 0), level.Player.Position);
             bool back = false;
 
             game.Run(() =>
