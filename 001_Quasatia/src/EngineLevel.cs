@@ -44,6 +44,7 @@ namespace Quasatia
             instance = this;
             physicsSimLock = new object();
             World = new World(Vector2.Zero);
+            World.JointBroken += Projectiles.WeldJoint_Broke;
             Entities = new List<Entity>();
             CharacterList = new List<Character>();
             GameObjectsList = new List<GameObject>();
@@ -120,6 +121,7 @@ namespace Quasatia
             if (Player != null)
                 RemoveEntity(Player);
             World = new World(World.Gravity);
+            World.JointBroken += Projectiles.WeldJoint_Broke;
             LevelTriggers.Clear();
             DelayedEvents.Clear();
             CurrentLevelScript = null;

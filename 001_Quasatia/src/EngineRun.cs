@@ -60,6 +60,15 @@ namespace Quasatia
                             Projectiles.ProjectileDie(G);
                     }
                 }
+                // An object with a trigger name fires it, and its class's UseEvent, the first time
+                // the player is inside its box.
+                if (Player != null)
+                    foreach (GameObject G in GameObjectsList.ToArray())
+                        if (!string.IsNullOrEmpty(G.Trigger) && !IsTriggered(G.Trigger) && ObjectZoneCheckContains(G, Player.Position))
+                        {
+                            RunEvent(Player, G.Class.UseEvent);
+                            AddLevelTrigger(G.Trigger);
+                        }
                 if (CurrentLevelScript != null)
                     CurrentLevelScript.Update(this);
             }

@@ -41,6 +41,10 @@ namespace Quasatia.Physics.Dynamics
         public float SlowMo = 1f;
         public List<Body> BodyList = new List<Body>();
         public List<Joint> JointList = new List<Joint>();
+        /// <summary>
+        /// Raised with the joint and the force that broke it.
+        /// </summary>
+        public event Action<Joint, float> JointBroken;
 
         public World(Vector2 gravity)
         {
@@ -68,12 +72,26 @@ namespace Quasatia.Physics.Dynamics
             JointList.Remove(joint);
         }
 
+        /// <summary>
+        /// Moves the dynamic bodies; a joint whose bodies pull apart with more force than its
+        /// Breakpoint breaks.
+        /// </summary>
         public void Step(float dt)
         {
             foreach (Body body in BodyList.ToArray())
             {
                 if (body.Enabled && body.BodyType != BodyType.Static)
                     body.Position += body.LinearVelocity * dt * SlowMo;
+            }
+            foreach (Joint joint in JointList.ToArray())
+            {
+                float force = (joint.BodyB.LinearVelocity - joint.BodyA.LinearVelocity).Length() * joint.BodyB.Mass * 60f;
+                if (!joint.Enabled || force <= joint.Breakpoint)
+                    continue;
+                joint.Enabled = false;
+                JointList.Remove(joint);
+                if (JointBroken != null)
+                    JointBroken(joint, force);
             }
         }
 

@@ -8,9 +8,19 @@ namespace ProjectMercury
 {
     public class ParticleEffect : List<Emitter>
     {
+        /// <summary>
+        /// The emitter of that name; no effect files ship, so an effect gets each emitter the
+        /// game asks for.
+        /// </summary>
         public Emitter this[string Name]
         {
-            get { return Find(e => e.Name == Name); }
+            get
+            {
+                Emitter emitter = Find(e => e.Name == Name);
+                if (emitter == null)
+                    Add(emitter = new Emitter { Name = Name });
+                return emitter;
+            }
         }
 
         public void Trigger(Vector2 Position)

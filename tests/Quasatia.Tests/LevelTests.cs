@@ -85,18 +85,27 @@ namespace Quasatia.Tests
         }
 
         [Fact]
-        public void AnEventSealsADoorAndAddsAWorldTrigger()
+        public void ATriggerObjectRunsItsEventWhenThePlayerEntersIt()
         {
             TestGame.NewDataFolder();
-            WriteLevel("test-gate", Hero(0), Door("gate", 5, false));
+            Classes.GameObjectClasses["test-plate"] = new GameObjectClass
+            {
+                Width = 2,
+                Height = 2,
+                UseEvent = new Event { Seal = new System.Collections.Generic.List<string> { "gate" }, AddWorldTrigger = "gate-sealed" },
+            };
+            GameObject plate = new GameObject { Classfile = "test-plate", Trigger = "plate-pressed", Position = new Vector2(10, 0) };
+            WriteLevel("test-gate", Hero(0), Door("gate", 5, false), plate);
             TestGame game = TestGame.Shared;
             QuasatiaGame level = StartLevel(game, "test-gate", null);
-            Event ev = new Event { Seal = new System.Collections.Generic.List<string> { "gate" }, AddWorldTrigger = "gate-sealed" };
+            bool sealedBefore = true;
 
-            game.Run(() => level.RunEvent(level.Player, ev));
+            game.Run(() => sealedBefore = ((GameObject)level.EntityByTagOrID("gate")).Sealed, () => level.Player.Position = new Vector2(10, 0), () => { });
 
+            Assert.False(sealedBefore);
             Assert.True(((GameObject)level.EntityByTagOrID("gate")).Sealed);
             Assert.Contains("gate-sealed", level.SavedGame.WorldTriggers);
+            Assert.True(level.IsTriggered("plate-pressed"));
         }
 
         [Fact]
