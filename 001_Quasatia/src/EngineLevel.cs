@@ -111,10 +111,11 @@ namespace Quasatia
 
         /// <summary>
         /// Removes every entity but the player, who goes on to the next level, and the level's
-        /// triggers and script.
+        /// triggers and script; the level becomes the last level.
         /// </summary>
         public void ClearLevel()
         {
+            ScreenManager.LastLevel = Levelname;
             foreach (Entity ent in Entities.ToArray())
                 if (ent != Player)
                     RemoveEntity(ent);

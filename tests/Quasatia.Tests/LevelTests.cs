@@ -115,9 +115,12 @@ namespace Quasatia.Tests
             WriteLevel("Agora-gate", Hero(0), Marker("start-Act2", 3), Door("EndFire", 50, false), Door("FireWall", 60, false));
             TestGame game = TestGame.Shared;
             QuasatiaGame level = StartLevel(game, "Agora-gate", "start-Act2");
+            game.Run(() => { });
 
             Assert.IsType<OlympusGates>(level.CurrentLevelScript);
             Assert.True(level.IsTriggered("Act1-end") && level.IsTriggered("Act2-start") && level.IsTriggered("Act2-end"));
+            Assert.True(((GameObject)level.EntityByTagOrID("EndFire")).On);
+            Assert.True(level.EntityByTagOrID("FireWall").Body.Enabled);
         }
 
         [Fact]
