@@ -45,6 +45,8 @@ namespace Quasatia
                 MapTime += elapsed * World.SlowMo;
                 TotalGameTime += elapsed;
                 World.Step(elapsed);
+                if (Player != null && input != null && !otherScreenHasFocus)
+                    UpdatePlayerControls();
 
                 foreach (Entity ent in Entities.ToArray())
                 {

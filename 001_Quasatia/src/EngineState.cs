@@ -137,11 +137,6 @@ namespace Quasatia
             // TODO(issue 6)
         }
 
-        public void IngameMenu()
-        {
-            // TODO(issue 6)
-        }
-
         public List<string> FoundRecipes;
         public LevelScript CurrentLevelScript;
         public Thread physicsThread;

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
+using Microsoft.Xna.Framework.Input;
 
 namespace Quasatia
 {
@@ -46,6 +48,38 @@ namespace Quasatia
         public float LocalPlayerHealth;
         public string LocalWeaponDrop;
         public bool LocalInAirRoll;
+
+        /// <summary>
+        /// A key and a button for each control the game asks for by name.
+        /// </summary>
+        public List<KeyBind> KeyBinds = new List<KeyBind>();
+
+        public static readonly KeyBind[] DefaultKeyBinds =
+        {
+            new KeyBind("Left", Keys.A, Buttons.DPadLeft),
+            new KeyBind("Right", Keys.D, Buttons.DPadRight),
+            new KeyBind("Up", Keys.W, Buttons.DPadUp),
+            new KeyBind("Down", Keys.S, Buttons.DPadDown),
+            new KeyBind("Interact", Keys.E, Buttons.X),
+            new KeyBind("Look Around", Keys.LeftShift, Buttons.RightStick),
+            new KeyBind("Map", Keys.Tab, Buttons.Back),
+            new KeyBind("Use Nectar", Keys.Q, Buttons.Y),
+            new KeyBind("Switch Offhand", Keys.R, Buttons.LeftShoulder),
+        };
+
+        /// <summary>
+        /// The bindings by name; a control the file lacks gets its default.
+        /// </summary>
+        public Dictionary<string, KeyBind> KeysBinds()
+        {
+            foreach (KeyBind bind in DefaultKeyBinds)
+                if (!KeyBinds.Exists(b => b.Name == bind.Name))
+                    KeyBinds.Add(new KeyBind(bind.Name, bind.Key, bind.Button));
+            Dictionary<string, KeyBind> binds = new Dictionary<string, KeyBind>();
+            foreach (KeyBind bind in KeyBinds)
+                binds[bind.Name] = bind;
+            return binds;
+        }
 
         public static string FileName
         {

@@ -75,7 +75,19 @@ namespace Quasatia
     [Serializable]
     public class KeyBind
     {
+        public string Name;
         public Keys Key;
         public Buttons Button;
+
+        public KeyBind()
+        {
+        }
+
+        public KeyBind(string Name, Keys Key, Buttons Button)
+        {
+            this.Name = Name;
+            this.Key = Key;
+            this.Button = Button;
+        }
     }
 }

@@ -83,14 +83,7 @@ namespace Quasatia
             Content = new ThreadSafeContentManager(game.Services, "Content");
             Soundtrack = new Soundtrack(this);
             ButtonTextures = new Dictionary<Buttons, TextureBounds>();
-            // TODO(issue 6): read from and saved with the settings.
-            KeysBinds = new Dictionary<string, KeyBind>
-            {
-                { "Look Around", new KeyBind { Key = Keys.LeftShift, Button = Buttons.RightStick } },
-                { "Map", new KeyBind { Key = Keys.Tab, Button = Buttons.Back } },
-                { "Use Nectar", new KeyBind { Key = Keys.Q, Button = Buttons.Y } },
-                { "Switch Offhand", new KeyBind { Key = Keys.R, Button = Buttons.LeftShoulder } },
-            };
+            KeysBinds = GameConfig.KeysBinds();
         }
 
         protected override void LoadContent()

@@ -263,7 +263,18 @@ namespace Quasatia
             {
                 case EntryType.Screen: ScreenManager.AddScreen(Entry.SubMenu); break;
                 case EntryType.BackItem: Leave(); break;
-                case EntryType.ExitItem: ScreenManager.Game.Exit(); break;
+                case EntryType.ExitItem:
+                    // Quit ends the program from the main menu; from a menu over the game it goes
+                    // back to the main menu.
+                    if (IsMainMenu)
+                        ScreenManager.Game.Exit();
+                    else
+                    {
+                        foreach (GameScreen screen in ScreenManager._screens.ToArray())
+                            ScreenManager.RemoveScreen(screen);
+                        ((Start)ScreenManager.Game).MainMenu();
+                    }
+                    break;
                 case EntryType.GamepadMode: config.GamepadMode = !config.GamepadMode; break;
                 case EntryType.SendStats: config.SendStats = !config.SendStats; break;
                 case EntryType.DialogText: config.DialogText = !config.DialogText; break;

@@ -1,0 +1,44 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace Quasatia
+{
+    /// <summary>
+    /// The player's input: its Controls from the bound keys, and the in-game menu.
+    /// </summary>
+    public partial class Engine
+    {
+        /// <summary>
+        /// The player's Controls from the keys (or the first gamepad's buttons) bound to them.
+        /// </summary>
+        public void UpdatePlayerControls()
+        {
+            Controls controls = Player.Controls;
+            controls.left = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Left"]);
+            controls.right = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Right"]);
+            controls.up = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Up"]);
+            controls.down = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Down"]);
+            bool interact = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Interact"]);
+            controls.interact_new = interact && !controls.interact;
+            controls.interact = interact;
+        }
+
+        public override void HandleInput(InputState input)
+        {
+            if (input.IsNewKeyPress(Keys.Escape) || input.IsNewButtonPress(Buttons.Start, 0))
+                IngameMenu();
+        }
+
+        /// <summary>
+        /// A menu over the game: Resume goes back to it, Quit to the main menu.
+        /// </summary>
+        public void IngameMenu()
+        {
+            MenuScreen menu = new MenuScreen("");
+            menu.AddMenuItem("Resume", true, EntryType.BackItem);
+            menu.AddMenuItem("Quit", true, EntryType.ExitItem);
+            ScreenManager.AddScreen(menu);
+        }
+    }
+}
