@@ -74,6 +74,10 @@ namespace Quasatia
         public bool NymphDie;
         public bool GodDeath;
         public bool NoFade;
+        /// <summary>
+        /// A character of this class can be talked to with this conversation.
+        /// </summary>
+        public DialogType DialogType;
     }
 
     public static class Classes

@@ -247,6 +247,8 @@ namespace Quasatia
                 CharacterList.Add(C);
                 if (C.Player && Player == null)
                     Player = C;
+                if (C.Class.DialogType != null)
+                    SetupDialog(C);
                 bodyType = BodyType.Dynamic;
             }
             else if (Ent is GameObject)

@@ -46,7 +46,12 @@ namespace Quasatia
                 TotalGameTime += elapsed;
                 World.Step(elapsed);
                 if (Player != null && input != null && !otherScreenHasFocus)
+                {
                     UpdatePlayerControls();
+                    UpdateFocus();
+                    if (Player.Controls.interact_new && Player.FocusEntity != null && !Player.InDialog)
+                        Interact();
+                }
 
                 foreach (Entity ent in Entities.ToArray())
                 {
@@ -73,6 +78,7 @@ namespace Quasatia
                         }
                 if (CurrentLevelScript != null)
                     CurrentLevelScript.Update(this);
+                UpdateDialogs(gameTime);
             }
             if (Camera != null)
                 Camera.Update(gameTime);

@@ -1,0 +1,131 @@
+using System;
+using DialoguePipeline;
+using DialogueSystem;
+using Microsoft.Xna.Framework;
+using Quasatia.Play;
+
+namespace Quasatia
+{
+    /// <summary>
+    /// Conversations with characters, and what the player's interact does with what it focuses.
+    /// </summary>
+    public partial class Engine
+    {
+        /// <summary>
+        /// How far, in physics units, the player reaches to focus an entity.
+        /// </summary>
+        public const float InteractReach = 4f;
+
+        /// <summary>
+        /// A character whose class gives it a DialogType gets its own dialogue player and input,
+        /// wired as Zeus's is, with its conversation loaded.
+        /// </summary>
+        public void SetupDialog(Character C)
+        {
+            C.AI_DialogType = C.Class.DialogType;
+            DialoguePlayer player = new DialoguePlayer(ScreenManager.Game, ScreenManager.dialogContent);
+            player.DialogSoundCueList = ScreenManager.DialogSoundCueList;
+            player.branchPlayer.WaveBank = ScreenManager.WaveBank_dialog;
+            player.branchPlayer.SoundBank = ScreenManager.SoundBank_dialog;
+            player.CheckValidBranch = ((QuasatiaGame)this).CheckIfValidBranch;
+            // Commands go where an event's ConsoleCommand goes.
+            player.ExecCommand = ScreenManager.console.AddText;
+            player.AddToConsole = AddDevConsoleText;
+            C.dialogueplayer = player;
+            C.dialogueInput = new DialogInputState();
+            C.AI_DialogType.DialogFile = ScreenManager.dialogContent.Load<Dialogue>(C.AI_DialogType.Dialog);
+        }
+
+        /// <summary>
+        /// The player talks to the character: its conversation starts at the dialog type's
+        /// starting branch, or the file's.
+        /// </summary>
+        public void StartDialog(Character C)
+        {
+            DialogType type = C.AI_DialogType;
+            RunEvent(C, type.BeforeDialogEvent);
+            C.InDialog = true;
+            C.DialogChar = Player;
+            C.StopDialogTime = 0;
+            Player.InDialog = true;
+            Player.DialogChar = C;
+            C.dialogueplayer.Start(type.DialogFile, type.Dialog, type.StartingBranch ?? type.DialogFile.StartingBranchID, type.RandomBranch, type.GlobalBranchMin, Time);
+        }
+
+        /// <summary>
+        /// Each conversation in progress takes its input, plays on, and runs AIDialog's update.
+        /// </summary>
+        public void UpdateDialogs(GameTime gameTime)
+        {
+            foreach (Character C in CharacterList.ToArray())
+            {
+                if (C.dialogueplayer == null || !C.InDialog)
+                    continue;
+                C.dialogueInput.Update();
+                C.dialogueplayer.HandleInput(C.dialogueInput);
+                C.dialogueplayer.Update(gameTime);
+                AIDialog.DialogueUpdate(C);
+            }
+        }
+
+        /// <summary>
+        /// The player focuses the nearest other character or object within reach.
+        /// </summary>
+        public void UpdateFocus()
+        {
+            Entity focus = null;
+            float nearest = InteractReach;
+            foreach (Entity ent in Entities)
+            {
+                if (ent == Player || ent.Disabled || !(ent is Character || ent is GameObject))
+                    continue;
+                float distance = Vector2.Distance(ent.Position, Player.Position);
+                if (distance <= nearest)
+                {
+                    nearest = distance;
+                    focus = ent;
+                }
+            }
+            Player.FocusEntity = focus;
+        }
+
+        /// <summary>
+        /// Interact acts on the focus as DrawInteract named it in Player.InteractType.
+        /// </summary>
+        public void Interact()
+        {
+            Entity focus = Player.FocusEntity;
+            GameObject G = focus as GameObject;
+            switch (Player.InteractType)
+            {
+                case InteractType.TALK:
+                case InteractType.STORE_WEAPONS:
+                case InteractType.STORE_POTION:
+                case InteractType.STORE_ARMOUR:
+                case InteractType.STORE_TRAINER:
+                case InteractType.STORE_BLACKMARKET:
+                case InteractType.STORE_ITEMS:
+                    StartDialog((Character)focus);
+                    break;
+                case InteractType.DOOR:
+                    // A door opens by rising its height, and closes back onto its start.
+                    G.Position = G.Position == G.StartPosition ? G.StartPosition - new Vector2(0, G.Height) : G.StartPosition;
+                    PlaySound("FX_Door_OpenClose", G);
+                    break;
+                case InteractType.PICKUP:
+                    Items.WeaponPickup(G, Player);
+                    break;
+                case InteractType.SWITCH:
+                    G.On = !G.On;
+                    RunEvent(Player, G.Class.UseEvent);
+                    break;
+                case InteractType.FOUNTAIN:
+                    Player.Health = Player.MaxHealth;
+                    break;
+                case InteractType.LEVELDOOR:
+                    Switchmap(G.ToLevelname, G.DoorID, true);
+                    break;
+            }
+        }
+    }
+}
