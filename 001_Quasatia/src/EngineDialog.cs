@@ -2,6 +2,7 @@ using System;
 using DialoguePipeline;
 using DialogueSystem;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Quasatia.Play;
 
 namespace Quasatia
@@ -15,6 +16,9 @@ namespace Quasatia
         /// How far, in physics units, the player reaches to focus an entity.
         /// </summary>
         public const float InteractReach = 4f;
+        public bool ItemSelectItems_Free;
+        public int BuySelection;
+        public bool SellMode;
 
         /// <summary>
         /// A character whose class gives it a DialogType gets its own dialogue player and input,
@@ -66,6 +70,47 @@ namespace Quasatia
                 C.dialogueplayer.Update(gameTime);
                 AIDialog.DialogueUpdate(C);
             }
+        }
+
+        /// <summary>
+        /// While a shop is open (ItemSelect), up and down choose among ItemSelectItems and
+        /// interact buys the chosen one; the shop closes with its conversation.
+        /// </summary>
+        public void UpdateItemBuy()
+        {
+            Character shop = ItemSelect as Character;
+            if (shop == null || !shop.InDialog)
+            {
+                ItemSelect = null;
+                return;
+            }
+            int count = ItemSelectItems.Count;
+            if (count == 0)
+                return;
+            if (input.IsNewKeyPress(Keys.Up) || input.IsNewButtonPress(Buttons.DPadUp, 0))
+                BuySelection = (BuySelection + count - 1) % count;
+            if (input.IsNewKeyPress(Keys.Down) || input.IsNewButtonPress(Buttons.DPadDown, 0))
+                BuySelection = (BuySelection + 1) % count;
+            if (Player.Controls.interact_new)
+                BuyItem(ItemSelectItems[BuySelection]);
+        }
+
+        /// <summary>
+        /// The player buys the item for its class's price (nothing in a free shop); without the
+        /// coins, or without room for it, nothing changes hands.
+        /// </summary>
+        public bool BuyItem(ItemBuy Item)
+        {
+            int price = ItemSelectItems_Free ? 0 : Classes.GameObjectClasses[Item.Classfile].Price;
+            if (Player.Coins < price)
+            {
+                AddConsoleText("Not enough coins");
+                return false;
+            }
+            if (InventoryFunc.AddItem(Player, Item.Classfile) == null)
+                return false;
+            InventoryFunc.GiveCoins(Player, -price);
+            return true;
         }
 
         /// <summary>

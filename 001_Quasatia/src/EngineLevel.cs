@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Quasatia.Physics.Dynamics;
 using Quasatia.Play;
 using Path = System.IO.Path;
@@ -83,6 +84,7 @@ namespace Quasatia
             input = ScreenManager.Input;
             Spritebatch = ScreenManager.SpriteBatch;
             Camera = new Camera2D(ScreenManager.GraphicsDevice, ScreenManager.ScreenSize);
+            HudShader = ScreenManager.Content.Load<Effect>("HudShader");
             if (isClient)
                 return;
             LoadLevel(Levelname);
@@ -249,6 +251,13 @@ namespace Quasatia
                     Player = C;
                 if (C.Class.DialogType != null)
                     SetupDialog(C);
+                // A new character takes its class's default items and its own starting objects.
+                if (!C.ItemsGiven)
+                {
+                    C.ItemsGiven = true;
+                    foreach (string item in (C.Class.DefaultItems ?? new List<string>()).Concat(C.StartingObjects ?? new List<string>()))
+                        InventoryFunc.AddItem(C, item);
+                }
                 bodyType = BodyType.Dynamic;
             }
             else if (Ent is GameObject)
@@ -257,6 +266,8 @@ namespace Quasatia
                 if (!Classes.GameObjectClasses.ContainsKey(G.Classfile))
                     ScreenManager.LoadClasses.LoadGameObjectClassFile(G.Classfile);
                 G.Class = Classes.GameObjectClasses[G.Classfile];
+                if (G.Class.PickupItem != null || G.Class.PickupBaseFile)
+                    G.Pickup = G.Class;
                 GameObjectsList.Add(G);
                 if (G.Class.Type == GameObjectType.SPAWNPOINT || G.Class.Type == GameObjectType.SPAWNPOINT_RED || G.Class.Type == GameObjectType.SPAWNPOINT_BLUE)
                     Spawnpoints.Add(G);

@@ -117,26 +117,6 @@ namespace Quasatia
         public bool otherScreenHasFocus;
         public static Engine instance;
 
-        public void DrawBorderedGameText(string Text, Vector2 Pos, bool Center, string s, float f1, float Alpha, float Amount, bool b1, bool b2, bool b3)
-        {
-            // TODO(issue 6)
-        }
-
-        public void DrawGameText(string Text, Vector2 Pos)
-        {
-            // TODO(issue 6)
-        }
-
-        public void DrawGameText(string Text, Vector2 Pos, bool Center, bool b, float Alpha)
-        {
-            // TODO(issue 6)
-        }
-
-        public void UpdateItemBuy()
-        {
-            // TODO(issue 6)
-        }
-
         public List<string> FoundRecipes;
         public LevelScript CurrentLevelScript;
         public Thread physicsThread;

@@ -77,6 +77,15 @@ namespace Quasatia
     [Serializable]
     public class Character : Entity
     {
+        /// <summary>
+        /// The coins the character carries.
+        /// </summary>
+        public float Coins;
+        /// <summary>
+        /// Set once the character has been given its default and starting items.
+        /// </summary>
+        public bool ItemsGiven;
+
         public Character()
         {
             Type = EntityType.CHARACTER;
@@ -393,7 +402,8 @@ namespace Quasatia
 
         public void StopAudio()
         {
-            // TODO(issue 6)
+            // An inventory holds no cue here (nothing plays an item's sound into it), so there is
+            // nothing of its own to stop.
         }
     }
 

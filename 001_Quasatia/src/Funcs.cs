@@ -112,51 +112,201 @@ namespace Quasatia
 
     public static class InventoryFunc
     {
-        public static void AddItem(Character C, string Classfile)
+        /// <summary>
+        /// Adds one of the class to the inventory its class belongs in: to the slot of that class
+        /// when it has one, else to a new slot at the end. Returns the item added, or null when the
+        /// class cannot be found or its slot already holds the class's MaxInventory.
+        /// </summary>
+        public static InventoryItem AddItem(Character C, string Classfile)
         {
-            // TODO(issue 6)
+            if (!Classes.GameObjectClasses.ContainsKey(Classfile))
+                C.Engine.ScreenManager.LoadClasses.LoadGameObjectClassFile(Classfile);
+            if (!Classes.GameObjectClasses.ContainsKey(Classfile))
+            {
+                C.Engine.AddDevConsoleText("Can't find item: " + Classfile);
+                return null;
+            }
+            GameObjectClass Item = Classes.GameObjectClasses[Classfile];
+            Inventory Inventory = InventoryOf(C, Item);
+            InventorySlot Slot;
+            if (!Inventory.InventorySlotsDictionary.TryGetValue(Classfile, out Slot))
+            {
+                Slot = new InventorySlot { Items = new List<InventoryItem>() };
+                Inventory.InventorySlots.Add(Slot);
+                Inventory.InventorySlotsDictionary[Classfile] = Slot;
+            }
+            else if (Slot.Items.Count >= Item.MaxInventory)
+                return null;
+            InventoryItem InvItem = new InventoryItem { Item = Item, Classfile = Classfile, Strength = Item.Strength };
+            Slot.Items.Add(InvItem);
+            // An empty hand takes the new item, and so does a class that asks to be switched to.
+            if (Inventory.CurrentItem == null || Item.ForceSwitchToOnPickup)
+                Hold(C, Inventory, Slot);
+            return InvItem;
         }
 
         public static void SwitchToItem(Character C, GameObjectClass Item)
         {
-            // TODO(issue 6)
+            Inventory Inventory;
+            InventorySlot Slot = FindSlot(C, Item, out Inventory);
+            if (Slot != null)
+                Hold(C, Inventory, Slot);
         }
 
+        /// <summary>
+        /// Takes one of the item (the last of its slot) out; an emptied slot goes. If it was the
+        /// item in hand, the slot now at the index (the one before, if it was the last) is taken.
+        /// </summary>
         public static void RemoveItem(Character C, GameObjectClass Item)
         {
-            // TODO(issue 6)
+            Inventory Inventory;
+            InventorySlot Slot = FindSlot(C, Item, out Inventory);
+            if (Slot == null)
+                return;
+            InventoryItem Removed = Slot.Items[Slot.Items.Count - 1];
+            Slot.Items.Remove(Removed);
+            if (Slot.Items.Count == 0)
+            {
+                Inventory.InventorySlots.Remove(Slot);
+                Inventory.InventorySlotsDictionary.Remove(Removed.Classfile);
+            }
+            InventorySlot Current = Inventory.InventorySlots.Find(s => s.Items[0].Item == Inventory.CurrentItem);
+            if (Current != null)
+                Inventory.InventoryIndex = Inventory.InventorySlots.IndexOf(Current);
+            else
+                Hold(C, Inventory, Inventory.InventorySlots.Count == 0 ? null : Inventory.InventorySlots[Math.Min(Inventory.InventoryIndex, Inventory.InventorySlots.Count - 1)]);
         }
 
         public static void GiveCoins(Character C, float Amount)
         {
-            // TODO(issue 6)
+            // Taking more than the character has leaves it none; coins never go below zero.
+            C.Coins = Math.Max(0f, C.Coins + Amount);
         }
 
+        /// <summary>
+        /// Cheapest first. The shops load every class they list before sorting.
+        /// </summary>
         public static int SortItemBuyByPrice(ItemBuy a, ItemBuy b)
         {
-            // TODO(issue 6)
-            throw new NotImplementedException();
+            return Classes.GameObjectClasses[a.Classfile].Price.CompareTo(Classes.GameObjectClasses[b.Classfile].Price);
+        }
+
+        /// <summary>
+        /// The inventory an item belongs in, as the callers look items up: shields and Items (the
+        /// torch) in the offhand, symbols and weapon upgrades in the symbols, armour in the armour,
+        /// everything else (weapons, consumables, keys) in the main inventory.
+        /// </summary>
+        public static Inventory InventoryOf(Character C, GameObjectClass Item)
+        {
+            string Folder = Item.Classfile != null && Item.Classfile.Contains("\\") ? Item.Classfile.Substring(0, Item.Classfile.IndexOf('\\')) : "";
+            if (Folder == "Shields" || Folder == "Items" || Item.ShieldSize != ShieldSize.NONE)
+                return C.OffhandInventory;
+            if (Folder == "Symbols" || Item.UpgradeLevel > 0)
+                return C.SymbolInventory;
+            if (Folder == "Armor" || Item.ArmorType != ArmorType.None)
+                return C.ArmorInventory;
+            return C.MainInventory;
+        }
+
+        /// <summary>
+        /// The slot of the character's inventories that holds the item, and that inventory; null
+        /// when it holds none.
+        /// </summary>
+        public static InventorySlot FindSlot(Character C, GameObjectClass Item, out Inventory Inventory)
+        {
+            foreach (Inventory I in new Inventory[] { C.MainInventory, C.OffhandInventory, C.SymbolInventory, C.ArmorInventory })
+                foreach (InventorySlot Slot in I.InventorySlots)
+                    if (Slot.Items[0].Item == Item)
+                    {
+                        Inventory = I;
+                        return Slot;
+                    }
+            Inventory = null;
+            return null;
+        }
+
+        /// <summary>
+        /// Puts the slot's first item in hand (none for a null slot), with what the character
+        /// reads of it: the main item's animation class, the offhand's shield and its strength.
+        /// </summary>
+        private static void Hold(Character C, Inventory Inventory, InventorySlot Slot)
+        {
+            Inventory.InventoryIndex = Slot == null ? 0 : Inventory.InventorySlots.IndexOf(Slot);
+            Inventory.CurrentInvItem = Slot == null ? null : Slot.Items[0];
+            Inventory.CurrentItem = Slot == null ? null : Slot.Items[0].Item;
+            if (Inventory == C.MainInventory)
+                C.ItemAnimation = Inventory.CurrentItem == null ? null : Inventory.CurrentItem.AnimationClass;
+            else if (Inventory == C.OffhandInventory)
+            {
+                C.HasShield = Inventory.CurrentItem != null && Inventory.CurrentItem.ShieldSize != ShieldSize.NONE;
+                C.OffhandStrength = Inventory.CurrentInvItem == null ? 0f : Inventory.CurrentInvItem.Strength;
+            }
         }
     }
 
     public static class Items
     {
+        /// <summary>
+        /// The character takes the weapon object into its inventory, at the strength it had in the
+        /// world, and holds it; the object leaves the world. Without room for it, it stays.
+        /// </summary>
         public static void WeaponPickup(GameObject G, Character C)
         {
-            // TODO(issue 6)
+            string Classfile = G.Classfile;
+            // A pickup object can stand for another class: its PickupItem, or its base file when
+            // PickupBaseFile is set (Weapons\thunderbolt-pickup gives Weapons\thunderbolt).
+            if (!String.IsNullOrEmpty(G.Class.PickupItem))
+                Classfile = G.Class.PickupItem;
+            else if (G.Class.PickupBaseFile && !String.IsNullOrEmpty(G.Class.BaseFile))
+                Classfile = G.Class.BaseFile;
+            InventoryItem Item = InventoryFunc.AddItem(C, Classfile);
+            if (Item == null)
+                return;
+            if (G.Strength > 0)
+                Item.Strength = G.Strength;
+            InventoryFunc.SwitchToItem(C, Item.Item);
+            C.Engine.RemoveEntity(G);
         }
     }
 
     public static class OFunc
     {
+        /// <summary>
+        /// The stand-in's BreakableBody has no parts to scatter, so the object is marked broken and
+        /// goes dark (Apollo breaks the lit objects to darken the room), with its sound and event.
+        /// </summary>
         public static void BreakableBodyBreak(GameObject G)
         {
-            // TODO(issue 6)
+            G.Broken = true;
+            G.On = false;
+            if (G.LightInfo != null)
+                G.LightInfo.IsOn = false;
+            if (!String.IsNullOrEmpty(G.Class.BreakSoundEffect))
+                G.Engine.PlaySound(G.Class.BreakSoundEffect, G);
+            G.Engine.RunEvent(G.LastAttacker, G.Class.BrokenEvent);
         }
 
+        /// <summary>
+        /// A spawn type names the class Random\SpawnType, whose RandomObjectsSpawned are what it
+        /// drops (as Random\mp-common holds the deathmatch drops): one of them, at its
+        /// RandomObjectsProbability, where the character is.
+        /// </summary>
         public static void ItemDrop(Character C, string SpawnType, bool b)
         {
-            // TODO(issue 6)
+            string Classfile = "Random\\" + SpawnType;
+            if (!Classes.GameObjectClasses.ContainsKey(Classfile))
+                C.Engine.ScreenManager.LoadClasses.LoadGameObjectClassFile(Classfile);
+            if (!Classes.GameObjectClasses.ContainsKey(Classfile))
+            {
+                C.Engine.AddDevConsoleText("Can't find item spawn type: " + Classfile);
+                return;
+            }
+            GameObjectClass Drops = Classes.GameObjectClasses[Classfile];
+            if (Drops.RandomObjectsSpawned == null || Drops.RandomObjectsSpawned.Count == 0 || MiscFunc.RandomBetween(0f, 1f) >= Drops.RandomObjectsProbability)
+                return;
+            // b goes on as the spawn's network flag, as DieDropItems spawns its own drops with true.
+            GameObject G = C.Engine.SpawnObject(MiscFunc.RandomElement(Drops.RandomObjectsSpawned), C.Position, b);
+            G.Owner = C;
         }
     }
 

@@ -124,6 +124,7 @@ namespace Quasatia
         {
             Fonts = new SpriteFonts(Content);
             UIDict = new UIDictionary(Content, "UI/ui-atlas");
+            ButtonTextures[Buttons.X] = UIDict["button-x"];
             LoadClasses = new LoadClasses(this);
             SingleplayerSettings = SingleplayerSettings.Load(Content);
             AudEngine = new AudioEngine("Content/Audio/Quasatia.xgs");

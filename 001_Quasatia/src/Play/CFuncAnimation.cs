@@ -31,10 +31,19 @@ namespace Quasatia.Play
             // TODO(issue 6)
         }
 
+        /// <summary>
+        /// The character can take the object's Pickup: it is not held off, and the character's
+        /// slot of that class holds fewer than the class's MaxInventory.
+        /// </summary>
         public static bool CheckPickup(Character C, GameObject G)
         {
-            // TODO(issue 6)
-            throw new NotImplementedException();
+            if (G.NoPickUpTime > C.Engine.Time)
+                return false;
+            if (G.Class.NoPickupWhenOn && G.On)
+                return false;
+            Inventory Inventory;
+            InventorySlot Slot = InventoryFunc.FindSlot(C, G.Pickup, out Inventory);
+            return Slot == null || Slot.Items.Count < G.Pickup.MaxInventory;
         }
 
         // Animation names are built as name + SEP + variant, as GetAnimationTime does with "-".

@@ -136,6 +136,8 @@ namespace Quasatia.Play
 			ui_objective_label2 = _screenManager.UIDict["ui-objective-label2"];
 			ui_objective_label_cap2 = _screenManager.UIDict["ui-objective-label2-cap"];
 
+			White = _screenManager.BlankTexture;
+
 			_screenManager.CurrentQuasatiaGame = this;
 			_screenManager.CurrentEngine = this;
 

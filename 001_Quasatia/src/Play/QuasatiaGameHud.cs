@@ -17,21 +17,6 @@ namespace Quasatia.Play
 {
     public partial class QuasatiaGame
     {
-        public void DrawHealthBar(Vector2 Pos, TextureBounds Bar, TextureBounds Box, TextureBounds BoxEnd, float Width, float Value, bool b1, float Alpha, bool b2)
-        {
-            // TODO(issue 6)
-        }
-
-        public void DrawObjectiveLabel(Vector2 Pos, string Text, SpriteFont Font, TextureBounds Label, TextureBounds Cap, float Scale, float Alpha1, float Alpha2, Texture2D Icon, bool b)
-        {
-            // TODO(issue 6)
-        }
-
-        public void DrawLevelnameLabel(string Text, float Alpha)
-        {
-            // TODO(issue 6)
-        }
-
         public void DrawScoreboard(Vector2 Place, string Team, Color Color)
         {
             // TODO(issue 7)
@@ -84,7 +69,6 @@ namespace Quasatia.Play
 
         public TopBoxes TopBoxes;
         public List<string> FoundBlackmarketItems;
-        public bool ItemSelectItems_Free;
         public int ItemSelectItems_OriginalCount;
         public Rectangle ScreenLayer;
         public Vector2 NewMousePosition;
@@ -207,7 +191,5 @@ namespace Quasatia.Play
         public TextureBounds ui_objective_label_cap2;
         public TextureBounds UseNectarButton;
         public bool ScoreboardMode;
-        public int BuySelection;
-        public bool SellMode;
     }
 }

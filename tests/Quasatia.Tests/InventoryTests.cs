@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Quasatia;
+using Quasatia.Play;
+using Xunit;
+
+namespace Quasatia.Tests
+{
+    [Collection("Game")]
+    public class InventoryTests
+    {
+        [Fact]
+        public void ADyingCharacterDropsItsWeaponUnlessItsClassSaysNoWeaponDrop()
+        {
+            TestGame.NewDataFolder();
+            Classes.CharacterClasses["test-dropper"] = new CharacterClass { Health = 10, WeaponDrop = true, ItemSpawnType = "test-loot", ItemSpawnTypeDropRate = 1 };
+            Classes.CharacterClasses["test-keeper"] = new CharacterClass { Health = 10, WeaponDrop = true, NoWeaponDrop = true };
+            Classes.GameObjectClasses[@"Weapons\test-sword"] = new GameObjectClass { Classfile = @"Weapons\test-sword", Width = 1, Height = 1 };
+            Classes.GameObjectClasses[@"Shields\test-shield"] = new GameObjectClass { Classfile = @"Shields\test-shield", ShieldSize = ShieldSize.SMALL, Strength = 50 };
+            Classes.GameObjectClasses[@"Random\test-loot"] = new GameObjectClass { RandomObjectsSpawned = new List<string> { @"Consumables\PotionHealth" } };
+            LevelTests.WriteLevel("test-drops", LevelTests.Hero(0),
+                new Character { Tag = "dropper", Classname = "test-dropper", Height = 2, Position = new Vector2(10, 0) },
+                new Character { Tag = "keeper", Classname = "test-keeper", Height = 2, Position = new Vector2(20, 0) });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-drops", null);
+            Character dropper = null, keeper = null;
+
+            game.Run(() =>
+            {
+                dropper = (Character)level.EntityByTagOrID("dropper");
+                keeper = (Character)level.EntityByTagOrID("keeper");
+                foreach (Character C in new[] { dropper, keeper })
+                {
+                    InventoryFunc.AddItem(C, @"Weapons\test-sword");
+                    InventoryFunc.AddItem(C, @"Shields\test-shield");
+                    C.Health = 0;
+                }
+                dropper.LastAttacker = level.Player;
+            }, () => { });
+
+            Assert.True(dropper.HasShield);
+            Assert.Equal(CharacterState.DEAD, keeper.State);
+            Assert.Single(level.GameObjectsList, g => g.Classfile == @"Weapons\test-sword" && g.Owner == dropper);
+            Assert.DoesNotContain(level.GameObjectsList, g => g.Owner == keeper);
+            // Killed by the player, the dropper also drops from its class's spawn type.
+            Assert.Single(level.GameObjectsList, g => g.Classfile == @"Consumables\PotionHealth" && g.Owner == dropper);
+        }
+
+        [Fact]
+        public void AShopListsItsItemsCheapestFirst()
+        {
+            Classes.GameObjectClasses["test-dear"] = new GameObjectClass { Price = 90 };
+            Classes.GameObjectClasses["test-cheap"] = new GameObjectClass { Price = 5 };
+            Classes.GameObjectClasses["test-middle"] = new GameObjectClass { Price = 40 };
+            List<ItemBuy> buys = new[] { "test-dear", "test-cheap", "test-middle" }.Select(c => new ItemBuy { Classfile = c }).ToList();
+
+            buys.Sort(InventoryFunc.SortItemBuyByPrice);
+
+            Assert.Equal(new[] { "test-cheap", "test-middle", "test-dear" }, buys.Select(b => b.Classfile));
+        }
+
+        [Fact]
+        public void APurchaseWithoutEnoughCoinsIsRefused()
+        {
+            TestGame.NewDataFolder();
+            Classes.GameObjectClasses[@"Consumables\test-nectar"] = new GameObjectClass { Classfile = @"Consumables\test-nectar", Price = 10 };
+            LevelTests.WriteLevel("test-shop", LevelTests.Hero(0));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-shop", null);
+            ItemBuy nectar = new ItemBuy { Classfile = @"Consumables\test-nectar", Amount = 1 };
+            bool poor = true, rich = false;
+
+            game.Run(() =>
+            {
+                level.Player.Coins = 5;
+                poor = level.BuyItem(nectar);
+                level.Player.Coins = 25;
+                rich = level.BuyItem(nectar);
+            });
+
+            Assert.False(poor);
+            Assert.True(rich);
+            Assert.Equal(15, level.Player.Coins);
+            Assert.Single(level.Player.MainInventory.InventorySlotsDictionary[@"Consumables\test-nectar"].Items);
+        }
+    }
+}
