@@ -75,6 +75,11 @@ namespace Quasatia
                     Game.DrawInteract(C.FocusEntity, TransitionAlpha, C);
             Spritebatch.End();
 
+            // Each conversation in progress draws its lines and its choices.
+            foreach (Character C in CharacterList)
+                if (C.InDialog && C.dialogueplayer != null)
+                    C.dialogueplayer.Draw(gameTime);
+
             Spritebatch.Begin();
             DrawCursor();
             Spritebatch.End();

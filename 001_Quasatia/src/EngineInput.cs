@@ -24,6 +24,22 @@ namespace Quasatia
             controls.interact = interact;
         }
 
+        /// <summary>
+        /// A local player's Controls from the bound buttons of its own gamepad.
+        /// </summary>
+        public void UpdateLocalPlayerControls(Character C)
+        {
+            GamePadState pad = input.CurrentGamePadStates[C.GamepadPlayer];
+            Controls controls = C.Controls;
+            controls.left = pad.IsButtonDown(ScreenManager.KeysBinds["Left"].Button);
+            controls.right = pad.IsButtonDown(ScreenManager.KeysBinds["Right"].Button);
+            controls.up = pad.IsButtonDown(ScreenManager.KeysBinds["Up"].Button);
+            controls.down = pad.IsButtonDown(ScreenManager.KeysBinds["Down"].Button);
+            bool interact = pad.IsButtonDown(ScreenManager.KeysBinds["Interact"].Button);
+            controls.interact_new = interact && !controls.interact;
+            controls.interact = interact;
+        }
+
         public override void HandleInput(InputState input)
         {
             if (input.IsNewKeyPress(Keys.Escape) || input.IsNewButtonPress(Buttons.Start, 0))

@@ -51,6 +51,8 @@ namespace Quasatia
                     UpdateFocus();
                     if (Player.Controls.interact_new && Player.FocusEntity != null && !Player.InDialog)
                         Interact();
+                    foreach (Character local in LocalPlayers)
+                        UpdateLocalPlayerControls(local);
                 }
 
                 foreach (Entity ent in Entities.ToArray())

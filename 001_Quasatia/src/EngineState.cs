@@ -123,14 +123,22 @@ namespace Quasatia
         public int RedScore;
         public int BlueScore;
 
+        /// <summary>
+        /// A dropped item's body moves with the world; the physics stand-in filters no
+        /// collisions.
+        /// </summary>
         public void SetCollision(Body body)
         {
-            // TODO(issue 6)
+            body.BodyType = BodyType.Dynamic;
         }
 
+        /// <summary>
+        /// Plays the sound in the character's voice: its sound class's cue of that name, or the
+        /// plain cue.
+        /// </summary>
         public void PlayCharacterSound(string Sound, Character C, float Volume, CharacterClass Class)
         {
-            // TODO(issue 6)
+            PlaySound(string.IsNullOrEmpty(C.SoundClass) ? Sound : C.SoundClass + "_" + Sound, C, Volume, false, false);
         }
 
         public double DelayCameraRealTime;

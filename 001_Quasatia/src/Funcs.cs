@@ -12,6 +12,7 @@ using Quasatia.Physics.Dynamics;
 using Quasatia.Physics.Dynamics.Joints;
 using DialoguePipeline;
 using DialogueSystem;
+using Quasatia.Play;
 
 namespace Quasatia
 {
@@ -312,37 +313,66 @@ namespace Quasatia
 
     public static class AI
     {
+        /// <summary>
+        /// The game's AI isn't part of it: a character it drives holds still.
+        /// </summary>
         public static void Think(Entity Ent)
         {
-            // TODO(issue 6)
+            Controls controls = ((Character)Ent).Controls;
+            controls.left = controls.right = controls.up = controls.down = false;
         }
 
+        /// <summary>
+        /// A character with a conversation talks to whoever interacts with it.
+        /// </summary>
         public static void Interact(Entity Ent, Character C, GameObjectClass Item, bool Force)
         {
-            // TODO(issue 6)
+            Character self = (Character)Ent;
+            if (self.dialogueplayer != null && !self.InDialog && C == Ent.Engine.Player)
+                Ent.Engine.StartDialog(self);
         }
 
+        /// <summary>
+        /// A character turns to a sound it hears.
+        /// </summary>
         public static void Hear(Entity Ent, Entity Source, Vector2 Position)
         {
-            // TODO(issue 6)
+            ((Character)Ent).FacingLeft = Position.X < Ent.Position.X;
         }
     }
 
+    /// <summary>
+    /// A character's ragdoll: a body for each bone, in BoneBodies by bone name.
+    /// </summary>
     public static class BonePhyiscsFunc
     {
-        public static void PositionBonesToAnimation(Character C, bool b)
+        /// <summary>
+        /// Each bone's body goes to where the animation has the bone.
+        /// </summary>
+        public static void PositionBonesToAnimation(Character C, bool Top)
         {
-            // TODO(issue 6)
+            foreach (KeyValuePair<string, Body> bone in C.BoneBodies)
+                bone.Value.Position = CFunc.GetBonePosition(C, bone.Key, Top);
         }
 
         public static void ToggleBones(Character C, bool On)
         {
-            // TODO(issue 6)
+            C.BonesOn = On;
+            foreach (Body bone in C.BoneBodies.Values)
+                bone.Enabled = On;
         }
 
+        /// <summary>
+        /// The character follows its ragdoll: it stands where its bones' bodies are, on average.
+        /// </summary>
         public static void PositionAnimationToBones(Character C)
         {
-            // TODO(issue 6)
+            if (C.BoneBodies.Count == 0)
+                return;
+            Vector2 sum = Vector2.Zero;
+            foreach (Body bone in C.BoneBodies.Values)
+                sum += bone.Position;
+            C.Position = sum / C.BoneBodies.Count;
         }
     }
 

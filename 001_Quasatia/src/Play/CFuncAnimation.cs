@@ -26,9 +26,18 @@ namespace Quasatia.Play
             C.CustomAnimationTime = C.Engine.Time + GetAnimationTime(C, C.animationPlayer, Animation);
         }
 
+        /// <summary>
+        /// The character joins as a local player on that gamepad, no longer driven by the AI.
+        /// </summary>
         public static void SetLocalPlayer(Character C, int GamepadPlayer)
         {
-            // TODO(issue 6)
+            C.Player = true;
+            C.GamepadPlayer = GamepadPlayer;
+            C.Control -= AI.Think;
+            C.Interact -= AI.Interact;
+            C.HearSound -= AI.Hear;
+            C.Engine.PossiblePlayers.Remove(C);
+            C.Engine.LocalPlayers.Add(C);
         }
 
         /// <summary>
