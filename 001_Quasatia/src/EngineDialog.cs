@@ -47,6 +47,11 @@ namespace Quasatia
         public void StartDialog(Character C)
         {
             DialogType type = C.AI_DialogType;
+            // An upgrade or armour shop offers what the player can have now.
+            if (C.Class.CharIcon == CharIconType.UPGRADE)
+                AIDialog.RefreshWeaponUpgradeBuy(C);
+            else if (C.Class.CharIcon == CharIconType.ARMOR)
+                AIDialog.RefreshArmorBuy(C);
             RunEvent(C, type.BeforeDialogEvent);
             C.InDialog = true;
             C.DialogChar = Player;
