@@ -100,7 +100,20 @@ namespace Quasatia
                 C.ControlLogic(C);
             if (C.State != CharacterState.DEAD && C.Health <= 0 && C.MaxHealth > 0)
                 C.Die(C);
-            if (C.State == CharacterState.DEAD || C.Body == null)
+            if (C.State == CharacterState.DEAD)
+            {
+                // An animal's ragdoll bleeds from its broken joints.
+                if (C.Class.Type == CharacterType.UNGULATE || C.Class.Type == CharacterType.VERMIN || C.Class.Type == CharacterType.BIRD
+                    || C.Class.Type == CharacterType.DOG || C.Class.Type == CharacterType.FISH)
+                    CFunc.AnimalRagDollDeadUpdate(C);
+                // A corpse goes at its RemoveTime; one with a ragdoll fades out before.
+                if (C.RemoveTime != 0 && C.RemoveTime <= Time)
+                    RemoveEntity(C);
+                else if (C.RemoveTime != 0 && C.BoneBodyList.Count > 0)
+                    CFunc.DeathFade(C);
+                return;
+            }
+            if (C.Body == null)
                 return;
 
             Controls controls = C.Controls;
