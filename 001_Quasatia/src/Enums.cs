@@ -49,6 +49,8 @@ namespace Quasatia
 
     public enum CharIconType
     {
+        // A character with no shop icon is talked to.
+        NONE,
         WEAPONS,
         RECIPES,
         ARMOR,
