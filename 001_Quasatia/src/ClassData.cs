@@ -167,6 +167,7 @@ namespace Quasatia
         }
     }
 
+    [Serializable]
     public class LocalMPWeaponsType
     {
         public string Name;
@@ -174,9 +175,19 @@ namespace Quasatia
         public List<string> DefaultItems;
     }
 
+    /// <summary>
+    /// The weapon collections a local deathmatch can drop and start with.
+    /// </summary>
+    [Serializable]
     public class ItemDropsSettings
     {
-        public List<LocalMPWeaponsType> LocalMPCollections;
+        public List<LocalMPWeaponsType> LocalMPCollections = new List<LocalMPWeaponsType>();
+
+        public static ItemDropsSettings Load(ContentManager Content)
+        {
+            using (Stream stream = TitleContainer.OpenStream(Path.Combine(Content.RootDirectory, "Settings", "ItemDrops.xml")))
+                return (ItemDropsSettings)new XmlSerializer(typeof(ItemDropsSettings)).Deserialize(stream);
+        }
     }
 
     public class MultiplayerSettings

@@ -39,6 +39,7 @@ namespace Quasatia
         private List<string> _loadedTriggers;
         private bool _loadedFromSave;
         private int _lastID;
+        public const float CharacterHeight = 3f;
 
         public Engine()
         {
@@ -249,8 +250,26 @@ namespace Quasatia
                 CharacterList.Add(C);
                 if (C.Player && Player == null)
                     Player = C;
+                // In a local deathmatch the first player is driven by the keys and the first
+                // gamepad, the next by the following gamepads.
+                if (LocalDMMode && !(C.Player && Player == C))
+                {
+                    C.Player = true;
+                    if (Player == null)
+                        Player = C;
+                    else
+                    {
+                        C.GamepadPlayer = LocalPlayers.Count + 1;
+                        LocalPlayers.Add(C);
+                    }
+                }
                 if (C.Class.DialogType != null)
                     SetupDialog(C);
+                // A character made without a height, as the game makes its players, stands
+                // this tall.
+                if (C.Height == 0)
+                    C.Height = CharacterHeight;
+                size = new Vector2(C.Height / 2, C.Height);
                 // A new character takes its class's default items and its own starting objects.
                 if (!C.ItemsGiven)
                 {

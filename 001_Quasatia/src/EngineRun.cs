@@ -106,8 +106,9 @@ namespace Quasatia
                 if (C.Class.Type == CharacterType.UNGULATE || C.Class.Type == CharacterType.VERMIN || C.Class.Type == CharacterType.BIRD
                     || C.Class.Type == CharacterType.DOG || C.Class.Type == CharacterType.FISH)
                     CFunc.AnimalRagDollDeadUpdate(C);
-                // A corpse goes at its RemoveTime; one with a ragdoll fades out before.
-                if (C.RemoveTime != 0 && C.RemoveTime <= Time)
+                // A corpse goes at its RemoveTime, one with a ragdoll fading out before; a player's
+                // body stays.
+                if (C.RemoveTime != 0 && C.RemoveTime <= Time && !C.Player)
                     RemoveEntity(C);
                 else if (C.RemoveTime != 0 && C.BoneBodyList.Count > 0)
                     CFunc.DeathFade(C);

@@ -138,6 +138,12 @@ namespace Quasatia
         NewGame,
         Online,
         LocalOptions,
+        LocalPlayerHealth,
+        LocalWeaponDrop,
+        FragLimit,
+        LocalInAirRoll,
+        LocalLevel,
+        LocalStart,
         Credits,
         ExitItem,
     }

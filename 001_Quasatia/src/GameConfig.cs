@@ -43,11 +43,15 @@ namespace Quasatia
         public string PlayerClass;
         public string TeamColor = "Red";
         public int MPBots;
-        public int FragLimit;
+        public int FragLimit = 5;
         public int TimeLimit;
-        public float LocalPlayerHealth;
-        public string LocalWeaponDrop;
+        public float LocalPlayerHealth = 100;
+        public string LocalWeaponDrop = "Standard";
         public bool LocalInAirRoll;
+        /// <summary>
+        /// The level a local deathmatch is played on.
+        /// </summary>
+        public string LocalLevel;
 
         /// <summary>
         /// A key and a button for each control the game asks for by name.

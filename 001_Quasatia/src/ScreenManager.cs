@@ -127,6 +127,7 @@ namespace Quasatia
             ButtonTextures[Buttons.X] = UIDict["button-x"];
             LoadClasses = new LoadClasses(this);
             SingleplayerSettings = SingleplayerSettings.Load(Content);
+            ItemDropsSettings = ItemDropsSettings.Load(Content);
             AudEngine = new AudioEngine("Content/Audio/Quasatia.xgs");
             WaveBank = new WaveBank(AudEngine, "Content/Audio/Sounds.xwb");
             SoundBank = new SoundBank(AudEngine, "Content/Audio/Sounds.xsb");

@@ -174,6 +174,11 @@ namespace Quasatia
                 case EntryType.FullScreen: return Entry.Text + " " + OnOff(config.FullScreen);
                 case EntryType.VSync: return Entry.Text + " " + OnOff(config.VSync);
                 case EntryType.Shadows: return Entry.Text + " " + OnOff(config.Shadows);
+                case EntryType.LocalPlayerHealth: return Entry.Text + " " + config.LocalPlayerHealth;
+                case EntryType.LocalWeaponDrop: return Entry.Text + " " + config.LocalWeaponDrop;
+                case EntryType.FragLimit: return Entry.Text + " " + config.FragLimit;
+                case EntryType.LocalInAirRoll: return Entry.Text + " " + OnOff(config.LocalInAirRoll);
+                case EntryType.LocalLevel: return Entry.Text + " " + config.LocalLevel;
                 default: return Entry.Text;
             }
         }
@@ -252,8 +257,37 @@ namespace Quasatia
                     config.Width = mode.Width;
                     config.Height = mode.Height;
                     break;
+                case EntryType.LocalPlayerHealth: config.LocalPlayerHealth = MathHelper.Clamp(config.LocalPlayerHealth + Step * 25, 25, 500); break;
+                case EntryType.FragLimit: config.FragLimit = Math.Max(1, config.FragLimit + Step); break;
+                case EntryType.LocalWeaponDrop:
+                    config.LocalWeaponDrop = Cycle(ScreenManager.ItemDropsSettings.LocalMPCollections.Select(c => c.Name).ToList(), config.LocalWeaponDrop, Step);
+                    break;
+                case EntryType.LocalLevel:
+                    config.LocalLevel = Cycle(LocalLevels(), config.LocalLevel, Step);
+                    break;
                 default: SelectEntry(Entry); break;
             }
+        }
+
+        /// <summary>
+        /// The name after (or before) the current one, round the list.
+        /// </summary>
+        private static string Cycle(List<string> Names, string Current, int Step)
+        {
+            if (Names.Count == 0)
+                return Current;
+            int index = Names.IndexOf(Current);
+            return Names[((index < 0 ? 0 : index + Step) % Names.Count + Names.Count) % Names.Count];
+        }
+
+        /// <summary>
+        /// The local deathmatch levels: those in the levels folder whose name starts "ldm".
+        /// </summary>
+        public static List<string> LocalLevels()
+        {
+            if (!System.IO.Directory.Exists(Engine.LevelsPath))
+                return new List<string>();
+            return System.IO.Directory.GetFiles(Engine.LevelsPath, "ldm*.xml").Select(f => System.IO.Path.GetFileNameWithoutExtension(f)).OrderBy(n => n).ToList();
         }
 
         public void SelectEntry(MenuEntry Entry)
@@ -336,8 +370,32 @@ namespace Quasatia
                     saves.AddMenuItem("Back", true, EntryType.BackItem);
                     ScreenManager.AddScreen(saves);
                     break;
-                case EntryType.Online:
                 case EntryType.LocalOptions:
+                    MenuScreen local = new MenuScreen("LOCAL");
+                    local.OnExiting += config.Save;
+                    if (config.LocalLevel == null)
+                        config.LocalLevel = LocalLevels().FirstOrDefault();
+                    local.AddMenuItem("Level:", EntryType.LocalLevel);
+                    local.AddMenuItem("Health:", EntryType.LocalPlayerHealth);
+                    local.AddMenuItem("Weapons:", EntryType.LocalWeaponDrop);
+                    local.AddMenuItem("Frag Limit:", EntryType.FragLimit);
+                    local.AddMenuItem("In-Air Roll:", EntryType.LocalInAirRoll);
+                    local.AddMenuItem("Start", true, EntryType.LocalStart);
+                    local.AddMenuItem("Back", true, EntryType.BackItem);
+                    ScreenManager.AddScreen(local);
+                    break;
+                case EntryType.LocalInAirRoll: config.LocalInAirRoll = !config.LocalInAirRoll; break;
+                case EntryType.LocalPlayerHealth:
+                case EntryType.FragLimit:
+                case EntryType.LocalWeaponDrop:
+                case EntryType.LocalLevel:
+                    ChangeValue(Entry, 1);
+                    break;
+                case EntryType.LocalStart:
+                    config.Save();
+                    StartGame(new QuasatiaGame(config.LocalLevel, false) { LocalDMMode = true });
+                    break;
+                case EntryType.Online:
                     // TODO(issue 7)
                     break;
                 case EntryType.Credits:

@@ -598,12 +598,12 @@ namespace Quasatia.Play {
             C.DieTime = C.Engine.Time;
             if (C.Engine.isHost)
                 C.AllowRespawn = false;
-            // In local deathmatch the first attacker to reach 5 kills ends the game, timed by real
-            // time.
+            // In local deathmatch the first attacker to reach the frag limit ends the game, timed
+            // by real time.
             if (C.Engine.LocalDMMode && C.LastAttacker != null)
             {
                 C.LastAttacker.Score++;
-                if (C.LastAttacker.Score >= 5)
+                if (C.LastAttacker.Score >= C.Engine.FragLimit)
                 {
                     C.Engine.EndedGame = true;
                     C.Engine.EndedGameTime = C.Engine.RealTime;

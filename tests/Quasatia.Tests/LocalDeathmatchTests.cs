@@ -1,0 +1,51 @@
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Quasatia;
+using Quasatia.Play;
+using Xunit;
+
+namespace Quasatia.Tests
+{
+    [Collection("Game")]
+    public class LocalDeathmatchTests
+    {
+        private static GameObject Spawn(GameObjectType type, float x)
+        {
+            Classes.GameObjectClasses["test-" + type] = new GameObjectClass { Type = type };
+            return new GameObject { Classfile = "test-" + type, Position = new Vector2(x, 0) };
+        }
+
+        [Fact]
+        public void AKillCountsAFragAndTheFragLimitEndsTheMatchWithTheMenuLater()
+        {
+            TestGame.NewDataFolder();
+            LevelTests.WriteLevel("ldm-test", Spawn(GameObjectType.SPAWNPOINT_RED, -50), Spawn(GameObjectType.SPAWNPOINT_BLUE, 50));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame match = null;
+
+            game.Run(() =>
+            {
+                game.Game.MainMenu();
+                game.MainMenu.SelectEntry(TestGame.Entry(game.MainMenu, "Local"));
+                MenuScreen local = (MenuScreen)game.ScreenManager._screens.Last();
+                game.ScreenManager.GameConfig.LocalLevel = "ldm-test";
+                game.ScreenManager.GameConfig.FragLimit = 1;
+                local.SelectEntry(TestGame.Entry(local, "Start"));
+                match = game.ScreenManager._screens.OfType<QuasatiaGame>().Single();
+            });
+            Character red = match.CharacterList.Single(c => c.CharacterColorName == "Red");
+            Character blue = match.CharacterList.Single(c => c.CharacterColorName == "Blue");
+            Assert.True(Vector2.Distance(red.Position, new Vector2(-50, 0)) < 2);
+            Assert.True(Vector2.Distance(blue.Position, new Vector2(50, 0)) < 2);
+            Assert.Same(red, match.Player);
+            Assert.Contains(blue, match.LocalPlayers);
+
+            game.Run(() => blue.Health = 0, () => { });
+            Assert.Equal(1, red.Score);
+            Assert.True(match.EndedGame);
+
+            game.Run(() => match.EndedGameTime = match.RealTime - 9, () => { });
+            Assert.IsType<MenuScreen>(game.ScreenManager._screens.Last());
+        }
+    }
+}
