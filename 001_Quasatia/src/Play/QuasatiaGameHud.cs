@@ -73,10 +73,12 @@ namespace Quasatia.Play
         public Rectangle ScreenLayer;
         public Vector2 NewMousePosition;
 
+        /// <summary>
+        /// Highest score first, for the scoreboard and the player's place.
+        /// </summary>
         public int SortCharactersByScore(Character a, Character b)
         {
-            // TODO(issue 7)
-            throw new NotImplementedException();
+            return b.Score.CompareTo(a.Score);
         }
 
         public Texture2D White;
