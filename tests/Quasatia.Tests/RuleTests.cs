@@ -23,5 +23,66 @@ namespace Quasatia.Tests
             Assert.True(FriendlyFire(QuasatiaType.OFFLINE, GamemodeOnline.Team_Deathmatch, "Red", "Blue", 2, 2));
             Assert.False(FriendlyFire(QuasatiaType.OFFLINE, GamemodeOnline.Team_Deathmatch, "Red", "Red", 1, 2));
         }
+
+        private static GameObject SpawnPoint(GameObjectType type, float x)
+        {
+            return new GameObject { Class = new GameObjectClass { Type = type }, Position = new Microsoft.Xna.Framework.Vector2(x, 0) };
+        }
+
+        [Fact]
+        public void EliminationSwapsTheSidesSpawnAreasEachRound()
+        {
+            QuasatiaGame engine = new QuasatiaGame("rules", false) { Gamemode = GamemodeOnline.Elimination };
+            engine.Spawnpoints.Add(SpawnPoint(GameObjectType.SPAWNPOINT_RED, -100));
+            engine.Spawnpoints.Add(SpawnPoint(GameObjectType.SPAWNPOINT_BLUE, 100));
+            engine.Spawnpoints.Add(SpawnPoint(GameObjectType.SPAWNPOINT, 0));
+
+            engine.Elimination_RoundNumber = 1;
+            float oddRound = engine.SelectSpawnpoint("Red").X;
+            engine.Elimination_RoundNumber = 2;
+            float evenRound = engine.SelectSpawnpoint("Red").X;
+
+            Assert.True(oddRound > 90);
+            Assert.True(evenRound < -90);
+        }
+
+        [Fact]
+        public void OutsideEliminationAColourIsOnlyTurnedAwayFromTheOtherTeamsSpawn()
+        {
+            QuasatiaGame engine = new QuasatiaGame("rules", false) { Gamemode = GamemodeOnline.DeathMatch };
+            engine.Spawnpoints.Add(SpawnPoint(GameObjectType.SPAWNPOINT_RED, -100));
+            engine.Spawnpoints.Add(SpawnPoint(GameObjectType.SPAWNPOINT_BLUE, 100));
+
+            for (int i = 0; i < 5; i++)
+                Assert.True(engine.SelectSpawnpoint("Blue").X > 90);
+        }
+
+        [Fact]
+        public void AutoSelectTeamGivesATieToRed()
+        {
+            QuasatiaGame engine = new QuasatiaGame("rules", false);
+            engine.CharacterList.Add(new Character { CharacterColorName = "Red" });
+            engine.CharacterList.Add(new Character { CharacterColorName = "Blue" });
+            Assert.Equal("Red", engine.AutoSelectTeam());
+            engine.CharacterList.Add(new Character { CharacterColorName = "Red" });
+            Assert.Equal("Blue", engine.AutoSelectTeam());
+        }
+
+        [Fact]
+        public void InLocalDeathmatchEveryOtherCharacterIsAnAttacker()
+        {
+            QuasatiaGame engine = new QuasatiaGame("rules", false) { LocalDMMode = true, StartedGame = true };
+            Character one = new Character { Engine = engine, Class = new CharacterClass() };
+            Character two = new Character { Engine = engine, Class = new CharacterClass(), State = CharacterState.DEAD };
+            engine.CharacterList.Add(one);
+            engine.CharacterList.Add(two);
+
+            QuasatiaGame.GetAttackers(one);
+            Assert.Contains(two, one.CombatAttackers);
+
+            engine.LocalDMMode = false;
+            QuasatiaGame.GetAttackers(one);
+            Assert.Empty(one.CombatAttackers);
+        }
     }
 }
