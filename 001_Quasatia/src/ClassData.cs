@@ -190,22 +190,43 @@ namespace Quasatia
         }
     }
 
+    /// <summary>
+    /// What an online game's bots and players are made of: skins, classes, bot names, and the
+    /// colours players can have.
+    /// </summary>
+    [Serializable]
     public class MultiplayerSettings
     {
-        public List<MPSkin> MPSkins;
-        public List<MPClassEntry> MPClasses;
+        public List<MPSkin> MPSkins = new List<MPSkin>();
+        public List<MPClassEntry> MPClasses = new List<MPClassEntry>();
         public List<string> BotNames;
+        public List<PlayerColor> PlayerColors = new List<PlayerColor>();
+
+        public static MultiplayerSettings Load(ContentManager Content)
+        {
+            using (Stream stream = TitleContainer.OpenStream(Path.Combine(Content.RootDirectory, "Settings", "Multiplayer.xml")))
+                return (MultiplayerSettings)new XmlSerializer(typeof(MultiplayerSettings)).Deserialize(stream);
+        }
     }
 
+    [Serializable]
     public class MPSkin
     {
         public string Filename;
         public string Soundclass;
     }
 
+    [Serializable]
     public class MPClassEntry
     {
         public string Filename;
+    }
+
+    [Serializable]
+    public class PlayerColor
+    {
+        public string Name;
+        public Color Color;
     }
 
     public class Skin

@@ -69,6 +69,7 @@ namespace Quasatia
             listener = new AudioListener();
             LevelSection = new LevelSection();
             SavedGame = new SavedGame();
+            Network = new NetworkManager(this);
         }
 
         public ScreenManager _screenManager

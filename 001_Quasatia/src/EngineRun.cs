@@ -36,6 +36,7 @@ namespace Quasatia
             GameTime = gameTime;
             float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
             RealTime += elapsed;
+            Network.Update();
             if (!StartedGame || IsExiting)
                 return;
 

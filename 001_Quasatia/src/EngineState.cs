@@ -202,24 +202,6 @@ namespace Quasatia
         public double Time;
     }
 
-    public class NetworkManager
-    {
-        public void ServerStart()
-        {
-            // TODO(issue 7)
-        }
-
-        public void ClientStart(string Host)
-        {
-            // TODO(issue 7)
-        }
-
-        public void ServerBotRemoved(Character C)
-        {
-            // TODO(issue 7)
-        }
-    }
-
     public class WeaponAlert
     {
         public double Time;

@@ -144,6 +144,9 @@ namespace Quasatia
         LocalInAirRoll,
         LocalLevel,
         LocalStart,
+        OnlineLevel,
+        OnlineHost,
+        OnlineJoin,
         Credits,
         ExitItem,
     }

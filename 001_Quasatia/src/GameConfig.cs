@@ -42,7 +42,7 @@ namespace Quasatia
         public WeaponsMode MpWeapons;
         public string PlayerClass;
         public string TeamColor = "Red";
-        public int MPBots;
+        public int MPBots = 2;
         public int FragLimit = 5;
         public int TimeLimit;
         public float LocalPlayerHealth = 100;
@@ -52,6 +52,15 @@ namespace Quasatia
         /// The level a local deathmatch is played on.
         /// </summary>
         public string LocalLevel;
+        /// <summary>
+        /// The port an online game is hosted on.
+        /// </summary>
+        public int Port = 14242;
+        /// <summary>
+        /// The level an online game is hosted on, and the host a client joins.
+        /// </summary>
+        public string OnlineLevel;
+        public string JoinAddress = "127.0.0.1";
 
         /// <summary>
         /// A key and a button for each control the game asks for by name.

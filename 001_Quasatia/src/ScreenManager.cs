@@ -128,6 +128,17 @@ namespace Quasatia
             LoadClasses = new LoadClasses(this);
             SingleplayerSettings = SingleplayerSettings.Load(Content);
             ItemDropsSettings = ItemDropsSettings.Load(Content);
+            MultiplayerSettings = MultiplayerSettings.Load(Content);
+            MPSkins = new Dictionary<string, MPSkin>();
+            foreach (MPSkin skin in MultiplayerSettings.MPSkins)
+                MPSkins[skin.Filename] = skin;
+            PlayerColorsList = new List<string>();
+            PlayerColors = new Dictionary<string, Color>();
+            foreach (PlayerColor color in MultiplayerSettings.PlayerColors)
+            {
+                PlayerColorsList.Add(color.Name);
+                PlayerColors[color.Name] = color.Color;
+            }
             AudEngine = new AudioEngine("Content/Audio/Quasatia.xgs");
             WaveBank = new WaveBank(AudEngine, "Content/Audio/Sounds.xwb");
             SoundBank = new SoundBank(AudEngine, "Content/Audio/Sounds.xsb");

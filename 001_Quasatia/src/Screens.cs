@@ -179,6 +179,8 @@ namespace Quasatia
                 case EntryType.FragLimit: return Entry.Text + " " + config.FragLimit;
                 case EntryType.LocalInAirRoll: return Entry.Text + " " + OnOff(config.LocalInAirRoll);
                 case EntryType.LocalLevel: return Entry.Text + " " + config.LocalLevel;
+                case EntryType.OnlineLevel: return Entry.Text + " " + config.OnlineLevel;
+                case EntryType.OnlineJoin: return Entry.Text + " " + config.JoinAddress;
                 default: return Entry.Text;
             }
         }
@@ -264,6 +266,9 @@ namespace Quasatia
                     break;
                 case EntryType.LocalLevel:
                     config.LocalLevel = Cycle(LocalLevels(), config.LocalLevel, Step);
+                    break;
+                case EntryType.OnlineLevel:
+                    config.OnlineLevel = Cycle(LocalLevels(), config.OnlineLevel, Step);
                     break;
                 default: SelectEntry(Entry); break;
             }
@@ -396,7 +401,23 @@ namespace Quasatia
                     StartGame(new QuasatiaGame(config.LocalLevel, false) { LocalDMMode = true });
                     break;
                 case EntryType.Online:
-                    // TODO(issue 7)
+                    MenuScreen online = new MenuScreen("ONLINE");
+                    online.OnExiting += config.Save;
+                    if (config.OnlineLevel == null)
+                        config.OnlineLevel = LocalLevels().FirstOrDefault();
+                    online.AddMenuItem("Level:", EntryType.OnlineLevel);
+                    online.AddMenuItem("Host", true, EntryType.OnlineHost);
+                    online.AddMenuItem("Join", true, EntryType.OnlineJoin);
+                    online.AddMenuItem("Back", true, EntryType.BackItem);
+                    ScreenManager.AddScreen(online);
+                    break;
+                case EntryType.OnlineLevel: ChangeValue(Entry, 1); break;
+                case EntryType.OnlineHost:
+                    config.Save();
+                    StartGame(new QuasatiaGame(config.OnlineLevel, true));
+                    break;
+                case EntryType.OnlineJoin:
+                    StartGame(new QuasatiaGame("", false, config.JoinAddress));
                     break;
                 case EntryType.Credits:
                     // No credits ship with the game.

@@ -1,0 +1,53 @@
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Quasatia;
+using Quasatia.Play;
+using Xunit;
+
+namespace Quasatia.Tests
+{
+    [Collection("Game")]
+    public class OnlineTests
+    {
+        private static bool Shows(QuasatiaGame game, string text)
+        {
+            return game.ConsoleTexts.Any(t => t.Text == text);
+        }
+
+        [Fact]
+        public void AClientJoinsAHostWithBotsAndHearsOfARemovedBot()
+        {
+            TestGame.NewDataFolder();
+            Classes.GameObjectClasses["test-spawn"] = new GameObjectClass { Type = GameObjectType.SPAWNPOINT };
+            LevelTests.WriteLevel("net-test", new GameObject { Classfile = "test-spawn", Position = new Vector2(-40, 0) },
+                new GameObject { Classfile = "test-spawn", Position = new Vector2(40, 0) });
+            TestGame host = TestGame.Shared;
+            QuasatiaGame server = null;
+            host.Run(() =>
+            {
+                host.Game.MainMenu();
+                host.MainMenu.SelectEntry(TestGame.Entry(host.MainMenu, "Online"));
+                MenuScreen online = (MenuScreen)host.ScreenManager._screens.Last();
+                host.ScreenManager.GameConfig.OnlineLevel = "net-test";
+                online.SelectEntry(TestGame.Entry(online, "Host"));
+                server = host.ScreenManager._screens.OfType<QuasatiaGame>().Single();
+            });
+            Assert.Equal("Quasatia - Server", host.Game.Window.Title);
+            Assert.Equal(2, server.BotPlayers.Count);
+
+            TestGame joining = new TestGame("+connect", "127.0.0.1");
+            joining.Run();
+            QuasatiaGame client = joining.ScreenManager._screens.OfType<QuasatiaGame>().Single();
+            Assert.Equal("Quasatia - Client", joining.Game.Window.Title);
+
+            Character bot = server.BotPlayers[0];
+            host.Run(() => { }, () => server.RemoveBot(bot));
+            joining.Run(() => { });
+
+            Assert.True(Shows(server, "Player joined game"));
+            Assert.True(Shows(server, bot.Name + " removed from game"));
+            Assert.True(Shows(client, bot.Name + " removed from game"));
+            Assert.Equal(1, server.BotPlayers.Count);
+        }
+    }
+}
