@@ -29,11 +29,18 @@ namespace Quasatia.Tests
                 host.MainMenu.SelectEntry(TestGame.Entry(host.MainMenu, "Online"));
                 MenuScreen online = (MenuScreen)host.ScreenManager._screens.Last();
                 host.ScreenManager.GameConfig.OnlineLevel = "net-test";
+                // A free port of this machine; Host saves it with the settings the client reads.
+                System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                host.ScreenManager.GameConfig.Port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
                 online.SelectEntry(TestGame.Entry(online, "Host"));
                 server = host.ScreenManager._screens.OfType<QuasatiaGame>().Single();
             });
             Assert.Equal("Quasatia - Server", host.Game.Window.Title);
             Assert.Equal(2, server.BotPlayers.Count);
+            Assert.NotEqual(server.BotPlayers[0].Name, server.BotPlayers[1].Name);
+            Assert.EndsWith("-Bot", server.BotPlayers[0].Name);
 
             TestGame joining = new TestGame("+connect", "127.0.0.1");
             joining.Run();

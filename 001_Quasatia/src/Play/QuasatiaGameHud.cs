@@ -17,9 +17,26 @@ namespace Quasatia.Play
 {
     public partial class QuasatiaGame
     {
+        /// <summary>
+        /// One team's board (everyone's when Team is empty): a row for each character in the
+        /// order of CharacterList, which DrawOnlineHud sorts by score, with name, score and
+        /// deaths.
+        /// </summary>
         public void DrawScoreboard(Vector2 Place, string Team, Color Color)
         {
-            // TODO(issue 7)
+            SpriteFont font = _screenManager.Fonts.TimesNewRoman16;
+            Spritebatch.Draw(_screenManager.UIDict.Texture, Place, ui_scoreboard_cap.Location, Color);
+            Vector2 row = Place + new Vector2(0, ui_scoreboard_cap.Height);
+            foreach (Character C in CharacterList)
+            {
+                if (Team != "" && C.CharacterColorName != Team)
+                    continue;
+                Spritebatch.Draw(_screenManager.UIDict.Texture, row, ui_scoreboard.Location, Color);
+                Spritebatch.DrawString(font, C.Name ?? "", row + new Vector2(ui_scoreboard_portrait.Width + 8, 4), Color.White);
+                Spritebatch.DrawString(font, C.Score.ToString(), row + new Vector2(220, 4), Color.White);
+                Spritebatch.DrawString(font, C.Deaths.ToString(), row + new Vector2(280, 4), Color.White);
+                row.Y += Math.Max(ui_scoreboard.Height, font.LineSpacing);
+            }
         }
 
         public List<TempLight> TempLights = new List<TempLight>();
