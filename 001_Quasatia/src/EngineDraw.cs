@@ -26,9 +26,14 @@ namespace Quasatia
             // With no art, each entity shows as its body's boxes, in display units through the
             // camera.
             Spritebatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, Camera.transform);
+            // An open editor hides the layers it is told to.
+            Layer hidden = 0;
+            foreach (GameScreen screen in ScreenManager._screens)
+                if (screen is Editor)
+                    hidden = ((Editor)screen).HideLayers;
             foreach (Entity ent in Entities)
             {
-                if (ent.Body == null || (ent is Brush && ((Brush)ent).NonVisible))
+                if (ent.Body == null || (ent is Brush && ((Brush)ent).NonVisible) || (ent.Layer & hidden) != 0)
                     continue;
                 Color color = ent == Player ? Color.Gold : (ent is Character ? Color.IndianRed : Color.SlateGray);
                 foreach (Fixture fixture in ent.Body.FixtureList)

@@ -9,6 +9,8 @@ namespace Quasatia
     /// </summary>
     public partial class Engine
     {
+        public Editor Editor;
+
         /// <summary>
         /// The player's Controls from the keys (or the first gamepad's buttons) bound to them.
         /// </summary>
@@ -44,6 +46,14 @@ namespace Quasatia
         {
             if (input.IsNewKeyPress(Keys.Escape) || input.IsNewButtonPress(Buttons.Start, 0))
                 IngameMenu();
+            // The editor's windows are a developer tool: F2 opens them with -dev, on the state
+            // they were left in.
+            if (Start.AllowConsoleAccess && input.IsNewKeyPress(Keys.F2))
+            {
+                if (Editor == null)
+                    Editor = new Editor(this);
+                ScreenManager.AddScreen(Editor);
+            }
         }
 
         /// <summary>
