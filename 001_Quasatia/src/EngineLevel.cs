@@ -251,6 +251,13 @@ namespace Quasatia
                 CharacterList.Add(C);
                 if (C.Player && Player == null)
                     Player = C;
+                // On the host, the first character that is neither a bot nor a client is the
+                // host's own player.
+                if (isHost && Player == null && C.BotID == 0 && C.NetID == 0)
+                {
+                    C.Player = true;
+                    Player = C;
+                }
                 // In a local deathmatch the first player is driven by the keys and the first
                 // gamepad, the next by the following gamepads.
                 if (LocalDMMode && !(C.Player && Player == C))

@@ -316,6 +316,8 @@ namespace Quasatia
 
     public enum WeaponsMode
     {
+        // Everyone plays DMPlayer and takes the weapons the level drops.
+        Standard,
         Classes,
     }
 }

@@ -61,6 +61,8 @@ namespace Quasatia
             JSLAncient14 = contentManager.Load<SpriteFont>("Fonts/JSLAncient_14");
             JSLAncient12 = contentManager.Load<SpriteFont>("Fonts/JSLAncient_12");
             Arial10 = contentManager.Load<SpriteFont>("Fonts/Arial_10");
+            TimesNewRoman = contentManager.Load<SpriteFont>("Fonts/TimesNewRoman");
+            JSLAncient = contentManager.Load<SpriteFont>("Fonts/JSLAncient");
 
             CapitalisTypOasis16.DefaultCharacter = '?';
             CapitalisTypOasis22Bold.DefaultCharacter = '?';
@@ -83,6 +85,8 @@ namespace Quasatia
             JSLAncient14.DefaultCharacter = '?';
             JSLAncient12.DefaultCharacter = '?';
             Arial10.DefaultCharacter = '?';
+            TimesNewRoman.DefaultCharacter = '?';
+            JSLAncient.DefaultCharacter = '?';
         }
     }
 

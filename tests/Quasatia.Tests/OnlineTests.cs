@@ -39,6 +39,7 @@ namespace Quasatia.Tests
             });
             Assert.Equal("Quasatia - Server", host.Game.Window.Title);
             Assert.Equal(2, server.BotPlayers.Count);
+            Assert.Equal("DMPlayer", server.Player.Classname);
             Assert.NotEqual(server.BotPlayers[0].Name, server.BotPlayers[1].Name);
             Assert.EndsWith("-Bot", server.BotPlayers[0].Name);
 
@@ -55,6 +56,8 @@ namespace Quasatia.Tests
             Assert.True(Shows(server, bot.Name + " removed from game"));
             Assert.True(Shows(client, bot.Name + " removed from game"));
             Assert.Equal(1, server.BotPlayers.Count);
+            // The online HUD drew without a crash notice.
+            Assert.Same(server, host.ScreenManager._screens.Last());
         }
     }
 }
