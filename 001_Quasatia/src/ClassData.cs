@@ -124,6 +124,19 @@ namespace Quasatia
         }
 
         /// <summary>
+        /// The object class of that name, read first if it isn't loaded yet; null when there is
+        /// no such file.
+        /// </summary>
+        public GameObjectClass FindGameObjectClass(string File)
+        {
+            if (!Classes.GameObjectClasses.ContainsKey(File))
+                LoadGameObjectClassFile(File);
+            GameObjectClass Class;
+            Classes.GameObjectClasses.TryGetValue(File, out Class);
+            return Class;
+        }
+
+        /// <summary>
         /// Loads every class file of Content/Classes/Objects/Armor not loaded yet, as Armor\name.
         /// </summary>
         public void LoadArmorClasses()
@@ -131,9 +144,7 @@ namespace Quasatia
             string Folder = Path.Combine(AppContext.BaseDirectory, _screenManager.Content.RootDirectory, "Classes", "Objects", "Armor");
             foreach (string FilePath in Directory.GetFiles(Folder, "*.xml"))
             {
-                string File = @"Armor\" + Path.GetFileNameWithoutExtension(FilePath);
-                if (!Classes.GameObjectClasses.ContainsKey(File))
-                    LoadGameObjectClassFile(File);
+                FindGameObjectClass(@"Armor\" + Path.GetFileNameWithoutExtension(FilePath));
             }
         }
 
@@ -182,12 +193,6 @@ namespace Quasatia
     public class ItemDropsSettings
     {
         public List<LocalMPWeaponsType> LocalMPCollections = new List<LocalMPWeaponsType>();
-
-        public static ItemDropsSettings Load(ContentManager Content)
-        {
-            using (Stream stream = TitleContainer.OpenStream(Path.Combine(Content.RootDirectory, "Settings", "ItemDrops.xml")))
-                return (ItemDropsSettings)new XmlSerializer(typeof(ItemDropsSettings)).Deserialize(stream);
-        }
     }
 
     /// <summary>
@@ -201,12 +206,6 @@ namespace Quasatia
         public List<MPClassEntry> MPClasses = new List<MPClassEntry>();
         public List<string> BotNames;
         public List<PlayerColor> PlayerColors = new List<PlayerColor>();
-
-        public static MultiplayerSettings Load(ContentManager Content)
-        {
-            using (Stream stream = TitleContainer.OpenStream(Path.Combine(Content.RootDirectory, "Settings", "Multiplayer.xml")))
-                return (MultiplayerSettings)new XmlSerializer(typeof(MultiplayerSettings)).Deserialize(stream);
-        }
     }
 
     [Serializable]
@@ -242,12 +241,6 @@ namespace Quasatia
         public string[][] SeaMaps;
         public List<Map> SinglePlayerMaps = new List<Map>();
         public List<WorldmapSection> WorldmapSections = new List<WorldmapSection>();
-
-        public static SingleplayerSettings Load(ContentManager Content)
-        {
-            using (Stream stream = TitleContainer.OpenStream(Path.Combine(Content.RootDirectory, "Settings", "Singleplayer.xml")))
-                return (SingleplayerSettings)new XmlSerializer(typeof(SingleplayerSettings)).Deserialize(stream);
-        }
     }
 
     [Serializable]

@@ -120,14 +120,12 @@ namespace Quasatia
         /// </summary>
         public static InventoryItem AddItem(Character C, string Classfile)
         {
-            if (!Classes.GameObjectClasses.ContainsKey(Classfile))
-                C.Engine.ScreenManager.LoadClasses.LoadGameObjectClassFile(Classfile);
-            if (!Classes.GameObjectClasses.ContainsKey(Classfile))
+            GameObjectClass Item = C.Engine.ScreenManager.LoadClasses.FindGameObjectClass(Classfile);
+            if (Item == null)
             {
                 C.Engine.AddDevConsoleText("Can't find item: " + Classfile);
                 return null;
             }
-            GameObjectClass Item = Classes.GameObjectClasses[Classfile];
             Inventory Inventory = InventoryOf(C, Item);
             InventorySlot Slot;
             if (!Inventory.InventorySlotsDictionary.TryGetValue(Classfile, out Slot))
@@ -295,14 +293,12 @@ namespace Quasatia
         public static void ItemDrop(Character C, string SpawnType, bool b)
         {
             string Classfile = "Random\\" + SpawnType;
-            if (!Classes.GameObjectClasses.ContainsKey(Classfile))
-                C.Engine.ScreenManager.LoadClasses.LoadGameObjectClassFile(Classfile);
-            if (!Classes.GameObjectClasses.ContainsKey(Classfile))
+            GameObjectClass Drops = C.Engine.ScreenManager.LoadClasses.FindGameObjectClass(Classfile);
+            if (Drops == null)
             {
                 C.Engine.AddDevConsoleText("Can't find item spawn type: " + Classfile);
                 return;
             }
-            GameObjectClass Drops = Classes.GameObjectClasses[Classfile];
             if (Drops.RandomObjectsSpawned == null || Drops.RandomObjectsSpawned.Count == 0 || MiscFunc.RandomBetween(0f, 1f) >= Drops.RandomObjectsProbability)
                 return;
             // b goes on as the spawn's network flag, as DieDropItems spawns its own drops with true.

@@ -126,9 +126,9 @@ namespace Quasatia
             UIDict = new UIDictionary(Content, "UI/ui-atlas");
             ButtonTextures[Buttons.X] = UIDict["button-x"];
             LoadClasses = new LoadClasses(this);
-            SingleplayerSettings = SingleplayerSettings.Load(Content);
-            ItemDropsSettings = ItemDropsSettings.Load(Content);
-            MultiplayerSettings = MultiplayerSettings.Load(Content);
+            SingleplayerSettings = LoadSettings<SingleplayerSettings>("Singleplayer.xml");
+            ItemDropsSettings = LoadSettings<ItemDropsSettings>("ItemDrops.xml");
+            MultiplayerSettings = LoadSettings<MultiplayerSettings>("Multiplayer.xml");
             MPSkins = new Dictionary<string, MPSkin>();
             foreach (MPSkin skin in MultiplayerSettings.MPSkins)
                 MPSkins[skin.Filename] = skin;
@@ -153,6 +153,15 @@ namespace Quasatia
                 if (xap[i - 2].Trim() == "Cue")
                     DialogSoundCueList.Add(xap[i].Trim().Replace("Name = ", "").TrimEnd(';'));
             GameContentLoaded = true;
+        }
+
+        /// <summary>
+        /// A settings file of the game's content, Content/Settings/FileName.
+        /// </summary>
+        private T LoadSettings<T>(string FileName)
+        {
+            using (Stream stream = TitleContainer.OpenStream(Path.Combine(Content.RootDirectory, "Settings", FileName)))
+                return (T)new System.Xml.Serialization.XmlSerializer(typeof(T)).Deserialize(stream);
         }
 
         /// <summary>
