@@ -27,10 +27,7 @@ namespace Quasatia
             // camera.
             Spritebatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, Camera.transform);
             // An open editor hides the layers it is told to.
-            Layer hidden = 0;
-            foreach (GameScreen screen in ScreenManager._screens)
-                if (screen is Editor)
-                    hidden = ((Editor)screen).HideLayers;
+            Layer hidden = Editor != null && ScreenManager._screens.Contains(Editor) ? Editor.HideLayers : 0;
             foreach (Entity ent in Entities)
             {
                 if (ent.Body == null || (ent is Brush && ((Brush)ent).NonVisible) || (ent.Layer & hidden) != 0)

@@ -16,14 +16,7 @@ namespace Quasatia
         /// </summary>
         public void UpdatePlayerControls()
         {
-            Controls controls = Player.Controls;
-            controls.left = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Left"]);
-            controls.right = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Right"]);
-            controls.up = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Up"]);
-            controls.down = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Down"]);
-            bool interact = ControlsFunc.IsDown(input, ScreenManager.KeysBinds["Interact"]);
-            controls.interact_new = interact && !controls.interact;
-            controls.interact = interact;
+            SetControls(Player.Controls, bind => ControlsFunc.IsDown(input, bind));
         }
 
         /// <summary>
@@ -32,12 +25,19 @@ namespace Quasatia
         public void UpdateLocalPlayerControls(Character C)
         {
             GamePadState pad = input.CurrentGamePadStates[C.GamepadPlayer];
-            Controls controls = C.Controls;
-            controls.left = pad.IsButtonDown(ScreenManager.KeysBinds["Left"].Button);
-            controls.right = pad.IsButtonDown(ScreenManager.KeysBinds["Right"].Button);
-            controls.up = pad.IsButtonDown(ScreenManager.KeysBinds["Up"].Button);
-            controls.down = pad.IsButtonDown(ScreenManager.KeysBinds["Down"].Button);
-            bool interact = pad.IsButtonDown(ScreenManager.KeysBinds["Interact"].Button);
+            SetControls(C.Controls, bind => pad.IsButtonDown(bind.Button));
+        }
+
+        /// <summary>
+        /// Walking and interacting from which bindings are down.
+        /// </summary>
+        private void SetControls(Controls controls, Func<KeyBind, bool> Down)
+        {
+            controls.left = Down(ScreenManager.KeysBinds["Left"]);
+            controls.right = Down(ScreenManager.KeysBinds["Right"]);
+            controls.up = Down(ScreenManager.KeysBinds["Up"]);
+            controls.down = Down(ScreenManager.KeysBinds["Down"]);
+            bool interact = Down(ScreenManager.KeysBinds["Interact"]);
             controls.interact_new = interact && !controls.interact;
             controls.interact = interact;
         }

@@ -249,27 +249,18 @@ namespace Quasatia
                     C.Health = C.MaxHealth;
                 C.AIState = C.AIState_Start;
                 CharacterList.Add(C);
+                // In a local deathmatch every character is a player; on the host, the first
+                // character that is neither a bot nor a client is the host's own.
+                if (LocalDMMode || (isHost && Player == null && C.BotID == 0 && C.NetID == 0))
+                    C.Player = true;
                 if (C.Player && Player == null)
                     Player = C;
-                // On the host, the first character that is neither a bot nor a client is the
-                // host's own player.
-                if (isHost && Player == null && C.BotID == 0 && C.NetID == 0)
+                // The first local deathmatch player is driven by the keys and the first gamepad,
+                // the next by the following gamepads.
+                else if (LocalDMMode)
                 {
-                    C.Player = true;
-                    Player = C;
-                }
-                // In a local deathmatch the first player is driven by the keys and the first
-                // gamepad, the next by the following gamepads.
-                if (LocalDMMode && !(C.Player && Player == C))
-                {
-                    C.Player = true;
-                    if (Player == null)
-                        Player = C;
-                    else
-                    {
-                        C.GamepadPlayer = LocalPlayers.Count + 1;
-                        LocalPlayers.Add(C);
-                    }
+                    C.GamepadPlayer = LocalPlayers.Count + 1;
+                    LocalPlayers.Add(C);
                 }
                 if (C.Class.DialogType != null)
                     SetupDialog(C);
