@@ -57,12 +57,15 @@ namespace Quasatia
         }
 
         /// <summary>
-        /// A menu over the game: Resume goes back to it, Quit to the main menu.
+        /// A menu over the game: Resume goes back to it, Quit to the main menu; a host with bots
+        /// can remove one.
         /// </summary>
         public void IngameMenu()
         {
             MenuScreen menu = new MenuScreen("");
             menu.AddMenuItem("Resume", true, EntryType.BackItem);
+            if (isHost && BotPlayers.Count > 0)
+                menu.AddMenuItem("Remove Bot", true, EntryType.RemoveBot);
             menu.AddMenuItem("Quit", true, EntryType.ExitItem);
             ScreenManager.AddScreen(menu);
         }

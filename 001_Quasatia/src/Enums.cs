@@ -147,6 +147,7 @@ namespace Quasatia
         OnlineLevel,
         OnlineHost,
         OnlineJoin,
+        RemoveBot,
         Credits,
         ExitItem,
     }

@@ -412,6 +412,12 @@ namespace Quasatia
                     ScreenManager.AddScreen(online);
                     break;
                 case EntryType.OnlineLevel: ChangeValue(Entry, 1); break;
+                case EntryType.RemoveBot:
+                    // The host's menu removes the newest bot and goes back to the game.
+                    QuasatiaGame host = ScreenManager._screens.OfType<QuasatiaGame>().Last();
+                    host.RemoveBot(host.BotPlayers[host.BotPlayers.Count - 1]);
+                    Leave();
+                    break;
                 case EntryType.OnlineHost:
                     config.Save();
                     StartGame(new QuasatiaGame(config.OnlineLevel, true));

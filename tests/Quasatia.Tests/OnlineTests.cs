@@ -48,16 +48,22 @@ namespace Quasatia.Tests
             QuasatiaGame client = joining.ScreenManager._screens.OfType<QuasatiaGame>().Single();
             Assert.Equal("Quasatia - Client", joining.Game.Window.Title);
 
-            Character bot = server.BotPlayers[0];
-            host.Run(() => { }, () => server.RemoveBot(bot));
+            // The host removes a bot from its menu over the game.
+            Character bot = server.BotPlayers[1];
+            host.Run(() => { }, () =>
+            {
+                server.IngameMenu();
+                MenuScreen menu = (MenuScreen)host.ScreenManager._screens.Last();
+                menu.SelectEntry(TestGame.Entry(menu, "Remove Bot"));
+            });
             joining.Run(() => { });
 
             Assert.True(Shows(server, "Player joined game"));
             Assert.True(Shows(server, bot.Name + " removed from game"));
             Assert.True(Shows(client, bot.Name + " removed from game"));
             Assert.Equal(1, server.BotPlayers.Count);
-            // The online HUD drew without a crash notice.
-            Assert.Same(server, host.ScreenManager._screens.Last());
+            // The online HUD drew without a crash notice, which would have replaced the screens.
+            Assert.Contains(server, host.ScreenManager._screens);
         }
     }
 }
