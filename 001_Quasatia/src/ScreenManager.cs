@@ -58,7 +58,7 @@ namespace Quasatia
         public float ViewDistance;
         public Dictionary<string, KeyBind> KeysBinds;
         public AudioEngine AudEngine;
-        public float Slowmo;
+        public float Slowmo = 1f;
         public string CurrentLevel;
         public SingleplayerSettings SingleplayerSettings;
         public Soundtrack Soundtrack;
