@@ -306,6 +306,10 @@ namespace Quasatia
                 new Fixture(body, size.X, size.Y);
                 Ent.Body = body;
                 Ent.OriginalMass = body.Mass;
+                // With no art a character has no bones; its own body is the one body of its
+                // corpse where DeathFade picks them.
+                if (Ent is Character && ((Character)Ent).BoneBodyList.Count == 0)
+                    ((Character)Ent).BoneBodyList.Add(body);
             }
 
             if (StartedGame && CurrentLevelScript != null)

@@ -107,11 +107,10 @@ namespace Quasatia
                 if (C.Class.Type == CharacterType.UNGULATE || C.Class.Type == CharacterType.VERMIN || C.Class.Type == CharacterType.BIRD
                     || C.Class.Type == CharacterType.DOG || C.Class.Type == CharacterType.FISH)
                     CFunc.AnimalRagDollDeadUpdate(C);
-                // A corpse goes at its RemoveTime, one with a ragdoll fading out before; a player's
-                // body stays.
+                // A corpse fades out and goes at its RemoveTime; a player's body stays.
                 if (C.RemoveTime != 0 && C.RemoveTime <= Time && !C.Player)
                     RemoveEntity(C);
-                else if (C.RemoveTime != 0 && C.BoneBodyList.Count > 0)
+                else if (C.RemoveTime != 0)
                     CFunc.DeathFade(C);
                 return;
             }

@@ -14,7 +14,7 @@ namespace Quasatia.Tests
         public void ADyingCharacterDropsItsWeaponUnlessItsClassSaysNoWeaponDrop()
         {
             TestGame.NewDataFolder();
-            Classes.CharacterClasses["test-dropper"] = new CharacterClass { Health = 10, WeaponDrop = true, ItemSpawnType = "test-loot", ItemSpawnTypeDropRate = 1 };
+            Classes.CharacterClasses["test-dropper"] = new CharacterClass { Health = 10, WeaponDrop = true, ItemSpawnType = "test-loot", ItemSpawnTypeDropRate = 1, BodyRemoveTime = 0.1 };
             Classes.CharacterClasses["test-keeper"] = new CharacterClass { Health = 10, WeaponDrop = true, NoWeaponDrop = true };
             Classes.GameObjectClasses[@"Weapons\test-sword"] = new GameObjectClass { Classfile = @"Weapons\test-sword", Width = 1, Height = 1 };
             Classes.GameObjectClasses[@"Shields\test-shield"] = new GameObjectClass { Classfile = @"Shields\test-shield", ShieldSize = ShieldSize.SMALL, Strength = 50 };
@@ -38,6 +38,12 @@ namespace Quasatia.Tests
                 }
                 dropper.LastAttacker = level.Player;
             }, () => { });
+            byte alpha = dropper.Color.A;
+            game.Run(Enumerable.Repeat<System.Action>(() => { }, 10).ToArray());
+
+            // The corpse fades out and goes at its class's BodyRemoveTime.
+            Assert.True(alpha < 255);
+            Assert.DoesNotContain(dropper, level.Entities);
 
             Assert.True(dropper.HasShield);
             Assert.Equal(CharacterState.DEAD, keeper.State);
