@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Quasatia;
 using Quasatia.Play;
 using Xunit;
@@ -66,6 +67,61 @@ namespace Quasatia.Tests
             Assert.Equal(new[] { "Game saved", "Find the key" }, shown);
             Assert.Equal(new[] { "Find the key" }, afterTime);
             Assert.Empty(afterTrigger);
+        }
+
+        [Fact]
+        public void AShieldsStripFillsItsSpriteByStrengthAndSize()
+        {
+            TestGame.NewDataFolder();
+            LevelTests.WriteLevel("test-shield", LevelTests.Hero(0));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-shield", null);
+            Dictionary<ShieldSize, int> rows = new Dictionary<ShieldSize, int>();
+
+            game.Run(() =>
+            {
+                // An atlas that is opaque only in the three strips' sprites, so the rows drawn are
+                // the strip's.
+                GraphicsDevice device = game.ScreenManager.GraphicsDevice;
+                Texture2D atlas = game.ScreenManager.UIDict.Texture;
+                Texture2D strips = new Texture2D(device, atlas.Width, atlas.Height);
+                Color[] pixels = new Color[atlas.Width * atlas.Height];
+                foreach (string name in new[] { "shield-in", "shieldmed-inner", "shieldsmall-inner" })
+                {
+                    Rectangle r = game.ScreenManager.UIDict[name].Location;
+                    for (int y = r.Top; y < r.Bottom; y++)
+                        for (int x = r.Left; x < r.Right; x++)
+                            pixels[y * atlas.Width + x] = Color.White;
+                }
+                strips.SetData(pixels);
+                game.ScreenManager.UIDict.Texture = strips;
+                RenderTarget2D target = new RenderTarget2D(device, 100, 100);
+                Character C = level.Player;
+                C.HasShield = true;
+                C.CharacterColor = Color.Red;
+                C.HipsPosition = ConvertUnits.ToSimUnits(new Vector2(50, 50));
+                foreach (ShieldSize size in new[] { ShieldSize.SMALL, ShieldSize.MEDIUM, ShieldSize.NONE })
+                {
+                    C.OffhandInventory.CurrentItem = new GameObjectClass { ShieldSize = size, Strength = 100 };
+                    C.OffhandStrength = 100;
+                    device.SetRenderTarget(target);
+                    device.Clear(Color.Transparent);
+                    level.Spritebatch.Begin();
+                    level.DrawShield(C);
+                    level.Spritebatch.End();
+                    device.SetRenderTarget(null);
+                    Color[] drawn = new Color[100 * 100];
+                    target.GetData(drawn);
+                    rows[size] = Enumerable.Range(0, 100).Count(y => Enumerable.Range(0, 100).Any(x => drawn[y * 100 + x].A > 0));
+                }
+                game.ScreenManager.UIDict.Texture = atlas;
+            });
+
+            // A full shield fills 30%, 60% and, any other size being the large shield, 80% of a
+            // 32-pixel sprite.
+            Assert.Equal(9, rows[ShieldSize.SMALL]);
+            Assert.Equal(19, rows[ShieldSize.MEDIUM]);
+            Assert.Equal(25, rows[ShieldSize.NONE]);
         }
     }
 }
