@@ -66,6 +66,7 @@ namespace Quasatia
                     {
                         GameObject G = (GameObject)ent;
                         Projectiles.ProjectileUpdate(G);
+                        ProjectileHit(G);
                         if (G.RemoveTime != 0 && G.RemoveTime < Time)
                             Projectiles.ProjectileDie(G);
                     }
@@ -126,6 +127,34 @@ namespace Quasatia
                 C.Body.LinearVelocity = new Vector2(across, down) * C.Class.Maxspeed_Fly;
             else
                 C.Body.LinearVelocity = new Vector2(across * WalkSpeed, C.Body.LinearVelocity.Y);
+        }
+
+        /// <summary>
+        /// A projectile in flight that touches a living character other than its owner sticks in
+        /// it by a weld joint (BodyA the projectile, BodyB the character, as WeldJoint_Broke reads
+        /// them), stops, and goes at its class's RemoveAfterThrown.
+        /// </summary>
+        public void ProjectileHit(GameObject G)
+        {
+            if (G.WeldJoint != null || G.Body == null)
+                return;
+            foreach (Character C in CharacterList)
+            {
+                if (C == G.Owner || C.State == CharacterState.DEAD || C.Body == null)
+                    continue;
+                Vector2 apart = G.Body.Position - C.Body.Position;
+                Vector2 reach = G.Body.FixtureList[0].HalfSize + C.Body.FixtureList[0].HalfSize;
+                if (Math.Abs(apart.X) > reach.X || Math.Abs(apart.Y) > reach.Y)
+                    continue;
+                G.WeldJoint = new Physics.Dynamics.Joints.WeldJoint { BodyA = G.Body, BodyB = C.Body, WorldAnchorA = G.Body.Position, WorldAnchorB = G.Body.Position };
+                World.AddJoint(G.WeldJoint);
+                G.Body.LinearVelocity = Vector2.Zero;
+                if (G.Projectile_HitList == null)
+                    G.Projectile_HitList = new HashSet<Character>();
+                G.Projectile_HitList.Add(C);
+                G.RemoveTime = Time + G.Class.RemoveAfterThrown;
+                return;
+            }
         }
 
         /// <summary>

@@ -54,6 +54,40 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void AThrownProjectilePassesItsOwnerSticksInWhatItHitsAndGoes()
+        {
+            TestGame.NewDataFolder();
+            Classes.CharacterClasses["test-target"] = new CharacterClass { Health = 10 };
+            Classes.GameObjectClasses[@"Weapons	est-spear"] = new GameObjectClass { Classfile = @"Weapons	est-spear", Width = 0.5f, Height = 0.5f, RemoveAfterThrown = 0.1 };
+            LevelTests.WriteLevel("test-throw", LevelTests.Hero(0),
+                new Character { Tag = "target", Classname = "test-target", Height = 2, Position = new Vector2(3, 0) });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-throw", null);
+            GameObject spear = null;
+            Character target = null;
+
+            // Thrown from inside the player toward the target, as a throw leaves it.
+            game.Run(() =>
+            {
+                target = (Character)level.EntityByTagOrID("target");
+                spear = level.SpawnObject(@"Weapons	est-spear", level.Player.Position, false);
+                spear.Projectile = true;
+                spear.Owner = level.Player;
+                spear.StartTime = level.Time;
+                spear.Body.BodyType = Quasatia.Physics.Dynamics.BodyType.Dynamic;
+                spear.Body.LinearVelocity = new Vector2(30, 0);
+            });
+            Physics.Dynamics.Joints.WeldJoint stuck = null;
+            game.Run(Enumerable.Repeat<System.Action>(() => { stuck = stuck ?? spear.WeldJoint; }, 20).ToArray());
+
+            Assert.NotNull(stuck);
+            Assert.Same(target.Body, stuck.BodyB);
+            Assert.Equal(new[] { target }, spear.Projectile_HitList);
+            Assert.DoesNotContain(spear, level.Entities);
+            Assert.DoesNotContain(stuck, level.World.JointList);
+        }
+
+        [Fact]
         public void AShopListsItsItemsCheapestFirst()
         {
             Classes.GameObjectClasses["test-dear"] = new GameObjectClass { Price = 90 };
