@@ -137,6 +137,16 @@ namespace Quasatia
                 }
             }
             Player.FocusEntity = focus;
+            // The cursor: talk over someone to talk to, else the held weapon's, the range one for
+            // a weapon that is thrown; none with empty hands.
+            Character talker = focus as Character;
+            GameObjectClass weapon = Player.MainInventory.CurrentItem;
+            if (talker != null && talker.AI_DialogType != null && !talker.InDialog)
+                Player.CursorType = CursorType.TALK;
+            else if (weapon == null)
+                Player.CursorType = CursorType.NONE;
+            else
+                Player.CursorType = weapon.ThrowOnUse ? CursorType.THROW : CursorType.MELEE;
         }
 
         /// <summary>

@@ -27,12 +27,13 @@ namespace Quasatia.Tests
             steps.Add(() =>
             {
                 // A focused boss in the top boxes, following the player, with its name shown; and a
-                // shield on the player.
+                // sword and a shield on the player.
                 Character C = level.CharacterList.Single(c => c.Name == "Boss");
                 C.ShowNameAlpha = 1;
                 C.Owner = level.Player;
                 C.FocusCharacter = level.Player;
                 level.TopBoxes.CombatBoxes.Add(new BoxChar { C = C, LastSeen = level.Time });
+                level.Player.MainInventory.CurrentItem = new GameObjectClass();
                 level.Player.HasShield = true;
                 level.Player.OffhandInventory.CurrentItem = new GameObjectClass { ShieldSize = ShieldSize.SMALL, Strength = 100 };
                 level.Player.OffhandStrength = 50;
@@ -63,6 +64,7 @@ namespace Quasatia.Tests
 
             Assert.IsType<QuasatiaGame>(game.ScreenManager._screens.Last());
             Assert.Equal("Boss", (level.Player.FocusEntity as Character)?.Name);
+            Assert.Equal(CursorType.MELEE, level.Player.CursorType);
             Assert.True(level.TopBoxes.TopBarAlpha > 0 && level.TopBoxes.HudFollowersAlpha > 0);
             Assert.Equal(new[] { "Game saved", "Find the key" }, shown);
             Assert.Equal(new[] { "Find the key" }, afterTime);
