@@ -87,6 +87,14 @@ namespace Quasatia
             Spritebatch = ScreenManager.SpriteBatch;
             Camera = new Camera2D(ScreenManager.GraphicsDevice, ScreenManager.ScreenSize);
             HudShader = ScreenManager.Content.Load<Effect>("HudShader");
+            // The map's shop and switch icons, which the interact prompts show too.
+            Minimap.map_store_item = ScreenManager.UIDict["map-store-item"];
+            Minimap.map_store_weapon = ScreenManager.UIDict["map-store-weapon"];
+            Minimap.map_store_potion = ScreenManager.UIDict["map-store-potion"];
+            Minimap.map_store_armor = ScreenManager.UIDict["map-store-armor"];
+            Minimap.map_store_blackmarket = ScreenManager.UIDict["map-store-blackmarket"];
+            Minimap.map_store_trainer = ScreenManager.UIDict["map-store-trainer"];
+            Minimap.map_switch = ScreenManager.UIDict["map-switch"];
             if (isClient)
                 return;
             LoadLevel(Levelname);
