@@ -89,11 +89,15 @@ namespace Quasatia
         }
 
         /// <summary>
-        /// A character's update: its PreUpdate and Control delegates, death once its health is
-        /// gone, and its Controls moving its body (walking; flying up and down too).
+        /// A character's update: whether it is off screen, its PreUpdate and Control delegates,
+        /// death once its health is gone, and its Controls moving its body (walking; flying up and
+        /// down too).
         /// </summary>
         public void UpdateCharacter(Character C)
         {
+            // Off screen: outside what the camera shows.
+            Vector2 onScreen = Camera.ConvertWorldToScreen(C.Position);
+            C.OffScreen = onScreen.X < 0 || onScreen.Y < 0 || onScreen.X > ScreenManager.ScreenSize.X || onScreen.Y > ScreenManager.ScreenSize.Y;
             if (C.PreUpdate != null)
                 C.PreUpdate(C);
             if (C.Control != null)

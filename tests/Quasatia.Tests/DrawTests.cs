@@ -18,7 +18,8 @@ namespace Quasatia.Tests
             TestGame.NewDataFolder();
             Classes.CharacterClasses["test-boss"] = new CharacterClass { Health = 50, TopHealthBar = true, DisplayName = true };
             Character boss = new Character { Name = "Boss", Classname = "test-boss", Height = 2, Position = new Vector2(2, 0) };
-            LevelTests.WriteLevel("test-hud", LevelTests.Hero(0), boss);
+            LevelTests.WriteLevel("test-hud", LevelTests.Hero(0), boss,
+                new Character { Name = "Far", Classname = "test-boss", Height = 2, Position = new Vector2(500, 0) });
             TestGame game = TestGame.Shared;
             QuasatiaGame level = LevelTests.StartLevel(game, "test-hud", null);
             string[] shown = null, afterTime = null, afterTrigger = null;
@@ -65,6 +66,7 @@ namespace Quasatia.Tests
             Assert.IsType<QuasatiaGame>(game.ScreenManager._screens.Last());
             Assert.Equal("Boss", (level.Player.FocusEntity as Character)?.Name);
             Assert.Equal(CursorType.MELEE, level.Player.CursorType);
+            Assert.Equal(new[] { "Far" }, level.CharacterList.Where(c => c.OffScreen).Select(c => c.Name));
             Assert.True(level.TopBoxes.TopBarAlpha > 0 && level.TopBoxes.HudFollowersAlpha > 0);
             Assert.Equal(new[] { "Game saved", "Find the key" }, shown);
             Assert.Equal(new[] { "Find the key" }, afterTime);
