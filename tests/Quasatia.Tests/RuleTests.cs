@@ -58,6 +58,19 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void InTeamModesASpawnNearAnEnemyIsTurnedAwayButOneNearATeammateOnlyAtFirst()
+        {
+            QuasatiaGame engine = new QuasatiaGame("rules", false) { Gamemode = GamemodeOnline.Team_Deathmatch };
+            engine.Spawnpoints.Add(SpawnPoint(GameObjectType.SPAWNPOINT, 0));
+            engine.Spawnpoints.Add(SpawnPoint(GameObjectType.SPAWNPOINT, 100));
+            engine.CharacterList.Add(new Character { CharacterColorName = "Blue", Position = new Microsoft.Xna.Framework.Vector2(0, 0) });
+            engine.CharacterList.Add(new Character { CharacterColorName = "Red", Position = new Microsoft.Xna.Framework.Vector2(100, 0) });
+
+            Assert.True(engine.SelectSpawnpoint("Red").X > 90);
+            Assert.True(engine.SelectSpawnpoint("Blue").X < 10);
+        }
+
+        [Fact]
         public void AutoSelectTeamGivesATieToRed()
         {
             QuasatiaGame engine = new QuasatiaGame("rules", false);
