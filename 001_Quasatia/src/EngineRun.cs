@@ -45,6 +45,12 @@ namespace Quasatia
                 Time += elapsed * World.SlowMo;
                 MapTime += elapsed * World.SlowMo;
                 TotalGameTime += elapsed;
+                // The host ends an online match once its time limit (in minutes) is up.
+                if (isHost && TimeLimit != 0 && !EndedGame && MapTime >= TimeLimit * 60)
+                {
+                    EndedGame = true;
+                    EndedGameTime = RealTime;
+                }
                 World.Step(elapsed);
                 if (Player != null && input != null && !otherScreenHasFocus)
                 {

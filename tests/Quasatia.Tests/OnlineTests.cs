@@ -62,7 +62,15 @@ namespace Quasatia.Tests
             Assert.True(Shows(server, bot.Name + " removed from game"));
             Assert.True(Shows(client, bot.Name + " removed from game"));
             Assert.Equal(1, server.BotPlayers.Count);
-            // The online HUD drew without a crash notice, which would have replaced the screens.
+
+            // The time limit's end shows the scoreboard. The online HUD drew without a crash
+            // notice, which would have replaced the screens.
+            host.Run(() =>
+            {
+                server.TimeLimit = 1;
+                server.MapTime = 60;
+            }, () => { }, () => { });
+            Assert.True(server.EndedGame);
             Assert.Contains(server, host.ScreenManager._screens);
         }
     }
