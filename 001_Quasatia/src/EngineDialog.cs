@@ -31,6 +31,8 @@ namespace Quasatia
             player.DialogSoundCueList = ScreenManager.DialogSoundCueList;
             player.branchPlayer.WaveBank = ScreenManager.WaveBank_dialog;
             player.branchPlayer.SoundBank = ScreenManager.SoundBank_dialog;
+            // Its choices are written in the game's text font.
+            player.font = ScreenManager.Fonts.TimesNewRoman16;
             player.CheckValidBranch = ((QuasatiaGame)this).CheckIfValidBranch;
             // Commands go where an event's ConsoleCommand goes.
             player.ExecCommand = ScreenManager.console.AddText;
