@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Demina;
@@ -51,6 +52,7 @@ namespace Quasatia
                     continue;
                 Game.DrawShield(C);
                 Game.DrawCharInfo(C, TransitionAlpha);
+                DrawGestureText(C);
             }
             Spritebatch.End();
 
@@ -107,6 +109,21 @@ namespace Quasatia
                 if (line.Button != null && gap >= 0)
                     Spritebatch.Draw(line.Button, position + new Vector2(font.MeasureString(line.Text.Substring(0, gap + 1)).X, 0), Color.White * TransitionAlpha);
                 position.Y += font.MeasureString(line.Text).Y;
+            }
+        }
+
+        /// <summary>
+        /// A character's lines of a conversation (its GestureText) print above it, each as far as
+        /// it has printed, until its time is up; a line added again on later frames shows once.
+        /// </summary>
+        public void DrawGestureText(Character C)
+        {
+            C.GestureText.RemoveAll(g => g.Time < Time);
+            Vector2 Pos = ConvertUnits.ToDisplayUnits(C.Position - new Vector2(0, C.Height * 0.6f));
+            foreach (GestureText g in C.GestureText.GroupBy(g => g.SpeechLine).Select(l => l.Last()).Where(g => g.TextAmount >= 1).Reverse())
+            {
+                DrawBorderedGameText(g.Text, Pos, true, "", 0, TransitionAlpha, g.TextAmount, false, false, false);
+                Pos.Y -= ScreenManager.Fonts.TimesNewRoman19.LineSpacing;
             }
         }
 

@@ -197,7 +197,6 @@ namespace Quasatia
         public DialoguePlayer dialogueplayer;
         [XmlIgnore]
         public DialogInputState dialogueInput;
-        [XmlIgnore]
         public List<ItemBuy> ItemBuys;
         [XmlIgnore]
         public Character LastAttacker;

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using DialoguePipeline;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Quasatia;
@@ -39,6 +41,81 @@ namespace Quasatia.Tests
             Assert.Same(npc, level.Player.FocusEntity);
             Assert.True(npc.InDialog && level.Player.InDialog);
             Assert.Equal("L2", npc.dialogueplayer.branchPlayer.playingSpeechLine.SpeechLineID);
+        }
+
+        /// <summary>
+        /// A greeting, then a hub with one choice, "Buy", whose branch leads to the shop's hub.
+        /// </summary>
+        private static Dialogue ShopConversation()
+        {
+            Dialogue dialogue = new Dialogue { StartingBranchID = "1" };
+            dialogue.SpeechLines["L1"] = new SpeechLine { SpeechLineID = "L1", CharacterID = 1, Subtitle = "Welcome." };
+            dialogue.DialogueBranches["1"] = new DialogueBranch { DialogueBranchID = "1", SpeechLineIDs = { "L1" }, NextHubID = "H1" };
+            dialogue.DialogueBranches["2"] = new DialogueBranch { DialogueBranchID = "2", SpeechLineIDs = { "L1" }, NextHubID = "ITEMBUY", PreviewText = "Buy" };
+            dialogue.DialogueHubs["H1"] = new DialogueHub { DialogueHubID = "H1", Branches = { { BranchPosition.UpRight, "2" } } };
+            dialogue.DialogueHubs["ITEMBUY"] = new DialogueHub { DialogueHubID = "ITEMBUY" };
+            return dialogue;
+        }
+
+        [Fact]
+        public void ALinePrintsAndAChoiceOpensTheShopWhoseListSellsForCoins()
+        {
+            TestGame.NewDataFolder();
+            Classes.GameObjectClasses[@"Consumables\test-nectar"] = new GameObjectClass { Classfile = @"Consumables\test-nectar", Price = 10 };
+            Classes.CharacterClasses["test-shopkeeper"] = new CharacterClass
+            {
+                Health = 10,
+                CharIcon = CharIconType.SHOP,
+                DialogType = new DialogType { Dialog = "conversations/zeus/zeus-level", OtherCharacterIDs = new List<string>() },
+            };
+            Character keeper = new Character { Classname = "test-shopkeeper", Height = 2, Position = new Vector2(2, 0) };
+            keeper.ItemBuys = new List<ItemBuy> { new ItemBuy { Classfile = @"Consumables\test-nectar", Amount = 1 } };
+            LevelTests.WriteLevel("test-shopkeeper", LevelTests.Hero(0), keeper);
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-shopkeeper", null);
+            Character npc = null;
+            bool choicesShown = false, printed = false, bought = false;
+
+            game.Run(() =>
+            {
+                npc = (Character)level.Entities.Find(e => e != level.Player && e is Character);
+                npc.AI_DialogType.DialogFile = ShopConversation();
+                level.Player.Coins = 15;
+                level.UpdateFocus();
+                level.Player.InteractType = InteractType.STORE_ITEMS;
+                level.Interact();
+            });
+            System.Action step = () =>
+            {
+                DialogueSystem.HubPlayer hub = npc.dialogueplayer.hubPlayer;
+                if (!choicesShown && hub.State == DialogueSystem.HubPlayer.HubPlayerState.WaitingForInput && hub.dialogueWheel.Visible)
+                {
+                    // The greeting has printed over its speaker, and the first choice is taken
+                    // with its number key.
+                    choicesShown = true;
+                    printed = level.Player.GestureText.Exists(g => g.Text == "Welcome." && g.TextAmount >= g.Text.Length);
+                    npc.dialogueInput.LastKeyboardStates[0] = new KeyboardState();
+                    npc.dialogueInput.CurrentKeyboardStates[0] = new KeyboardState(Keys.D1);
+                    npc.dialogueplayer.HandleInput(npc.dialogueInput);
+                }
+                else if (!bought && level.ItemSelect == npc)
+                {
+                    bought = true;
+                    game.ScreenManager.Input.CurrentKeyboardState = new KeyboardState(Keys.E);
+                    level.UpdatePlayerControls();
+                    level.UpdateItemBuy();
+                }
+            };
+            // The lines and the hub's pause take some seconds of frames.
+            for (int i = 0; i < 12 && !bought; i++)
+                game.Run(Enumerable.Repeat(step, 100).ToArray());
+
+            Assert.True(choicesShown);
+            Assert.True(printed);
+            Assert.True(bought);
+            Assert.Equal(5, level.Player.Coins);
+            Assert.True(level.Player.MainInventory.InventorySlotsDictionary.ContainsKey(@"Consumables\test-nectar")
+                || level.Player.OffhandInventory.InventorySlotsDictionary.ContainsKey(@"Consumables\test-nectar"));
         }
     }
 }

@@ -80,7 +80,7 @@ namespace Quasatia.Play
             else // No dialog animation
             {
                 // Giants use a different default talk animation from everyone else.
-                if (C.AI_DialogType.NoFocus == true)
+                if (C.AI_DialogType != null && C.AI_DialogType.NoFocus == true)
                 {
                     C.DialogAnimation = "";
                 }
@@ -361,7 +361,7 @@ namespace Quasatia.Play
                 }
                 else
                 {
-                    if (C.dialogueplayer.branchPlayer.State == DialogueSystem.BranchPlayer.BranchPlayerState.Stopped)
+                    if (C.dialogueplayer.branchPlayer.State == DialogueSystem.BranchPlayer.BranchPlayerState.Playing)
                     {
                         // A new branch has produced lines, so any pending end delay is cancelled.
                         C.StopDialogTime = 0;
