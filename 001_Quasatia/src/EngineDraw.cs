@@ -66,6 +66,7 @@ namespace Quasatia
             }
 
             Spritebatch.Begin();
+            Game.DrawPlayerHud();
             DrawConsoleTexts();
             if (QuasatiaNetworkMode == QuasatiaType.ONLINE)
                 Game.DrawOnlineHud();
@@ -182,6 +183,27 @@ namespace Quasatia.Play
             Spritebatch.Draw(atlas, new Rectangle((int)Pos.X, (int)Pos.Y, (int)Width, Box.Height), Box.Location, Color.White * Alpha);
             Spritebatch.Draw(atlas, new Vector2((int)(Pos.X + Width), (int)Pos.Y), BoxEnd.Location, Color.White * Alpha);
             Spritebatch.Draw(atlas, new Rectangle((int)Pos.X, (int)Pos.Y, (int)Value, Bar.Height), Bar.Location, Color.White * Alpha);
+        }
+
+        /// <summary>
+        /// The player's own HUD at the bottom left: its health (the water bar while in water) and
+        /// armour bars, three pixels a point, and while HudCoinAlpha lasts (a shop raises it) the
+        /// coin box with its coins. In a local deathmatch each player's info is under it instead.
+        /// </summary>
+        public void DrawPlayerHud()
+        {
+            if (Player == null || LocalDMMode)
+                return;
+            Vector2 Pos = new Vector2(50, _screenManager.ScreenSize.Y - 80 - _screenManager.GameConfig.HudOffset);
+            DrawHealthBar(Pos, Player.InWater ? lifebarwater : lifebar, lifebarbox, lifeboxbarEnd, Player.MaxHealth * 3, Math.Max(0, Player.Health) * 3, false, HealthAlpha, false);
+            DrawHealthBar(Pos + new Vector2(0, lifebarbox.Height), armorbar, armorbox, armorboxEnd, Player.MaxHealth * 3, Player.Armor * 3, false, ArmorAlpha, false);
+            if (HudCoinAlpha > 0)
+            {
+                float Alpha = Math.Min(1f, HudCoinAlpha);
+                Vector2 Coins = Pos - new Vector2(0, ui_coinbox.Height);
+                Spritebatch.Draw(_screenManager.UIDict.Texture, Coins, ui_coinbox.Location, Color.White * Alpha);
+                DrawGameText(Player.Coins.ToString(), Coins + new Vector2(ui_coinbox.Width + 5, 0), false, false, Alpha);
+            }
         }
 
         /// <summary>
