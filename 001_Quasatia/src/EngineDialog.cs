@@ -1,4 +1,3 @@
-using System;
 using DialoguePipeline;
 using DialogueSystem;
 using Microsoft.Xna.Framework;
