@@ -107,8 +107,8 @@ namespace Quasatia.Tests
                 }
             };
             // The lines and the hub's pause take some seconds of frames.
-            for (int i = 0; i < 12 && !bought; i++)
-                game.Run(Enumerable.Repeat(step, 100).ToArray());
+            for (int i = 0; i < 24 && !bought; i++)
+                game.Run(Enumerable.Repeat(step, 50).ToArray());
 
             Assert.True(choicesShown);
             Assert.True(printed);
