@@ -28,10 +28,11 @@ namespace Quasatia
         }
 
         /// <summary>
-        /// Walking and interacting from which bindings are down.
+        /// Walking, interacting and throwing from which bindings are down.
         /// </summary>
         private void SetControls(Controls controls, Func<KeyBind, bool> Down)
         {
+            controls.throwkey = Down(ScreenManager.KeysBinds["Throw"]);
             controls.left = Down(ScreenManager.KeysBinds["Left"]);
             controls.right = Down(ScreenManager.KeysBinds["Right"]);
             controls.up = Down(ScreenManager.KeysBinds["Up"]);

@@ -53,7 +53,11 @@ namespace Quasatia
                 World.Step(elapsed);
                 if (Player != null && input != null && !otherScreenHasFocus)
                 {
+                    bool throwHeld = Player.Controls.throwkey;
                     UpdatePlayerControls();
+                    // A new press of Throw throws the weapon in hand toward the cursor.
+                    if (Player.Controls.throwkey && !throwHeld && !Player.InDialog)
+                        Throw(Player, Camera.ConvertScreenToWorld(input.Cursor));
                     UpdateFocus();
                     if (Player.Controls.interact_new && Player.FocusEntity != null && !Player.InDialog)
                         Interact();
@@ -136,6 +140,30 @@ namespace Quasatia
                 C.Body.LinearVelocity = new Vector2(across, down) * C.Class.Maxspeed_Fly;
             else
                 C.Body.LinearVelocity = new Vector2(across * WalkSpeed, C.Body.LinearVelocity.Y);
+        }
+
+        /// <summary>
+        /// How fast a thrown weapon flies, in physics units a second.
+        /// </summary>
+        public const float ThrowSpeed = 30f;
+
+        /// <summary>
+        /// The character throws the weapon in its hand toward Target: it leaves the inventory and
+        /// flies, owned by the thrower, as a projectile of its class. A class without a size has
+        /// no body to fly with, and stays in hand.
+        /// </summary>
+        public void Throw(Character C, Vector2 Target)
+        {
+            GameObjectClass weapon = C.MainInventory.CurrentItem;
+            if (weapon == null || weapon.NotThrowable || weapon.Height <= 0 || Target == C.Position)
+                return;
+            InventoryFunc.RemoveItem(C, weapon);
+            GameObject G = SpawnObject(weapon.Classfile, C.Position, false);
+            G.Projectile = true;
+            G.Owner = C;
+            G.StartTime = Time;
+            G.Body.BodyType = BodyType.Dynamic;
+            G.Body.LinearVelocity = Vector2.Normalize(Target - C.Position) * ThrowSpeed;
         }
 
         /// <summary>

@@ -78,6 +78,7 @@ namespace Quasatia
             new KeyBind("Map", Keys.Tab, Buttons.Back),
             new KeyBind("Use Nectar", Keys.Q, Buttons.Y),
             new KeyBind("Switch Offhand", Keys.R, Buttons.LeftShoulder),
+            new KeyBind("Throw", Keys.F, Buttons.RightShoulder),
         };
 
         /// <summary>

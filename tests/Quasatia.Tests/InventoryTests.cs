@@ -54,11 +54,11 @@ namespace Quasatia.Tests
         }
 
         [Fact]
-        public void AThrownProjectilePassesItsOwnerSticksInWhatItHitsAndGoes()
+        public void AThrownWeaponPassesItsThrowerSticksInWhatItHitsAndGoes()
         {
             TestGame.NewDataFolder();
             Classes.CharacterClasses["test-target"] = new CharacterClass { Health = 10 };
-            Classes.GameObjectClasses[@"Weapons	est-spear"] = new GameObjectClass { Classfile = @"Weapons	est-spear", Width = 0.5f, Height = 0.5f, RemoveAfterThrown = 0.1 };
+            Classes.GameObjectClasses[@"Weapons\test-spear"] = new GameObjectClass { Classfile = @"Weapons\test-spear", Width = 0.5f, Height = 0.5f, RemoveAfterThrown = 0.1 };
             LevelTests.WriteLevel("test-throw", LevelTests.Hero(0),
                 new Character { Tag = "target", Classname = "test-target", Height = 2, Position = new Vector2(3, 0) });
             TestGame game = TestGame.Shared;
@@ -66,20 +66,17 @@ namespace Quasatia.Tests
             GameObject spear = null;
             Character target = null;
 
-            // Thrown from inside the player toward the target, as a throw leaves it.
             game.Run(() =>
             {
                 target = (Character)level.EntityByTagOrID("target");
-                spear = level.SpawnObject(@"Weapons	est-spear", level.Player.Position, false);
-                spear.Projectile = true;
-                spear.Owner = level.Player;
-                spear.StartTime = level.Time;
-                spear.Body.BodyType = Quasatia.Physics.Dynamics.BodyType.Dynamic;
-                spear.Body.LinearVelocity = new Vector2(30, 0);
+                InventoryFunc.AddItem(level.Player, @"Weapons\test-spear");
+                level.Throw(level.Player, target.Position);
+                spear = level.GameObjectsList.Find(g => g.Classfile == @"Weapons\test-spear");
             });
             Physics.Dynamics.Joints.WeldJoint stuck = null;
             game.Run(Enumerable.Repeat<System.Action>(() => { stuck = stuck ?? spear.WeldJoint; }, 20).ToArray());
 
+            Assert.Null(level.Player.MainInventory.CurrentItem);
             Assert.NotNull(stuck);
             Assert.Same(target.Body, stuck.BodyB);
             Assert.Equal(new[] { target }, spear.Projectile_HitList);
