@@ -66,6 +66,7 @@ namespace Quasatia
 
             Spritebatch.Begin();
             Game.DrawPlayerHud();
+            DrawItemSelect();
             DrawConsoleTexts();
             if (QuasatiaNetworkMode == QuasatiaType.ONLINE)
                 Game.DrawOnlineHud();
@@ -109,6 +110,25 @@ namespace Quasatia
                 if (line.Button != null && gap >= 0)
                     Spritebatch.Draw(line.Button, position + new Vector2(font.MeasureString(line.Text.Substring(0, gap + 1)).X, 0), Color.White * TransitionAlpha);
                 position.Y += font.MeasureString(line.Text).Y;
+            }
+        }
+
+        /// <summary>
+        /// An open shop's list under the middle of the screen, a row of 25 pixels for each item
+        /// (the conversation's wheel goes under it): its name and price, the chosen one in gold.
+        /// </summary>
+        public void DrawItemSelect()
+        {
+            if (ItemSelect == null || ItemSelectItems == null)
+                return;
+            SpriteFont font = ScreenManager.Fonts.TimesNewRoman16;
+            Vector2 Pos = ScreenManager.ScreenCenter + new Vector2(0, 100);
+            for (int i = 0; i < ItemSelectItems.Count; i++)
+            {
+                GameObjectClass Item = Classes.GameObjectClasses[ItemSelectItems[i].Classfile];
+                string Text = (Item.Displayname ?? ItemSelectItems[i].Classfile) + "   " + (ItemSelectItems_Free ? 0 : Item.Price);
+                Spritebatch.DrawString(font, Text, Pos - new Vector2(font.MeasureString(Text).X / 2, 0), i == BuySelection ? Color.Gold : Color.White);
+                Pos.Y += 25;
             }
         }
 
