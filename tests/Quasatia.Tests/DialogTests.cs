@@ -114,6 +114,8 @@ namespace Quasatia.Tests
             Assert.True(printed);
             Assert.True(bought);
             Assert.Equal(5, level.Player.Coins);
+            // The shop's list and the coin box drew without a crash notice in place of the game.
+            Assert.Contains(level, game.ScreenManager._screens);
             Assert.True(level.Player.MainInventory.InventorySlotsDictionary.ContainsKey(@"Consumables\test-nectar")
                 || level.Player.OffhandInventory.InventorySlotsDictionary.ContainsKey(@"Consumables\test-nectar"));
         }
