@@ -149,8 +149,9 @@ namespace Quasatia
 
         /// <summary>
         /// The character throws the weapon in its hand toward Target: it leaves the inventory and
-        /// flies, owned by the thrower, as a projectile of its class. A class without a size has
-        /// no body to fly with, and stays in hand.
+        /// flies, owned by the thrower, as a projectile of its class, gone RemoveAfterThrown
+        /// seconds later when its class gives that. A class without a size has no body to fly
+        /// with, and stays in hand.
         /// </summary>
         public void Throw(Character C, Vector2 Target)
         {
@@ -164,12 +165,14 @@ namespace Quasatia
             G.StartTime = Time;
             G.Body.BodyType = BodyType.Dynamic;
             G.Body.LinearVelocity = Vector2.Normalize(Target - C.Position) * ThrowSpeed;
+            if (weapon.RemoveAfterThrown > 0)
+                G.RemoveTime = Time + weapon.RemoveAfterThrown;
         }
 
         /// <summary>
         /// A projectile in flight that touches a living character other than its owner sticks in
         /// it by a weld joint (BodyA the projectile, BodyB the character, as WeldJoint_Broke reads
-        /// them), stops, and goes at its class's RemoveAfterThrown.
+        /// them) and stops.
         /// </summary>
         public void ProjectileHit(GameObject G)
         {
@@ -189,7 +192,6 @@ namespace Quasatia
                 if (G.Projectile_HitList == null)
                     G.Projectile_HitList = new HashSet<Character>();
                 G.Projectile_HitList.Add(C);
-                G.RemoveTime = Time + G.Class.RemoveAfterThrown;
                 return;
             }
         }

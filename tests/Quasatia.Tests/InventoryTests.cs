@@ -58,7 +58,7 @@ namespace Quasatia.Tests
         {
             TestGame.NewDataFolder();
             Classes.CharacterClasses["test-target"] = new CharacterClass { Health = 10 };
-            Classes.GameObjectClasses[@"Weapons\test-spear"] = new GameObjectClass { Classfile = @"Weapons\test-spear", Width = 0.5f, Height = 0.5f, RemoveAfterThrown = 0.1 };
+            Classes.GameObjectClasses[@"Weapons\test-spear"] = new GameObjectClass { Classfile = @"Weapons\test-spear", Width = 0.5f, Height = 0.5f, RemoveAfterThrown = 0.3 };
             LevelTests.WriteLevel("test-throw", LevelTests.Hero(0),
                 new Character { Tag = "target", Classname = "test-target", Height = 2, Position = new Vector2(3, 0) });
             TestGame game = TestGame.Shared;
@@ -74,7 +74,7 @@ namespace Quasatia.Tests
                 spear = level.GameObjectsList.Find(g => g.Classfile == @"Weapons\test-spear");
             });
             Physics.Dynamics.Joints.WeldJoint stuck = null;
-            game.Run(Enumerable.Repeat<System.Action>(() => { stuck = stuck ?? spear.WeldJoint; }, 20).ToArray());
+            game.Run(Enumerable.Repeat<System.Action>(() => { stuck = stuck ?? spear.WeldJoint; }, 30).ToArray());
 
             Assert.Null(level.Player.MainInventory.CurrentItem);
             Assert.NotNull(stuck);
