@@ -289,9 +289,7 @@ namespace Quasatia
             else if (Ent is GameObject)
             {
                 GameObject G = (GameObject)Ent;
-                if (!Classes.GameObjectClasses.ContainsKey(G.Classfile))
-                    ScreenManager.LoadClasses.LoadGameObjectClassFile(G.Classfile);
-                G.Class = Classes.GameObjectClasses[G.Classfile];
+                G.Class = ScreenManager.LoadClasses.FindGameObjectClass(G.Classfile);
                 if (G.Class.PickupItem != null || G.Class.PickupBaseFile)
                     G.Pickup = G.Class;
                 GameObjectsList.Add(G);
