@@ -3,16 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
-using Demina;
-using ProjectMercury;
-using Krypton.Lights;
-using Quasatia.Physics.Dynamics;
-using Quasatia.Physics.Dynamics.Joints;
-using DialoguePipeline;
-using DialogueSystem;
 
 namespace Quasatia
 {

@@ -4,12 +4,8 @@ using Quasatia.Physics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
 using Demina;
-using Krypton.Lights;
 using Quasatia.Physics.Dynamics;
-using DialoguePipeline;
-using DialogueSystem;
 
 namespace Quasatia
 {

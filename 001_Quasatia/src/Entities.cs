@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
 using Demina;
 using Krypton.Lights;
 using Quasatia.Physics.Dynamics;

@@ -1,14 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
-using Demina;
 using ProjectMercury;
 using Quasatia.Physics.Dynamics;
-using DialoguePipeline;
-using DialogueSystem;
 using Quasatia.Play;
 
 namespace Quasatia

@@ -1,6 +1,5 @@
 // Stands in for System.Windows.Forms.MessageBox: the text goes to standard error instead of a
 // dialog box.
-using System;
 
 namespace System.Windows.Forms
 {

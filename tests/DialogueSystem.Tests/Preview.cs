@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DialoguePipeline;
-using DialogueSystem;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

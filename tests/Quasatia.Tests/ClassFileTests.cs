@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Quasatia;
 using Quasatia.Play;
 using Xunit;
 

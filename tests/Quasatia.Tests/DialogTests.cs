@@ -3,7 +3,6 @@ using System.Linq;
 using DialoguePipeline;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Quasatia;
 using Quasatia.Play;
 using Xunit;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Nuclex.UserInterface.Controls.Desktop;
-using Quasatia;
 using Quasatia.Play;
 using Xunit;
 

@@ -1,8 +1,6 @@
-using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Quasatia;
 using Quasatia.Play;
 using Xunit;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Quasatia;
 using Quasatia.Play;
 using Xunit;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Quasatia;
 using Quasatia.Play;
 using Xunit;
 using Path = System.IO.Path;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Quasatia;
 using Quasatia.Play;
 using Xunit;
 

@@ -1,4 +1,3 @@
-using Quasatia;
 using Quasatia.Play;
 using Xunit;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Quasatia;
 using Xunit;
 
 namespace Quasatia.Tests

@@ -1,16 +1,3 @@
-using System.Collections.Generic;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
-using Demina;
-using ProjectMercury;
-using Krypton.Lights;
-using Quasatia.Physics.Dynamics;
-using Quasatia.Physics.Dynamics.Joints;
-using DialoguePipeline;
-using DialogueSystem;
 
 namespace Quasatia.Play
 {

@@ -2,13 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
 using Demina;
-using Krypton.Lights;
-using Quasatia.Physics.Dynamics;
-using Quasatia.Physics.Dynamics.Joints;
-using DialoguePipeline;
-using DialogueSystem;
 
 namespace Quasatia.Play
 {
