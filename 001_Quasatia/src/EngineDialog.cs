@@ -2,6 +2,7 @@ using DialoguePipeline;
 using DialogueSystem;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Graphics;
 using Quasatia.Play;
 
 namespace Quasatia
@@ -30,8 +31,8 @@ namespace Quasatia
             player.DialogSoundCueList = ScreenManager.DialogSoundCueList;
             player.branchPlayer.WaveBank = ScreenManager.WaveBank_dialog;
             player.branchPlayer.SoundBank = ScreenManager.SoundBank_dialog;
-            // Its choices are written in the game's text font.
-            player.font = ScreenManager.Fonts.TimesNewRoman16;
+            // Its choices are written in the dialogue font, whose rows are 30 px apart as the wheel picks them.
+            player.font = ScreenManager.dialogContent.Load<SpriteFont>("dialogueFont");
             player.CheckValidBranch = ((QuasatiaGame)this).CheckIfValidBranch;
             // Commands go where an event's ConsoleCommand goes.
             player.ExecCommand = ScreenManager.console.AddText;

@@ -145,5 +145,27 @@ namespace DialogueSystem.Tests
             Assert.True(player.DrawFaded);
             Assert.Equal("L1", player.branchPlayer.playingSpeechLine.SpeechLineID);
         }
+
+        [Fact]
+        public void ClickOnTheLastRowOfASixChoiceHubPicksIt()
+        {
+            Dialogue d = Talk();
+            Branch(d, "Start", "", "", "S1");
+            foreach (string id in new[] { "A", "B", "C", "D", "E", "F" })
+                Branch(d, id, "", "Ask " + id, id + "1");
+            Hub(d, "Hub", "A", "B", "C", "D", "E", "F");
+            var player = Start(d);
+            player.hubPlayer.Play(d, "Hub");
+            var wheel = player.hubPlayer.dialogueWheel;
+            wheel.Show();
+
+            // The pointer on the middle of row 6 as Draw places it.
+            Vector2 row = wheel.Center + new Vector2(0, player.font.MeasureString("Ask F").Y * 5);
+            var input = new DialogInputState();
+            input._currentMouseState = new MouseState((int)row.X, (int)row.Y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            wheel.HandleInput(input);
+
+            Assert.Equal("F", wheel.ChosenBranchID);
+        }
     }
 }
