@@ -301,6 +301,23 @@ namespace Quasatia
             // Start.Draw began the effects this frame on the same condition.
             if (ScreenEffects != null && ScreenEffects.Visible && GameContentLoaded)
                 ScreenEffects.Draw(gameTime);
+            if (console.Active && GameContentLoaded)
+                DrawConsole();
+        }
+
+        /// <summary>
+        /// The developer console's last lines in a plain box at the top, under the frame-rate
+        /// counter.
+        /// </summary>
+        private void DrawConsole()
+        {
+            SpriteFont font = Fonts.Arial10;
+            int count = Math.Min(console.Log.Count, 8);
+            SpriteBatch.Begin();
+            SpriteBatch.Draw(BlankTexture, new Rectangle(0, 70, FinalRenderTarget.Width, 10 + 8 * font.LineSpacing), Color.DarkSlateGray * 0.5f);
+            for (int i = 0; i < count; i++)
+                SpriteBatch.DrawString(font, console.Log[console.Log.Count - count + i], new Vector2(30, 75 + i * font.LineSpacing), Color.White);
+            SpriteBatch.End();
         }
 
         /// <summary>

@@ -428,7 +428,10 @@ namespace Quasatia
                 else if (ScreenManager.ExecArgs.Length > 1 && ScreenManager.ExecArgs[0] == "+connect")
                     ScreenManager.AddScreen(new QuasatiaGame("", false, ScreenManager.ExecArgs[1]));
                 else if (ScreenManager.GameConfig.ProgrammerMode && AllowConsoleAccess)
+                {
                     ScreenManager.console.Active = true;
+                    Components.Add(new FrameRateCounter(ScreenManager));
+                }
             }
             MenuShown = true;
             // Starts another background load of in-game content at normal priority; the field

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace Quasatia.Tests
@@ -140,6 +141,45 @@ namespace Quasatia.Tests
 
             Assert.False(File.Exists(GameConsole.LogFile));
             Assert.IsType<MessageBoxScreen>(Assert.Single(game.ScreenManager._screens));
+        }
+    
+
+        /// <summary>
+        /// Whether the screen as drawn changes when the console gets another last line.
+        /// </summary>
+        private static bool ConsoleDrawsANewLastLine(ScreenManager manager)
+        {
+            Color[] before = DrawScreen(manager);
+            manager.console.AddText("WWWWWWWW");
+            return !before.SequenceEqual(DrawScreen(manager));
+        }
+
+        private static Color[] DrawScreen(ScreenManager manager)
+        {
+            manager.GraphicsDevice.SetRenderTarget(manager.FinalRenderTarget);
+            manager.Draw(new GameTime());
+            manager.GraphicsDevice.SetRenderTarget(null);
+            Color[] pixels = new Color[manager.FinalRenderTarget.Width * manager.FinalRenderTarget.Height];
+            manager.FinalRenderTarget.GetData(pixels);
+            return pixels;
+        }
+
+        [Fact]
+        public void AnActiveConsoleDrawsItsLastLineAndAnInactiveOneDoesNot()
+        {
+            TestGame.NewDataFolder();
+            TestGame game = TestGame.Shared;
+            bool active = false, inactive = true;
+            game.Run(() =>
+            {
+                game.ScreenManager.console.Active = true;
+                active = ConsoleDrawsANewLastLine(game.ScreenManager);
+                game.ScreenManager.console.Active = false;
+                inactive = ConsoleDrawsANewLastLine(game.ScreenManager);
+            });
+
+            Assert.True(active);
+            Assert.False(inactive);
         }
     }
 }
