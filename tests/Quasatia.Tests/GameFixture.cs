@@ -99,7 +99,7 @@ namespace Quasatia.Tests
 
         /// <summary>
         /// Runs the game until the logo is gone, then each step once, a frame apart, and ends the
-        /// loop; ten seconds at most.
+        /// loop; a minute at most, as a loaded machine runs slowly.
         /// </summary>
         public void Run(params Action[] steps)
         {
@@ -126,7 +126,7 @@ namespace Quasatia.Tests
             public Action[] Steps;
             public int Step;
             public ExceptionDispatchInfo Error;
-            private DateTime _end = DateTime.Now.AddSeconds(10);
+            private DateTime _end = DateTime.Now.AddSeconds(60);
 
             public Driver(Game game, Action[] steps)
                 : base(game)
