@@ -139,14 +139,14 @@ namespace Quasatia
                 }
             }
             Player.FocusEntity = focus;
-            // The cursor: talk over someone to talk to, else the held weapon's, the range one for
-            // a weapon that is thrown; none with empty hands.
+            // The cursor: none with empty hands (DrawCharge reads the item in hand), else talk over
+            // someone to talk to, else the held weapon's, the range one for a weapon that is thrown.
             Character talker = focus as Character;
             GameObjectClass weapon = Player.MainInventory.CurrentItem;
-            if (talker != null && talker.AI_DialogType != null && !talker.InDialog)
-                Player.CursorType = CursorType.TALK;
-            else if (weapon == null)
+            if (weapon == null)
                 Player.CursorType = CursorType.NONE;
+            else if (talker != null && talker.AI_DialogType != null && !talker.InDialog)
+                Player.CursorType = CursorType.TALK;
             else
                 Player.CursorType = weapon.ThrowOnUse ? CursorType.THROW : CursorType.MELEE;
         }

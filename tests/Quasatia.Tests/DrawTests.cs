@@ -73,6 +73,24 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void AnEmptyHandedPlayerBesideSomeoneToTalkToDrawsItsTalkPrompt()
+        {
+            TestGame.NewDataFolder();
+            Classes.CharacterClasses["test-greeter"] = new CharacterClass { Health = 10, DialogType = new DialogType { Dialog = "conversations/zeus/zeus-level" } };
+            LevelTests.WriteLevel("test-greeter", LevelTests.Hero(0), new Character { Classname = "test-greeter", Height = 2, Position = new Vector2(2, 0) });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-greeter", null);
+
+            // A slow frame catches up at most 30 updates before it draws, so 31 hold a drawn frame;
+            // a local deathmatch may have given the player's class default items.
+            game.Run(Enumerable.Repeat<Action>(() => level.Player.MainInventory.CurrentItem = null, 31).ToArray());
+
+            Assert.Same(level, game.ScreenManager._screens.Last());
+            Assert.Equal(InteractType.TALK, level.Player.InteractType);
+            Assert.Equal(CursorType.NONE, level.Player.CursorType);
+        }
+
+        [Fact]
         public void AShieldsStripFillsItsSpriteByStrengthAndSize()
         {
             TestGame.NewDataFolder();
