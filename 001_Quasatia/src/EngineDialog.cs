@@ -49,6 +49,7 @@ namespace Quasatia
         public void StartDialog(Character C)
         {
             DialogType type = C.AI_DialogType;
+            C.AI_DialogType_Last = type;
             // An upgrade or armour shop offers what the player can have now.
             if (C.Class.CharIcon == CharIconType.UPGRADE)
                 AIDialog.RefreshWeaponUpgradeBuy(C);
