@@ -140,9 +140,13 @@ namespace Quasatia
                 }
             }
             Player.FocusEntity = focus;
+            // A conversation's end clears a character's dialog type, which the game's AI would
+            // give back; it comes back from its class when the player next comes to it.
+            Character talker = focus as Character;
+            if (talker != null && talker.AI_DialogType == null && !talker.InDialog)
+                talker.AI_DialogType = talker.Class.DialogType;
             // The cursor: none with empty hands (DrawCharge reads the item in hand), else talk over
             // someone to talk to, else the held weapon's, the range one for a weapon that is thrown.
-            Character talker = focus as Character;
             GameObjectClass weapon = Player.MainInventory.CurrentItem;
             if (weapon == null)
                 Player.CursorType = CursorType.NONE;

@@ -42,6 +42,46 @@ namespace Quasatia.Tests
             Assert.Equal("L2", npc.dialogueplayer.branchPlayer.playingSpeechLine.SpeechLineID);
         }
 
+        [Fact]
+        public void AConversationRunsToItsEndAndTheNextTalkPlaysItAgain()
+        {
+            TestGame.NewDataFolder();
+            Classes.CharacterClasses["test-again"] = new CharacterClass
+            {
+                Health = 10,
+                DialogType = new DialogType { Dialog = "conversations/zeus/zeus-level", OtherCharacterIDs = new List<string>() },
+            };
+            LevelTests.WriteLevel("test-again", LevelTests.Hero(0), new Character { Classname = "test-again", Height = 2, Position = new Vector2(2, 0) });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-again", null);
+            Character npc = null;
+            bool ended = false;
+
+            game.Run(() =>
+            {
+                npc = (Character)level.Entities.Find(e => e != level.Player && e is Character);
+                // One line of a second, with no sound and no hub after it (an empty NextHubID, as a file has).
+                Dialogue dialogue = new Dialogue { StartingBranchID = "1" };
+                dialogue.SpeechLines["X1"] = new SpeechLine { SpeechLineID = "X1", Subtitle = "Hail." };
+                dialogue.DialogueBranches["1"] = new DialogueBranch { DialogueBranchID = "1", SpeechLineIDs = { "X1" }, NextHubID = "" };
+                npc.AI_DialogType.DialogFile = dialogue;
+                level.UpdateFocus();
+                level.Player.InteractType = InteractType.TALK;
+                level.Interact();
+            });
+            for (int i = 0; i < 10 && !ended; i++)
+                game.Run(Enumerable.Repeat<System.Action>(() => ended = ended || !npc.InDialog, 40).ToArray());
+            // A drawn frame later the talk prompt is back, and interact talks again.
+            game.Run(Enumerable.Repeat<System.Action>(() => { }, 31).ToArray());
+            InteractType prompt = level.Player.InteractType;
+            game.Run(() => level.Interact());
+
+            Assert.True(ended);
+            Assert.Same(level, game.ScreenManager._screens.Last());
+            Assert.Equal(InteractType.TALK, prompt);
+            Assert.True(npc.InDialog && level.Player.InDialog);
+        }
+
         /// <summary>
         /// A greeting, then a hub with one choice, "Buy", whose branch leads to the shop's hub.
         /// </summary>
