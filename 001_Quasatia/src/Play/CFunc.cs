@@ -220,7 +220,7 @@ namespace Quasatia.Play {
                             // The offhand drop sits inside the main-weapon checks, so an offhand
                             // item can only drop when the main weapon passed every condition
                             // above.
-                            if (!C.Engine.LocalDMMode && !C.Engine.isClient && !C.Class.NoOffhandDrop)
+                            if (!C.Engine.LocalDMMode && !C.Engine.isClient && !C.Class.NoOffhandDrop && C.OffhandInventory.CurrentItem != null)
                                 if (C.Class.OffhandDrop || C.OffhandInventory.CurrentItem.AlwaysDropOnDeath)
                                 {
                                     Boolean HaveTorch = false;
