@@ -313,9 +313,13 @@ namespace Quasatia
                 Ent.Body = body;
                 Ent.OriginalMass = body.Mass;
                 // With no art a character has no bones; its own body is the one body of its
-                // corpse where DeathFade picks them.
+                // corpse where DeathFade picks them, and its weapon and shield bones, where its
+                // drops fall.
                 if (Ent is Character && ((Character)Ent).BoneBodyList.Count == 0)
+                {
                     ((Character)Ent).BoneBodyList.Add(body);
+                    ((Character)Ent).BoneBodies["weapon"] = ((Character)Ent).BoneBodies["shield"] = body;
+                }
             }
 
             if (StartedGame && CurrentLevelScript != null)

@@ -53,6 +53,29 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void ACharacterWithNothingInItsOffHandDropsItsWeaponWhereItDies()
+        {
+            TestGame.NewDataFolder();
+            Classes.CharacterClasses["test-guard"] = new CharacterClass { Health = 10, WeaponDrop = true };
+            Classes.GameObjectClasses[@"Weapons\test-sword"] = new GameObjectClass { Classfile = @"Weapons\test-sword", Width = 1, Height = 1 };
+            LevelTests.WriteLevel("test-guard", LevelTests.Hero(0), new Character { Tag = "guard", Classname = "test-guard", Height = 2, Position = new Vector2(10, 0) });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-guard", null);
+            Character guard = null;
+
+            game.Run(() =>
+            {
+                guard = (Character)level.EntityByTagOrID("guard");
+                InventoryFunc.AddItem(guard, @"Weapons\test-sword");
+                guard.Health = 0;
+            }, () => { });
+
+            Assert.Equal(CharacterState.DEAD, guard.State);
+            Assert.Same(level, game.ScreenManager._screens.Last());
+            Assert.Equal(new Vector2(10, 0), level.GameObjectsList.Single(g => g.Owner == guard).Position);
+        }
+
+        [Fact]
         public void AThrownWeaponPassesItsThrowerSticksInWhatItHitsAndGoes()
         {
             TestGame.NewDataFolder();
