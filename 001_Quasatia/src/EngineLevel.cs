@@ -192,6 +192,12 @@ namespace Quasatia
                 if (start != null)
                     Player.Position = start.Position;
             }
+            // The camera starts on the player.
+            if (Player != null)
+            {
+                Camera.Position = ConvertUnits.ToDisplayUnits(Player.Position);
+                Camera.Jump2Target();
+            }
 
             CurrentWorldmapSection = null;
             CurrentSinglePlayerMap = null;
