@@ -708,6 +708,9 @@ namespace Quasatia.Play
             {
                 return;
             }
+            // The cursor's offset from the player in display units, as DrawCursor places it.
+            if (Player != null && input != null)
+                NewMousePosition = ConvertUnits.ToDisplayUnits(Camera.ConvertScreenToWorld(input.Cursor) - Player.Body.Position);
 
             // item buy
 
