@@ -129,6 +129,9 @@ namespace Quasatia
                 return null;
             InventoryItem InvItem = new InventoryItem { Item = Item, Classfile = Classfile, Strength = Item.Strength };
             Slot.Items.Add(InvItem);
+            // An armour item, its class's default ones included, adds its ArmorAmount to the armour.
+            if (Inventory == C.ArmorInventory)
+                C.Armor += Item.ArmorAmount;
             // An empty hand takes the new item, and so does a class that asks to be switched to.
             if (Inventory.CurrentItem == null || Item.ForceSwitchToOnPickup)
                 Hold(C, Inventory, Slot);
