@@ -33,6 +33,9 @@ namespace Quasatia
                 if (ent.Body == null || (ent is Brush && ((Brush)ent).NonVisible) || (ent.Layer & hidden) != 0)
                     continue;
                 Color color = ent == Player ? Color.Gold : (ent is Character ? Color.IndianRed : Color.SlateGray);
+                // A character's box takes its colour's alpha, so a corpse fades out.
+                if (ent is Character)
+                    color *= ((Character)ent).Color.A / 255f;
                 foreach (Fixture fixture in ent.Body.FixtureList)
                     Spritebatch.Draw(ScreenManager.BlankTexture, ConvertUnits.ToDisplayUnits(ent.Body.Position), null, color * TransitionAlpha,
                         ent.Body.Rotation, new Vector2(0.5f), ConvertUnits.ToDisplayUnits(fixture.HalfSize * 2), SpriteEffects.None, 0);
