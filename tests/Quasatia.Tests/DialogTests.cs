@@ -69,8 +69,8 @@ namespace Quasatia.Tests
                 level.Player.InteractType = InteractType.TALK;
                 level.Interact();
             });
-            for (int i = 0; i < 10 && !ended; i++)
-                game.Run(Enumerable.Repeat<System.Action>(() => ended = ended || !npc.InDialog, 40).ToArray());
+            for (int i = 0; i < 40 && !ended; i++)
+                game.Run(Enumerable.Repeat<System.Action>(() => ended = ended || !npc.InDialog, 10).ToArray());
             // A drawn frame later the talk prompt is back, and interact talks again.
             game.Run(Enumerable.Repeat<System.Action>(() => { }, 31).ToArray());
             InteractType prompt = level.Player.InteractType;
