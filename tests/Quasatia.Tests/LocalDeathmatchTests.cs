@@ -18,7 +18,7 @@ namespace Quasatia.Tests
         public void AKillCountsAFragAndTheFragLimitEndsTheMatchWithTheMenuLater()
         {
             TestGame.NewDataFolder();
-            LevelTests.WriteLevel("ldm-test", Spawn(GameObjectType.SPAWNPOINT_RED, -50), Spawn(GameObjectType.SPAWNPOINT_BLUE, 50));
+            LevelTests.WriteLevel("ldm-test", Spawn(GameObjectType.SPAWNPOINT_RED, -5), Spawn(GameObjectType.SPAWNPOINT_BLUE, 5));
             TestGame game = TestGame.Shared;
             QuasatiaGame match = null;
 
@@ -34,10 +34,15 @@ namespace Quasatia.Tests
             });
             Character red = match.CharacterList.Single(c => c.CharacterColorName == "Red");
             Character blue = match.CharacterList.Single(c => c.CharacterColorName == "Blue");
-            Assert.True(Vector2.Distance(red.Position, new Vector2(-50, 0)) < 2);
-            Assert.True(Vector2.Distance(blue.Position, new Vector2(50, 0)) < 2);
+            Assert.True(Vector2.Distance(red.Position, new Vector2(-5, 0)) < 2);
+            Assert.True(Vector2.Distance(blue.Position, new Vector2(5, 0)) < 2);
             Assert.Same(red, match.Player);
             Assert.Contains(blue, match.LocalPlayers);
+            // Both stand on screen, so their info draws (a slow frame draws after at most 30
+            // updates); a crash notice would have replaced the match.
+            game.Run(Enumerable.Repeat<System.Action>(() => { }, 31).ToArray());
+            Assert.False(red.OffScreen || blue.OffScreen);
+            Assert.Contains(match, game.ScreenManager._screens);
 
             game.Run(() => blue.Health = 0, () => { });
             Assert.Equal(1, red.Score);
