@@ -123,8 +123,11 @@ namespace Quasatia
                 if (C.Class.Type == CharacterType.UNGULATE || C.Class.Type == CharacterType.VERMIN || C.Class.Type == CharacterType.BIRD
                     || C.Class.Type == CharacterType.DOG || C.Class.Type == CharacterType.FISH)
                     CFunc.AnimalRagDollDeadUpdate(C);
+                // In a local match, and on a host, the dead come back after RespawnDelay.
+                if ((LocalDMMode || isHost) && C.DieTime < Time - RespawnDelay)
+                    Respawn(C);
                 // A corpse fades out and goes at its RemoveTime; a player's body stays.
-                if (C.RemoveTime != 0 && C.RemoveTime <= Time && !C.Player)
+                else if (C.RemoveTime != 0 && C.RemoveTime <= Time && !C.Player)
                     RemoveEntity(C);
                 else if (C.RemoveTime != 0)
                     CFunc.DeathFade(C);
@@ -142,6 +145,25 @@ namespace Quasatia
                 C.Body.LinearVelocity = new Vector2(across, down) * C.Class.Maxspeed_Fly;
             else
                 C.Body.LinearVelocity = new Vector2(across * WalkSpeed, C.Body.LinearVelocity.Y);
+        }
+
+        /// <summary>
+        /// Seconds from a death to the respawn; an online corpse goes at 5.
+        /// </summary>
+        public const float RespawnDelay = 3f;
+
+        /// <summary>
+        /// A dead player of a match comes back at a spawnpoint of its colour with full health.
+        /// </summary>
+        public void Respawn(Character C)
+        {
+            C.State = CharacterState.GROUND;
+            C.Health = C.MaxHealth;
+            C.RemoveTime = 0;
+            C.Color = Color.White;
+            C.Position = SelectSpawnpoint(C.CharacterColorName);
+            C.Body.LinearVelocity = Vector2.Zero;
+            C.RespawnCount++;
         }
 
         /// <summary>

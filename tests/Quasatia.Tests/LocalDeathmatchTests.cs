@@ -28,7 +28,7 @@ namespace Quasatia.Tests
                 game.MainMenu.SelectEntry(TestGame.Entry(game.MainMenu, "Local"));
                 MenuScreen local = (MenuScreen)game.ScreenManager._screens.Last();
                 game.ScreenManager.GameConfig.LocalLevel = "ldm-test";
-                game.ScreenManager.GameConfig.FragLimit = 1;
+                game.ScreenManager.GameConfig.FragLimit = 2;
                 local.SelectEntry(TestGame.Entry(local, "Start"));
                 match = game.ScreenManager._screens.OfType<QuasatiaGame>().Single();
             });
@@ -44,8 +44,17 @@ namespace Quasatia.Tests
             Assert.False(red.OffScreen || blue.OffScreen);
             Assert.Contains(match, game.ScreenManager._screens);
 
+            // The first kill counts a frag; the dead player comes back at its colour's spawn.
             game.Run(() => blue.Health = 0, () => { });
             Assert.Equal(1, red.Score);
+            Assert.False(match.EndedGame);
+            game.Run(() => match.Time += Engine.RespawnDelay, () => { });
+            Assert.Equal(CharacterState.GROUND, blue.State);
+            Assert.Equal(blue.MaxHealth, blue.Health);
+            Assert.Equal(1, blue.RespawnCount);
+            Assert.True(Vector2.Distance(blue.Position, new Vector2(5, 0)) < 2);
+
+            game.Run(() => blue.Health = 0, () => { });
             Assert.True(match.EndedGame);
 
             game.Run(() => match.EndedGameTime = match.RealTime - 9, () => { });

@@ -62,6 +62,12 @@ namespace Quasatia.Tests
             Assert.True(Shows(client, bot.Name + " removed from game"));
             Assert.Equal(1, server.BotPlayers.Count);
 
+            // The host brings a dead bot back.
+            Character left = server.BotPlayers[0];
+            host.Run(() => left.Health = 0, () => server.Time += Engine.RespawnDelay, () => { });
+            Assert.Equal(1, left.RespawnCount);
+            Assert.Equal(left.MaxHealth, left.Health);
+
             // The time limit's end shows the scoreboard. The online HUD drew without a crash
             // notice, which would have replaced the screens.
             host.Run(() =>
