@@ -39,6 +39,7 @@ namespace Quasatia.Tests
             Assert.Equal("Quasatia - Server", host.Game.Window.Title);
             Assert.Equal(2, server.BotPlayers.Count);
             Assert.Equal("DMPlayer", server.Player.Classname);
+            Assert.Equal(host.ScreenManager.GameConfig.TeamColor, server.Player.CharacterColorName);
             Assert.NotEqual(server.BotPlayers[0].Name, server.BotPlayers[1].Name);
             Assert.EndsWith("-Bot", server.BotPlayers[0].Name);
 

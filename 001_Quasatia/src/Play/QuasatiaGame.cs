@@ -269,6 +269,7 @@ namespace Quasatia.Play
 			if (Gamemode != GamemodeOnline.DeathMatch)
 				_screenManager.GameConfig.TeamColor = AutoSelectTeam();
 
+			NewPlayer.CharacterColorName = _screenManager.GameConfig.TeamColor;
 			NewPlayer.Position = SelectSpawnpoint(_screenManager.GameConfig.TeamColor);
 
 			AddEntity(NewPlayer);
