@@ -1,14 +1,20 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Microsoft.Xna.Framework;
 
 namespace Quasatia
 {
     /// <summary>
     /// The online game's link between a host and its clients: plain TCP lines, read each frame.
-    /// A client says "JOIN name"; the host makes it a character and tells of bots that leave
-    /// with "BOTREMOVED name".
+    /// A client says "JOIN name"; the host makes it a character and tells it "LEVEL name" and
+    /// "ADD id own class colour name" for each character (own 1 for the client's), and all its
+    /// clients of bots that leave with "BOTREMOVED name". Each frame the host sends
+    /// "STATE id x y facingleft health state" for each character, and "END" once the match is
+    /// over; a client sends "CONTROLS left right up down".
     /// </summary>
     public class NetworkManager
     {
@@ -16,6 +22,7 @@ namespace Quasatia
         private TcpListener _listener;
         private List<TcpClient> _clients = new List<TcpClient>();
         private TcpClient _server;
+        private Dictionary<TcpClient, Character> _players = new Dictionary<TcpClient, Character>();
         private long _nextID;
 
         public NetworkManager(Engine engine)
@@ -64,12 +71,97 @@ namespace Quasatia
                             Character player = new Character { Name = line.Substring(5), Classname = "DMPlayer" };
                             player.CharacterColorName = ((Play.QuasatiaGame)_engine).AutoSelectTeam();
                             _engine.AddClient(++_nextID, player);
+                            _players[client] = player;
+                            Send(client, "LEVEL " + _engine.Levelname);
+                            foreach (Character C in _engine.CharacterList)
+                                Send(client, Added(C, C == player));
+                            foreach (TcpClient other in _clients)
+                                if (other != client)
+                                    Send(other, Added(player, false));
                         }
+                        else if (line.StartsWith("CONTROLS "))
+                        {
+                            Character player = _players[client];
+                            string[] part = line.Split(' ');
+                            player.Controls.left = part[1] == "1";
+                            player.Controls.right = part[2] == "1";
+                            player.Controls.up = part[3] == "1";
+                            player.Controls.down = part[4] == "1";
+                            player.LastNetResponse = _engine.Time;
+                        }
+                // The frame's state goes to every client in one write.
+                List<string> frame = new List<string>();
+                foreach (Character C in _engine.CharacterList)
+                    frame.Add(string.Format(CultureInfo.InvariantCulture, "STATE {0} {1} {2} {3} {4} {5}",
+                        C.ID, C.Position.X, C.Position.Y, C.FacingLeft ? 1 : 0, C.Health, C.State));
+                if (_engine.EndedGame)
+                    frame.Add("END");
+                foreach (TcpClient client in _players.Keys)
+                    Send(client, string.Join("\n", frame));
             }
             if (_server != null)
+            {
                 foreach (string line in Receive(_server))
+                {
+                    string[] part = line.Split(new[] { ' ' }, 6);
                     if (line.StartsWith("BOTREMOVED "))
+                    {
                         _engine.AddNetworkConsoleText(line.Substring(11) + " removed from game");
+                        foreach (Character C in _engine.CharacterList.ToArray())
+                            if (C.Name == line.Substring(11))
+                                _engine.RemoveEntity(C);
+                    }
+                    // The level opens as Engine.LoadContent opens it on the host.
+                    else if (part[0] == "LEVEL")
+                    {
+                        _engine.Levelname = part[1];
+                        _engine.LoadLevel(part[1]);
+                        _engine.ClearLevel();
+                        _engine.ProcessLevel();
+                        _engine.StartLevel();
+                    }
+                    else if (part[0] == "ADD")
+                        _engine.AddClient(long.Parse(part[1]), new Character { Player = part[2] == "1", Classname = part[3], CharacterColorName = part[4], Name = part[5] });
+                    else if (part[0] == "STATE")
+                    {
+                        foreach (Character C in _engine.CharacterList.ToArray())
+                            if (C.NetID == long.Parse(part[1]))
+                                Follow(C, line.Split(' '));
+                    }
+                    else if (part[0] == "END")
+                        _engine.EndedGame = true;
+                }
+                if (_engine.Player != null)
+                {
+                    Controls controls = _engine.Player.Controls;
+                    Send(_server, "CONTROLS " + (controls.left ? 1 : 0) + " " + (controls.right ? 1 : 0) + " " + (controls.up ? 1 : 0) + " " + (controls.down ? 1 : 0));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The line that tells a client of the character; own marks the client's own.
+        /// </summary>
+        private static string Added(Character C, bool own)
+        {
+            return "ADD " + C.ID + " " + (own ? 1 : 0) + " " + C.Classname + " " + C.CharacterColorName + " " + C.Name;
+        }
+
+        /// <summary>
+        /// A client's character takes the state the host sent. A death comes through the health,
+        /// so that the client's own Die runs; a dead character that lives again has respawned.
+        /// </summary>
+        private void Follow(Character C, string[] part)
+        {
+            CharacterState state = Enum.Parse<CharacterState>(part[6]);
+            if (C.State == CharacterState.DEAD && state != CharacterState.DEAD)
+                _engine.Respawn(C);
+            C.Position = new Vector2(float.Parse(part[2], CultureInfo.InvariantCulture), float.Parse(part[3], CultureInfo.InvariantCulture));
+            C.FacingLeft = part[4] == "1";
+            C.Health = float.Parse(part[5], CultureInfo.InvariantCulture);
+            if (state != CharacterState.DEAD)
+                C.State = state;
+            C.LastNetResponse = _engine.Time;
         }
 
         private static void Send(TcpClient client, string line)

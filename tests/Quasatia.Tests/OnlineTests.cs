@@ -48,6 +48,18 @@ namespace Quasatia.Tests
             QuasatiaGame client = joining.ScreenManager._screens.OfType<QuasatiaGame>().Single();
             Assert.Equal("Quasatia - Client", joining.Game.Window.Title);
 
+            // The client gets the level and the host's characters, and its controls move its own
+            // on the host.
+            host.Run(() => { });
+            joining.Run(() => client.Player.Controls.right = true, () => { });
+            Character mine = server.NetPlayers.Single();
+            float x = mine.Position.X;
+            host.Run(() => { }, () => { });
+            Assert.Equal("net-test", client.Levelname);
+            Assert.Equal(server.CharacterList.Select(c => c.Name ?? ""), client.CharacterList.Select(c => c.Name));
+            Assert.Equal("Player", client.Player.Name);
+            Assert.True(mine.Position.X > x);
+
             // The host removes a bot from its menu over the game.
             Character bot = server.BotPlayers[1];
             host.Run(() => { }, () =>
@@ -61,6 +73,7 @@ namespace Quasatia.Tests
             Assert.True(Shows(server, "Player joined game"));
             Assert.True(Shows(server, bot.Name + " removed from game"));
             Assert.True(Shows(client, bot.Name + " removed from game"));
+            Assert.DoesNotContain(client.CharacterList, c => c.Name == bot.Name);
             Assert.Equal(1, server.BotPlayers.Count);
 
             // The host brings a dead bot back.
@@ -76,7 +89,8 @@ namespace Quasatia.Tests
                 server.TimeLimit = 1;
                 server.MapTime = 60;
             }, () => { }, () => { });
-            Assert.True(server.EndedGame);
+            joining.Run(() => { });
+            Assert.True(server.EndedGame && client.EndedGame);
             Assert.Contains(server, host.ScreenManager._screens);
         }
     }
