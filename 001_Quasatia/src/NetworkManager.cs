@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -96,8 +97,20 @@ namespace Quasatia
                         C.ID, C.Position.X, C.Position.Y, C.FacingLeft ? 1 : 0, C.Health, C.State));
                 if (_engine.EndedGame)
                     frame.Add("END");
-                foreach (TcpClient client in _players.Keys)
-                    Send(client, string.Join("\n", frame));
+                foreach (TcpClient client in new List<TcpClient>(_players.Keys))
+                {
+                    try
+                    {
+                        Send(client, string.Join("\n", frame));
+                    }
+                    // A client that has gone leaves the game with its character.
+                    catch (IOException)
+                    {
+                        _clients.Remove(client);
+                        _engine.RemoveEntity(_players[client]);
+                        _players.Remove(client);
+                    }
+                }
             }
             if (_server != null)
             {
