@@ -59,6 +59,8 @@ namespace Quasatia.Tests
 
             game.Run(() => match.EndedGameTime = match.RealTime - 9, () => { });
             Assert.IsType<MenuScreen>(game.ScreenManager._screens.Last());
+            // The match gave the shared LDMPlayer class its weapons; other tests' players load it afresh.
+            Classes.CharacterClasses.Remove("LDMPlayer");
         }
     }
 }
