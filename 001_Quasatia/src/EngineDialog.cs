@@ -21,8 +21,8 @@ namespace Quasatia
         public bool SellMode;
 
         /// <summary>
-        /// A character whose class gives it a DialogType gets its own dialogue player and input,
-        /// wired as Zeus's is, with its conversation loaded.
+        /// A character whose class gives it a DialogType, and a player, gets its own dialogue
+        /// player and input, wired as Zeus's is, with its conversation loaded.
         /// </summary>
         public void SetupDialog(Character C)
         {
@@ -39,7 +39,8 @@ namespace Quasatia
             player.AddToConsole = AddDevConsoleText;
             C.dialogueplayer = player;
             C.dialogueInput = new DialogInputState();
-            C.AI_DialogType.DialogFile = ScreenManager.dialogContent.Load<Dialogue>(C.AI_DialogType.Dialog);
+            if (C.AI_DialogType != null)
+                C.AI_DialogType.DialogFile = ScreenManager.dialogContent.Load<Dialogue>(C.AI_DialogType.Dialog);
         }
 
         /// <summary>

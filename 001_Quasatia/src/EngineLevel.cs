@@ -276,7 +276,8 @@ namespace Quasatia
                     C.GamepadPlayer = LocalPlayers.Count + 1;
                     LocalPlayers.Add(C);
                 }
-                if (C.Class.DialogType != null)
+                // A player has its dialogue player too, which the game screen's cursor reads.
+                if (C.Class.DialogType != null || C.Player)
                     SetupDialog(C);
                 // A character made without a height, as the game makes its players, stands
                 // this tall.
