@@ -176,9 +176,8 @@ namespace Quasatia
                     StartDialog((Character)focus);
                     break;
                 case InteractType.DOOR:
-                    // A door opens by rising its height, and closes back onto its start.
-                    G.Position = G.Position == G.StartPosition ? G.StartPosition - new Vector2(0, G.Height) : G.StartPosition;
-                    PlaySound("FX_Door_OpenClose", G);
+                    if (G.Interact != null)
+                        G.Interact(G, Player, null, false);
                     break;
                 case InteractType.PICKUP:
                     Items.WeaponPickup(G, Player);

@@ -305,6 +305,8 @@ namespace Quasatia
                 size = new Vector2(G.Class.Width, G.Class.Height);
                 if (G.Height == 0)
                     G.Height = G.Class.Height;
+                if (G.Class.Type == GameObjectType.DOOR)
+                    G.Interact = OFunc.DoorInteract;
             }
             else if (Ent is SoundEffectEnt)
                 SoundEffectEntities.Add((SoundEffectEnt)Ent);

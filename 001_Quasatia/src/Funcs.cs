@@ -265,6 +265,15 @@ namespace Quasatia
     public static class OFunc
     {
         /// <summary>
+        /// A door's Interact: it opens by rising its height, and closes back onto its start.
+        /// </summary>
+        public static void DoorInteract(Entity Ent, Character C, GameObjectClass Item, bool Force)
+        {
+            Ent.Position = Ent.Position == Ent.StartPosition ? Ent.StartPosition - new Vector2(0, Ent.Height) : Ent.StartPosition;
+            Ent.Engine.PlaySound("FX_Door_OpenClose", Ent);
+        }
+
+        /// <summary>
         /// The stand-in's BreakableBody has no parts to scatter, so the object is marked broken and
         /// goes dark (Apollo breaks the lit objects to darken the room), with its sound and event.
         /// </summary>
