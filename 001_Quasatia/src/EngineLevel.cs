@@ -212,6 +212,8 @@ namespace Quasatia
             CurrentLevelScript = CurrentWorldmapSection == null ? null : LevelScripts.Find(s => s.Section == CurrentWorldmapSection.Name);
 
             MapTime = 0;
+            // Each map autosaves once.
+            AutoSaved = false;
             SavedGame.CurrentLevel = Levelname;
             ScreenManager.CurrentLevel = Levelname;
             if (CurrentLevelScript != null)
