@@ -32,6 +32,9 @@ namespace Quasatia
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+            // Single-player play is frozen while another screen has focus: only the screen moves on.
+            if (!isHost && !isClient && otherScreenHasFocus)
+                return;
             GameTime = gameTime;
             float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
             RealTime += elapsed;
