@@ -89,8 +89,8 @@ namespace Quasatia
                     foreach (GameObject G in GameObjectsList.ToArray())
                         if (!string.IsNullOrEmpty(G.Trigger) && !IsTriggered(G.Trigger) && ObjectZoneCheckContains(G, Player.Position))
                         {
-                            RunEvent(Player, G.Class.UseEvent);
                             AddLevelTrigger(G.Trigger);
+                            RunEvent(Player, G.Class.UseEvent);
                         }
                 if (CurrentLevelScript != null)
                     CurrentLevelScript.Update(this);
