@@ -371,6 +371,9 @@ namespace Quasatia
         /// </summary>
         public void AddConsoleText(string Text, bool Flash, bool b2, ConsoleTextType Type, string TriggerToRemove, Texture2D Button)
         {
+            // An objective line already shown is not added again.
+            if (Type == ConsoleTextType.ObjectiveText && ConsoleTexts.Exists(l => l.ConsoleTextType == Type && l.Text == Text))
+                return;
             ConsoleText line = new ConsoleText();
             line.Text = Text;
             line.time = RealTime + 5;
