@@ -136,6 +136,19 @@ namespace Quasatia
                     CFunc.DeathFade(C);
                 return;
             }
+            // Its potions: those the level script sets, and those of the items in its hands.
+            C.CurrentPotions = C.CurrentCodeSetPotions;
+            if (C.MainInventory.CurrentItem != null)
+                C.CurrentPotions |= C.MainInventory.CurrentItem.PotionType;
+            if (C.OffhandInventory.CurrentItem != null)
+                C.CurrentPotions |= C.OffhandInventory.CurrentItem.PotionType;
+            // FLY makes it fly; without it a flier is back on the ground.
+            if ((C.CurrentPotions & PotionType.FLY) == PotionType.FLY)
+                C.State = CharacterState.FLYING;
+            else if (C.State == CharacterState.FLYING)
+                C.State = CharacterState.GROUND;
+            // The physics stand-in has no ground contact: on the ground means not flying.
+            C.LastOnground = C.State != CharacterState.FLYING;
             if (C.Body == null)
                 return;
 
