@@ -169,7 +169,7 @@ namespace Quasatia
             // is a waypoint.
             foreach (GameObject G in GameObjectsList)
             {
-                if (G.WaypointIDList != null)
+                if (G.WaypointIDList != null && G.WaypointIDList.Count > 0)
                 {
                     WaypointList.Add(G);
                     G.WaypointList = G.WaypointIDList.Select(id => Entities.Find(e => e.ID == id)).OfType<GameObject>().ToList();
