@@ -206,9 +206,11 @@ namespace Quasatia.Tests
             TestGame game = TestGame.Shared;
             QuasatiaGame level = StartLevel(game, "Apollo", null);
 
-            game.Run(() => level.AddLevelTrigger("Apollo-Attacking"), () => { });
+            game.Run(() => level.AddLevelTrigger("Apollo-Attacking"), () => { }, () => { });
 
             Assert.IsType<Apollo>(level.CurrentLevelScript);
+            // The cutscene drew: no crash notice took the game screen away.
+            Assert.Contains(level, game.ScreenManager._screens);
             Assert.Null(level.EntityByTagOrID("PartySounds"));
             Assert.True(level.Cutscene);
         }
@@ -227,6 +229,99 @@ namespace Quasatia.Tests
             Assert.False(before);
             Assert.True(((GameObject)level.EntityByTagOrID("spin3")).On);
             Assert.Equal(1, ((SoundEffectEnt)level.EntityByTagOrID("spinsound")).IngameVolume);
+        }
+
+        [Fact]
+        public void AthenaWarfareOpensItsSpawnDoorOnceThePlayerHasAFollower()
+        {
+            TestGame.NewDataFolder();
+            WriteLevel("Athena-warfare", Hero(0), Door("SpawnDoor", 5, true));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "Athena-warfare", null);
+
+            game.Run(() => level.Player.Followers.Add(level.Player), () => { });
+
+            GameObject door = (GameObject)level.EntityByTagOrID("SpawnDoor");
+            Assert.False(door.Sealed);
+            Assert.Equal(new Vector2(5, -4), door.Position);
+        }
+
+        [Fact]
+        public void ASecondMapIsAutosavedToo()
+        {
+            TestGame.NewDataFolder();
+            WriteLevel("test-first", Hero(0));
+            WriteLevel("test-second", Hero(0));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "test-first", null);
+
+            game.Run(() => level.MapTime = 2, () => level.Switchmap("test-second", null, false), () => { }, () => level.MapTime = 2, () => { });
+
+            Assert.Equal("test-second", level.Levelname);
+            Assert.True(File.Exists(Engine.SavedGameFile(game.ScreenManager.CurrentProfile, "test-second")));
+        }
+
+        [Fact]
+        public void ATriggerSavedByItsOwnEventDoesNotFireAgainAfterContinue()
+        {
+            TestGame.NewDataFolder();
+            Classes.GameObjectClasses["test-save-plate"] = new GameObjectClass { Width = 2, Height = 2, UseEvent = new Event { SaveGame = true, ConsoleMessage = "pressed" } };
+            WriteLevel("test-plate", Hero(10), new GameObject { Classfile = "test-save-plate", Trigger = "plate-pressed", Position = new Vector2(10, 0) });
+            TestGame game = TestGame.Shared;
+            StartLevel(game, "test-plate", null);
+
+            game.Run(() => { }, () =>
+            {
+                game.Game.MainMenu();
+                game.MainMenu.SelectEntry(game.MainMenu.Entries.First(e => e.Type == EntryType.LoadLastSave));
+            }, () => { });
+
+            QuasatiaGame loaded = game.ScreenManager._screens.OfType<QuasatiaGame>().Single();
+            Assert.True(loaded.IsTriggered("plate-pressed"));
+            Assert.DoesNotContain(loaded.ConsoleTexts, line => line.Text == "pressed");
+        }
+
+        [Fact]
+        public void CurrentPotionsHoldTheCodeSetAndHeldPotionsAndFlyMakesAFlier()
+        {
+            TestGame.NewDataFolder();
+            Classes.GameObjectClasses[@"Consumables	est-sunlight"] = new GameObjectClass { Classfile = @"Consumables	est-sunlight", PotionType = PotionType.SUNLIGHT };
+            WriteLevel("test-potions", Hero(0));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "test-potions", null);
+            bool groundedBefore = false;
+
+            game.Run(() =>
+            {
+                groundedBefore = level.Player.LastOnground;
+                InventoryFunc.AddItem(level.Player, @"Consumables	est-sunlight");
+                level.Player.CurrentCodeSetPotions = PotionType.FLY;
+            }, () => { });
+
+            Assert.True(groundedBefore);
+            Assert.Equal(PotionType.FLY | PotionType.SUNLIGHT, level.Player.CurrentPotions);
+            Assert.Equal(CharacterState.FLYING, level.Player.State);
+            Assert.False(level.Player.LastOnground);
+        }
+
+        [Fact]
+        public void PlayStandsStillBehindTheInGameMenu()
+        {
+            TestGame.NewDataFolder();
+            WriteLevel("test-menu", Hero(0));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "test-menu", null);
+            double time = 0;
+
+            game.Run(() =>
+            {
+                level.IngameMenu();
+                level.Player.Body.LinearVelocity = new Vector2(10, 0);
+                time = level.Time;
+            }, () => { }, () => { });
+
+            Assert.Equal(Vector2.Zero, level.Player.Position);
+            Assert.Equal(time, level.Time);
         }
     }
 }
