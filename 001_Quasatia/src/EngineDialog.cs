@@ -72,7 +72,9 @@ namespace Quasatia
         {
             foreach (Character C in CharacterList.ToArray())
             {
-                if (C.dialogueplayer == null || !C.InDialog)
+                // A player's own dialogue player (no dialog type) runs its object dialogs in
+                // QuasatiaGame's update.
+                if (C.dialogueplayer == null || !C.InDialog || C.AI_DialogType == null)
                     continue;
                 C.dialogueInput.Update();
                 C.dialogueplayer.HandleInput(C.dialogueInput);
