@@ -178,6 +178,7 @@ namespace Quasatia
                     StartDialog((Character)focus);
                     break;
                 case InteractType.DOOR:
+                    // A lockbox shows the door prompt too, and has no Interact of its own.
                     if (G.Interact != null)
                         G.Interact(G, Player, null, false);
                     break;
