@@ -432,13 +432,15 @@ namespace Quasatia
         }
 
         /// <summary>
-        /// The game screen takes the place of the menus.
+        /// The game screen takes the place of the menus; they go only once it has loaded, so a
+        /// level that fails to open reaches Start.Crash.
         /// </summary>
         public void StartGame(QuasatiaGame Game)
         {
-            foreach (GameScreen screen in ScreenManager._screens.ToArray())
-                ScreenManager.RemoveScreen(screen);
+            GameScreen[] screens = ScreenManager._screens.ToArray();
             ScreenManager.AddScreen(Game);
+            foreach (GameScreen screen in screens)
+                ScreenManager.RemoveScreen(screen);
         }
 
         public override void Draw(GameTime gameTime)

@@ -421,6 +421,7 @@ namespace Quasatia
             // does not reopen a map.
             if (!MenuShown)
             {
+                MenuShown = true;
                 if (ScreenManager.ExecArgs.Length > 0 && ScreenManager.ExecArgs[0] == "-dialog")
                     throw new Exception("DialogTest not supported");
                 else if (ScreenManager.ExecArgs.Length > 1 && ScreenManager.ExecArgs[0] == "-map")
@@ -433,7 +434,6 @@ namespace Quasatia
                     Components.Add(new FrameRateCounter(ScreenManager));
                 }
             }
-            MenuShown = true;
             // Starts another background load of in-game content at normal priority; the field
             // holds only the latest thread.
             ThreadStart ts = (() => { ScreenManager.PreloadInGameContent(); });

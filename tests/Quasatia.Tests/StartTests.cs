@@ -114,7 +114,7 @@ namespace Quasatia.Tests
         }
 
         [Fact]
-        public void DialogSwitchEndsInTheCrashNoticeAndTheLog()
+        public void DialogSwitchEndsInTheCrashNoticeWhoseContinueShowsTheMainMenu()
         {
             TestGame.NewDataFolder();
             TestGame game = new TestGame("-dialog");
@@ -123,6 +123,38 @@ namespace Quasatia.Tests
             MessageBoxScreen notice = Assert.IsType<MessageBoxScreen>(Assert.Single(game.ScreenManager._screens));
             Assert.StartsWith("Error occured. Hit 'continue'", notice.Message);
             Assert.Contains("DialogTest not supported", File.ReadAllText(GameConsole.LogFile));
+
+            game.Run(() => notice.Continue(), () => { });
+            Assert.True(Assert.IsType<MenuScreen>(Assert.Single(game.ScreenManager._screens)).IsMainMenu);
+        }
+
+        /// <summary>
+        /// Does its work in the screens' update, as a key press on a menu would.
+        /// </summary>
+        private class Press : GameScreen
+        {
+            public Action Action;
+
+            public override void Update(Microsoft.Xna.Framework.GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+            {
+                Action();
+            }
+        }
+
+        [Fact]
+        public void ALevelThatFailsToOpenFromTheMenuEndsInTheCrashNotice()
+        {
+            TestGame.NewDataFolder();
+            TestGame game = TestGame.Shared;
+            game.Run(() =>
+            {
+                game.Game.MainMenu();
+                MenuScreen menu = game.MainMenu;
+                game.ScreenManager.AddScreen(new Press { Action = () => menu.SelectEntry(TestGame.Entry(menu, "Campaign")) });
+            }, () => { });
+
+            Assert.IsType<MessageBoxScreen>(Assert.Single(game.ScreenManager._screens));
+            Assert.Contains("village-act1.xml", File.ReadAllText(GameConsole.LogFile));
         }
 
         [Fact]
