@@ -455,6 +455,11 @@ namespace Quasatia
             spriteBatch.Begin();
             spriteBatch.Draw(ScreenManager.BlankTexture, new Rectangle(0, 0, (int)width, (int)height), Color.Black * 0.7f * alpha);
             Vector2 position = new Vector2(20 * scale, 60 * scale);
+            // The list moves up as far as keeps the selected entry above the bottom of the screen.
+            float bottom = position.Y + (string.IsNullOrEmpty(Title) ? 0 : fonts.CapitalisTypOasis24Bold.LineSpacing * 1.5f);
+            for (int i = 0; i < Entries.Count && i <= SelectedEntry; i++)
+                bottom += (Entries[i].Large ? fonts.CapitalisTypOasis24 : fonts.TimesNewRoman19).LineSpacing * 1.1f;
+            position.Y -= Math.Max(0, bottom - height + 20 * scale);
             if (!string.IsNullOrEmpty(Title))
             {
                 spriteBatch.DrawString(fonts.CapitalisTypOasis24Bold, Title, position, Color.Gold * alpha);
