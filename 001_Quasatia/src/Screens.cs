@@ -425,9 +425,7 @@ namespace Quasatia
                 case EntryType.OnlineJoin:
                     StartGame(new QuasatiaGame("", false, config.JoinAddress));
                     break;
-                case EntryType.Credits:
-                    // No credits ship with the game.
-                    break;
+                case EntryType.Credits: ScreenManager.AddScreen(new CreditsScreen()); break;
             }
         }
 
@@ -521,6 +519,41 @@ namespace Quasatia
             Vector2 size = _font.MeasureString(text);
             ScreenManager.SpriteBatch.Begin();
             ScreenManager.SpriteBatch.DrawString(_font, text, ScreenManager.ScreenCenter - size / 2, Color.White * TransitionAlpha);
+            ScreenManager.SpriteBatch.End();
+        }
+    }
+
+    /// <summary>
+    /// The credits, read from Content/Credits.txt; Escape or Enter goes back.
+    /// </summary>
+    public class CreditsScreen : GameScreen
+    {
+        private string _text;
+
+        public CreditsScreen()
+        {
+            TransitionOnTime = TimeSpan.FromSeconds(0.5);
+            TransitionOffTime = TimeSpan.FromSeconds(0.5);
+        }
+
+        public override void LoadContent()
+        {
+            using (System.IO.StreamReader reader = new System.IO.StreamReader(TitleContainer.OpenStream("Content/Credits.txt")))
+                _text = reader.ReadToEnd();
+        }
+
+        public override void HandleInput(InputState input)
+        {
+            if (input.IsNewKeyPress(Keys.Escape) || input.IsNewKeyPress(Keys.Enter) || input.IsNewButtonPress(Buttons.B, 0))
+                ExitScreen();
+        }
+
+        public override void Draw(GameTime gameTime)
+        {
+            SpriteFont font = ScreenManager.Fonts.TimesNewRoman16;
+            Vector2 size = font.MeasureString(_text);
+            ScreenManager.SpriteBatch.Begin();
+            ScreenManager.SpriteBatch.DrawString(font, _text, ScreenManager.ScreenCenter - size / 2, Color.White * TransitionAlpha);
             ScreenManager.SpriteBatch.End();
         }
     }
