@@ -118,6 +118,7 @@ namespace Quasatia
         LoadLastSave,
         Game,
         SetControls,
+        KeyBind,
         GamepadMode,
         Separator,
         Screen,

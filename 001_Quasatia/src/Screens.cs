@@ -118,6 +118,10 @@ namespace Quasatia
         public float SidebarScale = 1f;
         public float SidebarWidth = 200f;
         public Action OnExiting;
+        /// <summary>
+        /// A Set Controls entry waiting for the next key pressed.
+        /// </summary>
+        private MenuEntry _binding;
 
         public MenuScreen(string Title)
         {
@@ -181,6 +185,7 @@ namespace Quasatia
                 case EntryType.LocalLevel: return Entry.Text + " " + config.LocalLevel;
                 case EntryType.OnlineLevel: return Entry.Text + " " + config.OnlineLevel;
                 case EntryType.OnlineJoin: return Entry.Text + " " + config.JoinAddress;
+                case EntryType.KeyBind: return Entry.Text + " " + (Entry == _binding ? "..." : MiscFunc.KeyToString(ScreenManager.KeysBinds[Entry.Level]));
                 default: return Entry.Text;
             }
         }
@@ -194,6 +199,18 @@ namespace Quasatia
         {
             if (Entries.Count == 0)
                 return;
+            if (_binding != null)
+            {
+                // The key bind is the one the game reads, so the new key counts at once.
+                foreach (Keys key in input.CurrentKeyboardState.GetPressedKeys())
+                    if (input.IsNewKeyPress(key))
+                    {
+                        ScreenManager.KeysBinds[_binding.Level].Key = key;
+                        _binding = null;
+                        break;
+                    }
+                return;
+            }
             if (Entries[SelectedEntry].Type == EntryType.Separator)
                 MoveSelection(1);
             if (input.IsNewKeyPress(Keys.Up) || input.IsNewButtonPress(Buttons.DPadUp, 0))
@@ -335,6 +352,7 @@ namespace Quasatia
                     graphics.ApplyChanges();
                     ScreenManager.CreateFinalRenderTarget();
                     break;
+                case EntryType.KeyBind: _binding = Entry; break;
                 case EntryType.SetControls:
                     MenuScreen controls = new MenuScreen("Set Controls");
                     Start.ControlsMenu(controls, ScreenManager);

@@ -292,6 +292,11 @@ namespace Quasatia
 
         public static void ControlsMenu(MenuScreen menu, ScreenManager ScreenManager)
         {
+            // An entry per binding, by its name; choosing one binds the next key pressed.
+            menu.OnExiting += ScreenManager.GameConfig.Save;
+            foreach (KeyBind bind in ScreenManager.GameConfig.KeyBinds)
+                menu.AddMenuItem(bind.Name, false, bind.Name, EntryType.KeyBind);
+            menu.AddMenuItem("---------", EntryType.Separator);
         }
 
         /// <summary>

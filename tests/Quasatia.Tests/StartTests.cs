@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Quasatia.Tests
@@ -155,6 +156,28 @@ namespace Quasatia.Tests
 
             Assert.IsType<MessageBoxScreen>(Assert.Single(game.ScreenManager._screens));
             Assert.Contains("village-act1.xml", File.ReadAllText(GameConsole.LogFile));
+        }
+
+        [Fact]
+        public void ARebindingIsUsedAtOnceAndKeptInTheSettings()
+        {
+            TestGame.NewDataFolder();
+            TestGame game = TestGame.Shared;
+            game.Run(() =>
+            {
+                game.Game.MainMenu();
+                MenuScreen options = TestGame.Entry(game.MainMenu, "Options").SubMenu;
+                game.MainMenu.SelectEntry(TestGame.Entry(game.MainMenu, "Options"));
+                options.SelectEntry(TestGame.Entry(options, "Set Controls"));
+                MenuScreen controls = (MenuScreen)game.ScreenManager._screens.Last();
+                controls.SelectEntry(TestGame.Entry(controls, "Left"));
+                controls.HandleInput(new InputState { CurrentKeyboardState = new KeyboardState(Keys.J) });
+                Assert.Equal(Keys.J, game.ScreenManager.KeysBinds["Left"].Key);
+                controls.SelectEntry(TestGame.Entry(controls, "Back"));
+            });
+
+            Assert.Equal(Keys.J, GameConfig.Load().KeysBinds()["Left"].Key);
+            game.ScreenManager.KeysBinds["Left"].Key = Keys.A;
         }
 
         [Fact]
