@@ -138,10 +138,13 @@ namespace Quasatia
         /// <summary>
         /// A character's lines of a conversation (its GestureText) print above it, each as far as
         /// it has printed, until its time is up; a line added again on later frames shows once.
+        /// With Ingame Subtitles off none prints.
         /// </summary>
         public void DrawGestureText(Character C)
         {
             C.GestureText.RemoveAll(g => g.Time < Time);
+            if (!ScreenManager.GameConfig.DialogText)
+                return;
             Vector2 Pos = ConvertUnits.ToDisplayUnits(C.Position - new Vector2(0, C.Height * 0.6f));
             foreach (GestureText g in C.GestureText.GroupBy(g => g.SpeechLine).Select(l => l.Last()).Where(g => g.TextAmount >= 1).Reverse())
             {

@@ -151,7 +151,18 @@ namespace Quasatia
             for (int i = 2; i < xap.Length; i++)
                 if (xap[i - 2].Trim() == "Cue")
                     DialogSoundCueList.Add(xap[i].Trim().Replace("Name = ", "").TrimEnd(';'));
+            SetVolumes();
             GameContentLoaded = true;
+        }
+
+        /// <summary>
+        /// The Effects and Voice volumes of the settings on their XACT categories: the sound
+        /// bank's cues play in Default, the dialogue voices in Voice.
+        /// </summary>
+        public void SetVolumes()
+        {
+            AudEngine.GetCategory("Default").SetVolume(GameConfig.EffectsVolume / 10f);
+            AudEngine.GetCategory("Voice").SetVolume(GameConfig.VoiceVolume / 10f);
         }
 
         /// <summary>

@@ -260,12 +260,18 @@ namespace Quasatia
             GameConfig config = ScreenManager.GameConfig;
             switch (Entry.Type)
             {
-                case EntryType.EffectsVolume: config.EffectsVolume = MathHelper.Clamp(config.EffectsVolume + Step, 0, 10); break;
+                case EntryType.EffectsVolume:
+                    config.EffectsVolume = MathHelper.Clamp(config.EffectsVolume + Step, 0, 10);
+                    ScreenManager.SetVolumes();
+                    break;
                 case EntryType.MusicVolume:
                     config.MusicVolume = MathHelper.Clamp(config.MusicVolume + Step, 0, 10);
                     ScreenManager.Soundtrack.SetVolume();
                     break;
-                case EntryType.VoiceVolume: config.VoiceVolume = MathHelper.Clamp(config.VoiceVolume + Step, 0, 10); break;
+                case EntryType.VoiceVolume:
+                    config.VoiceVolume = MathHelper.Clamp(config.VoiceVolume + Step, 0, 10);
+                    ScreenManager.SetVolumes();
+                    break;
                 case EntryType.Resolution:
                     List<DisplayMode> modes = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes
                         .GroupBy(m => m.Width * 100000 + m.Height).Select(g => g.First()).OrderBy(m => m.Width).ThenBy(m => m.Height).ToList();
