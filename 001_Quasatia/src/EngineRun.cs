@@ -385,8 +385,10 @@ namespace Quasatia
         public void AddConsoleText(string Text, bool Flash, bool b2, ConsoleTextType Type, string TriggerToRemove, Texture2D Button)
         {
             // An objective line already shown is not added again.
-            if (Type == ConsoleTextType.ObjectiveText && ConsoleTexts.Exists(l => l.ConsoleTextType == Type && l.Text == Text))
-                return;
+            if (Type == ConsoleTextType.ObjectiveText)
+                foreach (ConsoleText shown in ConsoleTexts)
+                    if (shown.ConsoleTextType == Type && shown.Text == Text)
+                        return;
             ConsoleText line = new ConsoleText();
             line.Text = Text;
             line.time = RealTime + 5;
