@@ -285,7 +285,7 @@ namespace Quasatia.Tests
         public void CurrentPotionsHoldTheCodeSetAndHeldPotionsAndFlyMakesAFlier()
         {
             TestGame.NewDataFolder();
-            Classes.GameObjectClasses[@"Consumables	est-sunlight"] = new GameObjectClass { Classfile = @"Consumables	est-sunlight", PotionType = PotionType.SUNLIGHT };
+            Classes.GameObjectClasses[@"Consumables\test-sunlight"] = new GameObjectClass { Classfile = @"Consumables\test-sunlight", PotionType = PotionType.SUNLIGHT };
             WriteLevel("test-potions", Hero(0));
             TestGame game = TestGame.Shared;
             QuasatiaGame level = StartLevel(game, "test-potions", null);
@@ -294,7 +294,7 @@ namespace Quasatia.Tests
             game.Run(() =>
             {
                 groundedBefore = level.Player.LastOnground;
-                InventoryFunc.AddItem(level.Player, @"Consumables	est-sunlight");
+                InventoryFunc.AddItem(level.Player, @"Consumables\test-sunlight");
                 level.Player.CurrentCodeSetPotions = PotionType.FLY;
             }, () => { });
 
