@@ -97,6 +97,14 @@ namespace Quasatia
             Minimap.map_switch = ScreenManager.UIDict["map-switch"];
             if (isClient)
                 return;
+            OpenLevel();
+        }
+
+        /// <summary>
+        /// Opens the level Levelname names: read, the last one cleared, processed and started.
+        /// </summary>
+        public void OpenLevel()
+        {
             LoadLevel(Levelname);
             ClearLevel();
             ProcessLevel();

@@ -128,17 +128,15 @@ namespace Quasatia
                     else if (part[0] == "LEVEL")
                     {
                         _engine.Levelname = part[1];
-                        _engine.LoadLevel(part[1]);
-                        _engine.ClearLevel();
-                        _engine.ProcessLevel();
-                        _engine.StartLevel();
+                        _engine.OpenLevel();
                     }
                     else if (part[0] == "ADD")
                         _engine.AddClient(long.Parse(part[1]), new Character { Player = part[2] == "1", Classname = part[3], CharacterColorName = part[4], Name = part[5] });
                     else if (part[0] == "STATE")
                     {
-                        foreach (Character C in _engine.CharacterList.ToArray())
-                            if (C.NetID == long.Parse(part[1]))
+                        long id = long.Parse(part[1]);
+                        foreach (Character C in _engine.CharacterList)
+                            if (C.NetID == id)
                                 Follow(C, line.Split(' '));
                     }
                     else if (part[0] == "END")
