@@ -212,7 +212,8 @@ namespace Quasatia
         /// <summary>
         /// A projectile in flight that touches a living character other than its owner sticks in
         /// it by a weld joint (BodyA the projectile, BodyB the character, as WeldJoint_Broke reads
-        /// them) and stops.
+        /// them) and stops, and takes its class's MaxDamage from the character's health, once a
+        /// character. Online in the team modes, it passes the owner's own colour.
         /// </summary>
         public void ProjectileHit(GameObject G)
         {
@@ -221,6 +222,12 @@ namespace Quasatia
             foreach (Character C in CharacterList)
             {
                 if (C == G.Owner || C.State == CharacterState.DEAD || C.Body == null)
+                    continue;
+                // A weapon hits a character once, though its joint breaks when the character moves.
+                if (G.Projectile_HitList != null && G.Projectile_HitList.Contains(C))
+                    continue;
+                // Only online: offline, isFriendlyFire spares the owner's Team, which both local players share.
+                if (QuasatiaNetworkMode == QuasatiaType.ONLINE && CFunc.isFriendlyFire(G.Owner, C))
                     continue;
                 Vector2 apart = G.Body.Position - C.Body.Position;
                 Vector2 reach = G.Body.FixtureList[0].HalfSize + C.Body.FixtureList[0].HalfSize;
@@ -232,6 +239,10 @@ namespace Quasatia
                 if (G.Projectile_HitList == null)
                     G.Projectile_HitList = new HashSet<Character>();
                 G.Projectile_HitList.Add(C);
+                C.Health -= G.Class.MaxDamage;
+                C.LastAttacker = G.Owner;
+                C.LastAttackerWeapon = G.Class;
+                C.LastHit = Time;
                 return;
             }
         }

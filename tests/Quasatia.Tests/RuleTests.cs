@@ -23,6 +23,30 @@ namespace Quasatia.Tests
             Assert.False(FriendlyFire(QuasatiaType.OFFLINE, GamemodeOnline.Team_Deathmatch, "Red", "Red", 1, 2));
         }
 
+        /// <summary>
+        /// The health left to a Red character of 100 in a team deathmatch, after a weapon of
+        /// MaxDamage 50 that another Red player threw reaches it.
+        /// </summary>
+        private static float HealthAfterATeamMatesThrow(QuasatiaType mode)
+        {
+            QuasatiaGame engine = new QuasatiaGame("rules", false) { QuasatiaNetworkMode = mode, Gamemode = GamemodeOnline.Team_Deathmatch };
+            Character thrower = new Character { Engine = engine, CharacterColorName = "Red" };
+            Character mate = new Character { Engine = engine, CharacterColorName = "Red", Health = 100, Body = new Physics.Dynamics.Body(engine.World) };
+            new Physics.Dynamics.Fixture(mate.Body, 1, 2);
+            GameObject weapon = new GameObject { Owner = thrower, Class = new GameObjectClass { MaxDamage = 50 }, Body = new Physics.Dynamics.Body(engine.World) };
+            new Physics.Dynamics.Fixture(weapon.Body, 1, 1);
+            engine.CharacterList.Add(mate);
+            engine.ProjectileHit(weapon);
+            return mate.Health;
+        }
+
+        [Fact]
+        public void OnlineInATeamModeAThrownWeaponSparesATeamMateButOfflineItHurts()
+        {
+            Assert.Equal(100, HealthAfterATeamMatesThrow(QuasatiaType.ONLINE));
+            Assert.Equal(50, HealthAfterATeamMatesThrow(QuasatiaType.OFFLINE));
+        }
+
         private static GameObject SpawnPoint(GameObjectType type, float x)
         {
             return new GameObject { Class = new GameObjectClass { Type = type }, Position = new Microsoft.Xna.Framework.Vector2(x, 0) };
