@@ -171,8 +171,9 @@ namespace Quasatia.Play {
             }
 
             if (LocalDMMode) {
-                // The count is shown only when the current slot holds more than one item.
-                if (C.MainInventory.InventorySlots[C.MainInventory.InventoryIndex].Items.Count <= 1) { return; }
+                // The count is shown only when the current slot holds more than one item; an
+                // empty inventory has no slot.
+                if (C.MainInventory.InventorySlots.Count == 0 || C.MainInventory.InventorySlots[C.MainInventory.InventoryIndex].Items.Count <= 1) { return; }
                 DrawGameText(C.MainInventory.InventorySlots[C.MainInventory.InventoryIndex].Items.Count.ToString(), Location + new Vector2(-healthbar.Width / 2, 10 + healthbar.Height + (C.Height / 2f)));
             }
 
