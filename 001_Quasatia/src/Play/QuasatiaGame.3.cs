@@ -171,6 +171,11 @@ namespace Quasatia.Play {
             }
 
             if (LocalDMMode) {
+                // The player's frags, in the kills box and its inner box right of the health bar.
+                Vector2 Kills = Location + new Vector2(healthbar.Width / 2 + 4, 23 - ui_ldm.Height / 2);
+                Spritebatch.Draw(_screenManager.UIDict.Texture, Kills, ui_ldm.Location, Color.White * Alpha);
+                Spritebatch.Draw(_screenManager.UIDict.Texture, Kills, ui_ldm_kills.Location, Color.White * Alpha);
+                DrawGameText(C.Score.ToString(), Kills + new Vector2(ui_ldm.Width / 2, ui_ldm.Height / 2), true, false, Alpha);
                 // The count is shown only when the current slot holds more than one item; an
                 // empty inventory has no slot.
                 if (C.MainInventory.InventorySlots.Count == 0 || C.MainInventory.InventorySlots[C.MainInventory.InventoryIndex].Items.Count <= 1) { return; }
