@@ -14,12 +14,14 @@ namespace Quasatia.Tests
             return new GameObject { Classfile = "test-" + type, Position = new Vector2(x, 0) };
         }
 
-        [Fact]
-        public void AKillCountsAFragAndTheFragLimitEndsTheMatchWithTheMenuLater()
+        /// <summary>
+        /// Starts a local match with a frag limit of 2 from the main menu, on a level of a red and
+        /// a blue spawnpoint and the given objects.
+        /// </summary>
+        private static QuasatiaGame StartMatch(TestGame game, params GameObject[] objects)
         {
             TestGame.NewDataFolder();
-            LevelTests.WriteLevel("ldm-test", Spawn(GameObjectType.SPAWNPOINT_RED, -5), Spawn(GameObjectType.SPAWNPOINT_BLUE, 5));
-            TestGame game = TestGame.Shared;
+            LevelTests.WriteLevel("ldm-test", objects.Concat(new[] { Spawn(GameObjectType.SPAWNPOINT_RED, -5), Spawn(GameObjectType.SPAWNPOINT_BLUE, 5) }).ToArray());
             QuasatiaGame match = null;
 
             game.Run(() =>
@@ -32,6 +34,14 @@ namespace Quasatia.Tests
                 local.SelectEntry(TestGame.Entry(local, "Start"));
                 match = game.ScreenManager._screens.OfType<QuasatiaGame>().Single();
             });
+            return match;
+        }
+
+        [Fact]
+        public void AKillCountsAFragAndTheFragLimitEndsTheMatchWithTheMenuLater()
+        {
+            TestGame game = TestGame.Shared;
+            QuasatiaGame match = StartMatch(game);
             Character red = match.CharacterList.Single(c => c.CharacterColorName == "Red");
             Character blue = match.CharacterList.Single(c => c.CharacterColorName == "Blue");
             Assert.True(Vector2.Distance(red.Position, new Vector2(-5, 0)) < 2);
@@ -60,6 +70,31 @@ namespace Quasatia.Tests
             game.Run(() => match.EndedGameTime = match.RealTime - 9, () => { });
             Assert.IsType<MenuScreen>(game.ScreenManager._screens.Last());
             // The match gave the shared LDMPlayer class its weapons; other tests' players load it afresh.
+            Classes.CharacterClasses.Remove("LDMPlayer");
+        }
+
+        [Fact]
+        public void ThunderboltsThrownAtTheOtherPlayerTakeItsHealthAndTheKillIsAFrag()
+        {
+            TestGame game = TestGame.Shared;
+            QuasatiaGame match = StartMatch(game, new GameObject { Classfile = @"Weapons\thunderbolt-pickup", Position = new Vector2(-5, 0) });
+            Character red = match.Player;
+            Character blue = match.LocalPlayers.Single();
+            GameObject pickup = match.GameObjectsList.Single(g => g.Pickup != null);
+
+            // The match's only weapon thrown, red's info draws from an empty inventory.
+            game.Run(() => match.Throw(red, blue.Position));
+            game.Run(Enumerable.Repeat<System.Action>(() => { }, 31).ToArray());
+            Assert.Null(red.MainInventory.CurrentItem);
+            Assert.Contains(match, game.ScreenManager._screens);
+            Assert.Equal(blue.MaxHealth - 50, blue.Health);
+            Assert.Equal(@"Weapons\thunderbolt", blue.LastAttackerWeapon.Classfile);
+
+            // A second thunderbolt, picked up, kills.
+            game.Run(() => Items.WeaponPickup(pickup, red), () => match.Throw(red, blue.Position));
+            game.Run(Enumerable.Repeat<System.Action>(() => { }, 31).ToArray());
+            Assert.Equal(CharacterState.DEAD, blue.State);
+            Assert.Equal(1, red.Score);
             Classes.CharacterClasses.Remove("LDMPlayer");
         }
     }
