@@ -58,9 +58,13 @@ namespace Quasatia
                 {
                     bool throwHeld = Player.Controls.throwkey;
                     UpdatePlayerControls();
+                    // The cursor's point in the world is the aim, which a client sends its host too.
+                    Vector2 aim = Camera.ConvertScreenToWorld(input.Cursor);
+                    Player.Controls.CursorX = aim.X;
+                    Player.Controls.CursorY = aim.Y;
                     // A new press of Throw throws the weapon in hand toward the cursor.
                     if (Player.Controls.throwkey && !throwHeld && !Player.InDialog)
-                        Throw(Player, Camera.ConvertScreenToWorld(input.Cursor));
+                        Throw(Player, aim);
                     UpdateFocus();
                     if (Player.Controls.interact_new && Player.FocusEntity != null && !Player.InDialog)
                         Interact();

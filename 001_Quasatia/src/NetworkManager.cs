@@ -15,7 +15,8 @@ namespace Quasatia
     /// "ADD id own class colour name" for each character (own 1 for the client's), and all its
     /// clients of bots that leave with "BOTREMOVED name". Each frame the host sends
     /// "STATE id x y facingleft health state" for each character, and "END" once the match is
-    /// over; a client sends "CONTROLS left right up down".
+    /// over; a client sends "CONTROLS left right up down throw aimx aimy", and the host throws for
+    /// it on a new press of throw.
     /// </summary>
     public class NetworkManager
     {
@@ -88,6 +89,12 @@ namespace Quasatia
                             player.Controls.right = part[2] == "1";
                             player.Controls.up = part[3] == "1";
                             player.Controls.down = part[4] == "1";
+                            bool throwHeld = player.Controls.throwkey;
+                            player.Controls.throwkey = part[5] == "1";
+                            player.Controls.CursorX = float.Parse(part[6], CultureInfo.InvariantCulture);
+                            player.Controls.CursorY = float.Parse(part[7], CultureInfo.InvariantCulture);
+                            if (player.Controls.throwkey && !throwHeld)
+                                _engine.Throw(player, new Vector2(player.Controls.CursorX, player.Controls.CursorY));
                             player.LastNetResponse = _engine.Time;
                         }
                 // The frame's state goes to every client in one write.
@@ -145,7 +152,8 @@ namespace Quasatia
                 if (_engine.Player != null)
                 {
                     Controls controls = _engine.Player.Controls;
-                    Send(_server, "CONTROLS " + (controls.left ? 1 : 0) + " " + (controls.right ? 1 : 0) + " " + (controls.up ? 1 : 0) + " " + (controls.down ? 1 : 0));
+                    Send(_server, "CONTROLS " + (controls.left ? 1 : 0) + " " + (controls.right ? 1 : 0) + " " + (controls.up ? 1 : 0) + " " + (controls.down ? 1 : 0)
+                        + " " + (controls.throwkey ? 1 : 0) + string.Format(CultureInfo.InvariantCulture, " {0} {1}", controls.CursorX, controls.CursorY));
                 }
             }
         }

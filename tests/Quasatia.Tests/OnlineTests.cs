@@ -13,8 +13,11 @@ namespace Quasatia.Tests
             return game.ConsoleTexts.Any(t => t.Text == text);
         }
 
-        [Fact]
-        public void AClientJoinsAHostWithBotsAndHearsOfARemovedBot()
+        /// <summary>
+        /// The shared game hosts a level with two spawn points from the Online menu, and gives its
+        /// game screen.
+        /// </summary>
+        private static QuasatiaGame Host()
         {
             TestGame.NewDataFolder();
             Classes.GameObjectClasses["test-spawn"] = new GameObjectClass { Type = GameObjectType.SPAWNPOINT };
@@ -36,6 +39,14 @@ namespace Quasatia.Tests
                 online.SelectEntry(TestGame.Entry(online, "Host"));
                 server = host.ScreenManager._screens.OfType<QuasatiaGame>().Single();
             });
+            return server;
+        }
+
+        [Fact]
+        public void AClientJoinsAHostWithBotsAndHearsOfARemovedBot()
+        {
+            TestGame host = TestGame.Shared;
+            QuasatiaGame server = Host();
             Assert.Equal("Quasatia - Server", host.Game.Window.Title);
             Assert.Equal(2, server.BotPlayers.Count);
             Assert.Equal("DMPlayer", server.Player.Classname);
@@ -92,6 +103,36 @@ namespace Quasatia.Tests
             joining.Run(() => { });
             Assert.True(server.EndedGame && client.EndedGame);
             Assert.Contains(server, host.ScreenManager._screens);
+        }
+
+        [Fact]
+        public void TheHostThrowsForAClient()
+        {
+            Classes.GameObjectClasses[@"Weapons\test-spear"] = new GameObjectClass { Classfile = @"Weapons\test-spear", Width = 0.5f, Height = 0.5f };
+            QuasatiaGame server = Host();
+            TestGame joining = new TestGame("+connect", "127.0.0.1");
+            joining.Run();
+            QuasatiaGame client = joining.ScreenManager._screens.OfType<QuasatiaGame>().Single();
+            Character mine = null;
+            TestGame.Shared.Run(() =>
+            {
+                mine = server.NetPlayers.Single();
+                // Away from the spawn points, where the others stand.
+                mine.Position = Vector2.Zero;
+                InventoryFunc.AddItem(mine, @"Weapons\test-spear");
+            });
+
+            // The client presses Throw aiming straight up from its character.
+            joining.Run(() =>
+            {
+                client.Player.Controls.throwkey = true;
+                client.Player.Controls.CursorY = -10;
+            }, () => { });
+            TestGame.Shared.Run(() => { });
+
+            GameObject spear = server.GameObjectsList.Single(g => g.Classfile == @"Weapons\test-spear");
+            Assert.Same(mine, spear.Owner);
+            Assert.Equal(new Vector2(0, -Engine.ThrowSpeed), spear.Body.LinearVelocity);
         }
     }
 }
