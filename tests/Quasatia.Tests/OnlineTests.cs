@@ -50,6 +50,7 @@ namespace Quasatia.Tests
             Assert.Equal("Quasatia - Server", host.Game.Window.Title);
             Assert.Equal(2, server.BotPlayers.Count);
             Assert.Equal("DMPlayer", server.Player.Classname);
+            Assert.Equal("Player", server.Player.Name);
             Assert.Equal(host.ScreenManager.GameConfig.TeamColor, server.Player.CharacterColorName);
             Assert.NotEqual(server.BotPlayers[0].Name, server.BotPlayers[1].Name);
             Assert.EndsWith("-Bot", server.BotPlayers[0].Name);
@@ -67,7 +68,7 @@ namespace Quasatia.Tests
             float x = mine.Position.X;
             host.Run(() => { }, () => { });
             Assert.Equal("net-test", client.Levelname);
-            Assert.Equal(server.CharacterList.Select(c => c.Name ?? ""), client.CharacterList.Select(c => c.Name));
+            Assert.Equal(server.CharacterList.Select(c => c.Name), client.CharacterList.Select(c => c.Name));
             Assert.Equal("Player", client.Player.Name);
             Assert.True(mine.Position.X > x);
 

@@ -257,7 +257,9 @@ namespace Quasatia.Play
 
 		public void AddServerPlayer()
 		{
+			// The host's player is named as a client's JOIN names its own.
 			Character NewPlayer = new Character();
+			NewPlayer.Name = _screenManager.CurrentProfile ?? "Player";
 
 			if (Weaponsmode == WeaponsMode.Classes)
 				NewPlayer.Classname = _screenManager.GameConfig.PlayerClass;
