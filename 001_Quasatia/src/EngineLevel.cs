@@ -101,6 +101,14 @@ namespace Quasatia
         }
 
         /// <summary>
+        /// The game screen goes: a host stops listening and its connections, or a client's, close.
+        /// </summary>
+        public override void UnloadContent()
+        {
+            Network.Stop();
+        }
+
+        /// <summary>
         /// Opens the level Levelname names: read, the last one cleared, processed and started.
         /// </summary>
         public void OpenLevel()

@@ -49,6 +49,19 @@ namespace Quasatia
         }
 
         /// <summary>
+        /// The game screen has gone: the listener stops and the connections close.
+        /// </summary>
+        public void Stop()
+        {
+            if (_listener != null)
+                _listener.Stop();
+            foreach (TcpClient client in _clients)
+                client.Close();
+            if (_server != null)
+                _server.Close();
+        }
+
+        /// <summary>
         /// The clients are told that the bot left.
         /// </summary>
         public void ServerBotRemoved(Character C)

@@ -135,5 +135,23 @@ namespace Quasatia.Tests
             Assert.Same(mine, spear.Owner);
             Assert.Equal(new Vector2(0, -Engine.ThrowSpeed), spear.Body.LinearVelocity);
         }
+
+        [Fact]
+        public void QuitThenHostAgainHosts()
+        {
+            TestGame host = TestGame.Shared;
+            QuasatiaGame first = Host();
+            host.Run(() =>
+            {
+                first.IngameMenu();
+                MenuScreen menu = (MenuScreen)host.ScreenManager._screens.Last();
+                menu.SelectEntry(TestGame.Entry(menu, "Quit"));
+                host.MainMenu.SelectEntry(TestGame.Entry(host.MainMenu, "Online"));
+                MenuScreen online = (MenuScreen)host.ScreenManager._screens.Last();
+                online.SelectEntry(TestGame.Entry(online, "Host"));
+            });
+
+            Assert.NotSame(first, host.ScreenManager._screens.OfType<QuasatiaGame>().Single());
+        }
     }
 }
