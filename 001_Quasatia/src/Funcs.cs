@@ -265,11 +265,15 @@ namespace Quasatia
     public static class OFunc
     {
         /// <summary>
-        /// A door's Interact: it opens by rising its height, and closes back onto its start.
+        /// A door's Interact: it opens by rising its height, and closes back onto its start. Force
+        /// (the level scripts' call) only opens it, and leaves an open door as it is.
         /// </summary>
         public static void DoorInteract(Entity Ent, Character C, GameObjectClass Item, bool Force)
         {
-            Ent.Position = Ent.Position == Ent.StartPosition ? Ent.StartPosition - new Vector2(0, Ent.Height) : Ent.StartPosition;
+            Vector2 open = Ent.StartPosition - new Vector2(0, Ent.Height);
+            if (Force && Ent.Position == open)
+                return;
+            Ent.Position = Ent.Position == Ent.StartPosition || Force ? open : Ent.StartPosition;
             Ent.Engine.PlaySound("FX_Door_OpenClose", Ent);
         }
 

@@ -232,6 +232,22 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void AnAthenaDoorFourHighOpensWithAthenaPastItAndStaysOpen()
+        {
+            TestGame.NewDataFolder();
+            WriteLevel("Athena", Hero(0), new Character { Tag = "athena", Classname = "LDMPlayer", Position = new Vector2(10, 0) }, Door("d1", 5, false),
+                Door("d2", 6, false), Door("d3", 7, false), Marker("spin1", 1), Marker("spin2", 2), Marker("spin3", 3), new SoundEffectEnt { Tag = "spinsound" });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "Athena", null);
+            Vector2 before = Vector2.Zero;
+
+            game.Run(() => { }, () => before = level.EntityByTagOrID("d1").Position, () => { });
+
+            Assert.Equal(new Vector2(5, -4), before);
+            Assert.Equal(new Vector2(5, -4), level.EntityByTagOrID("d1").Position);
+        }
+
+        [Fact]
         public void AthenaWarfareOpensItsSpawnDoorOnceThePlayerHasAFollower()
         {
             TestGame.NewDataFolder();
