@@ -1,4 +1,5 @@
 using DialogueSystem;
+using Microsoft.Xna.Framework;
 using Quasatia.Play;
 using Xunit;
 
@@ -23,6 +24,22 @@ namespace Quasatia.Tests
             Assert.Equal("L1", branch.playingSpeechLine.SpeechLineID);
             Assert.Equal("zeus-level-L1", branch.playingSpeechLine.SoundSource);
             Assert.True(branch.currentSound.IsPlaying);
+        }
+
+        [Fact]
+        public void TheShieldedZeusFightRunsWithThePlayersHandsEmpty()
+        {
+            TestGame.NewDataFolder();
+            Classes.CharacterClasses["test-zeus"] = new CharacterClass { ZeusPowers = true };
+            LevelTests.WriteLevel("Zeus-palace", LevelTests.Hero(0), new Character { Classname = "test-zeus", Position = new Vector2(20, 0) }, LevelTests.Marker("z", 5));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "Zeus-palace", null);
+
+            game.Run(() => { level.AddLevelTrigger("ZeusFight"); level.AddLevelTrigger("ZeusStage2"); }, () => { }, () => { });
+
+            // No crash notice took the game screen away, and the guard spawned at "z" is the objective.
+            Assert.Contains(level, game.ScreenManager._screens);
+            Assert.Contains(level.LevelScriptObjectiveEntities, e => e is Character && ((Character)e).Classname == @"zeus\guard-flying-end");
         }
     }
 }

@@ -491,7 +491,7 @@ namespace Quasatia.Play
                     {
                         cl = @"Shields\rare-MirrorShield";
                     }
-                    if (Engine.Player.MainInventory.CurrentItem.Classfile != cl && Engine.Player.OffhandInventory.CurrentItem.Classfile != cl)
+                    if ((Engine.Player.MainInventory.CurrentItem == null || Engine.Player.MainInventory.CurrentItem.Classfile != cl) && (Engine.Player.OffhandInventory.CurrentItem == null || Engine.Player.OffhandInventory.CurrentItem.Classfile != cl))
                     {
                         int Objects = 0;
                         foreach (Character C in Engine.CharacterList)
