@@ -146,11 +146,16 @@ namespace Quasatia
                 C.CurrentPotions |= C.MainInventory.CurrentItem.PotionType;
             if (C.OffhandInventory.CurrentItem != null)
                 C.CurrentPotions |= C.OffhandInventory.CurrentItem.PotionType;
-            // FLY makes it fly; without it a flier is back on the ground.
+            // FLY makes it fly; without it a flier is back on the ground, and stops moving up or
+            // down (walking keeps the vertical speed, and the stand-in has no gravity to end it).
             if ((C.CurrentPotions & PotionType.FLY) == PotionType.FLY)
                 C.State = CharacterState.FLYING;
             else if (C.State == CharacterState.FLYING)
+            {
                 C.State = CharacterState.GROUND;
+                if (C.Body != null)
+                    C.Body.LinearVelocity = new Vector2(C.Body.LinearVelocity.X, 0);
+            }
             // The physics stand-in has no ground contact: on the ground means not flying.
             C.LastOnground = C.State != CharacterState.FLYING;
             if (C.Body == null)
