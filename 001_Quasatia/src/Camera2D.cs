@@ -47,7 +47,8 @@ namespace Quasatia
         public float MaxFromTrackingPosition = 0;
         public float _trackingRotation;
 
-        public float Speed = 100;
+        public const float DefaultSpeed = 100;
+        public float Speed = DefaultSpeed;
         public Vector2 _translateCenter;
 
         private Matrix _view;	

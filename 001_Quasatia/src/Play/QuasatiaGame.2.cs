@@ -252,6 +252,9 @@ namespace Quasatia.Play
                 // Reset every frame. Only the branches below that allow camera lag raise it, to
                 // 10.
                 Camera.MaxFromTrackingPosition = 0;
+                // Once no cutscene runs, the camera follows at its own speed again.
+                if (!Cutscene)
+                    Camera.Speed = Camera2D.DefaultSpeed;
 
                 // ScreenOffset, including the drunken sway added above, decays by 20% every frame.
                 ScreenOffset *= 0.8f;
