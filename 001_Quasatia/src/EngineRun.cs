@@ -248,7 +248,9 @@ namespace Quasatia
                 if (G.Projectile_HitList == null)
                     G.Projectile_HitList = new HashSet<Character>();
                 G.Projectile_HitList.Add(C);
-                C.Health -= G.Class.MaxDamage;
+                // A client's health comes from its host.
+                if (!isClient)
+                    C.Health -= G.Class.MaxDamage;
                 C.LastAttacker = G.Owner;
                 C.LastAttackerWeapon = G.Class;
                 C.LastHit = Time;
@@ -425,9 +427,14 @@ namespace Quasatia
                 AddConsoleText(Text);
         }
 
+        /// <summary>
+        /// A console line of the match, which a host's clients see too.
+        /// </summary>
         public void AddNetworkConsoleText(string Text)
         {
             AddConsoleText(Text);
+            if (isHost)
+                Network.ServerConsoleText(Text);
         }
     }
 }

@@ -13,8 +13,9 @@ namespace Quasatia
     /// The online game's link between a host and its clients: plain TCP lines, read each frame.
     /// A client says "JOIN name"; the host makes it a character and tells it "LEVEL name" and
     /// "ADD id own class colour name" for each character (own 1 for the client's), and all its
-    /// clients of bots that leave with "BOTREMOVED name". Each frame the host sends
-    /// "STATE id x y facingleft health state" for each character, and "END" once the match is
+    /// clients of bots that leave with "BOTREMOVED name", and of its match's console lines with
+    /// "CONSOLE text". Each frame the host sends "STATE id x y facingleft health state score" for
+    /// each character, and "END" once the match is
     /// over; a client sends "CONTROLS left right up down throw aimx aimy", and the host throws for
     /// it on a new press of throw.
     /// </summary>
@@ -71,6 +72,15 @@ namespace Quasatia
         }
 
         /// <summary>
+        /// The clients that have joined see the host's console line.
+        /// </summary>
+        public void ServerConsoleText(string Text)
+        {
+            foreach (TcpClient client in _players.Keys)
+                Send(client, "CONSOLE " + Text);
+        }
+
+        /// <summary>
         /// Takes new clients and the lines that have come in.
         /// </summary>
         public void Update()
@@ -113,8 +123,8 @@ namespace Quasatia
                 // The frame's state goes to every client in one write.
                 List<string> frame = new List<string>();
                 foreach (Character C in _engine.CharacterList)
-                    frame.Add(string.Format(CultureInfo.InvariantCulture, "STATE {0} {1} {2} {3} {4} {5}",
-                        C.ID, C.Position.X, C.Position.Y, C.FacingLeft ? 1 : 0, C.Health, C.State));
+                    frame.Add(string.Format(CultureInfo.InvariantCulture, "STATE {0} {1} {2} {3} {4} {5} {6}",
+                        C.ID, C.Position.X, C.Position.Y, C.FacingLeft ? 1 : 0, C.Health, C.State, C.Score));
                 if (_engine.EndedGame)
                     frame.Add("END");
                 foreach (TcpClient client in new List<TcpClient>(_players.Keys))
@@ -137,9 +147,10 @@ namespace Quasatia
                 foreach (string line in Receive(_server))
                 {
                     string[] part = line.Split(new[] { ' ' }, 6);
-                    if (line.StartsWith("BOTREMOVED "))
+                    if (line.StartsWith("CONSOLE "))
+                        _engine.AddConsoleText(line.Substring(8));
+                    else if (line.StartsWith("BOTREMOVED "))
                     {
-                        _engine.AddNetworkConsoleText(line.Substring(11) + " removed from game");
                         foreach (Character C in _engine.CharacterList.ToArray())
                             if (C.Name == line.Substring(11))
                                 _engine.RemoveEntity(C);
@@ -191,6 +202,7 @@ namespace Quasatia
             C.Position = new Vector2(float.Parse(part[2], CultureInfo.InvariantCulture), float.Parse(part[3], CultureInfo.InvariantCulture));
             C.FacingLeft = part[4] == "1";
             C.Health = float.Parse(part[5], CultureInfo.InvariantCulture);
+            C.Score = int.Parse(part[7]);
             if (state != CharacterState.DEAD)
                 C.State = state;
             C.LastNetResponse = _engine.Time;

@@ -88,9 +88,17 @@ namespace Quasatia.Tests
             Assert.DoesNotContain(client.CharacterList, c => c.Name == bot.Name);
             Assert.Equal(1, server.BotPlayers.Count);
 
-            // The host brings a dead bot back.
+            // The host's player kills a bot: the client hears of it and sees the frag; the host
+            // brings the bot back.
             Character left = server.BotPlayers[0];
-            host.Run(() => left.Health = 0, () => server.Time += Engine.RespawnDelay, () => { });
+            host.Run(() =>
+            {
+                left.LastAttacker = server.Player;
+                left.Health = 0;
+            }, () => server.Time += Engine.RespawnDelay, () => { });
+            joining.Run(() => { });
+            Assert.True(Shows(client, "Player killed " + left.Name));
+            Assert.Equal(1, client.CharacterList.Single(c => c.Name == "Player" && !c.Player).Score);
             Assert.Equal(1, left.RespawnCount);
             Assert.Equal(left.MaxHealth, left.Health);
 
