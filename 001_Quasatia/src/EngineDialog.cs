@@ -133,7 +133,8 @@ namespace Quasatia
             float nearest = InteractReach;
             foreach (Entity ent in Entities)
             {
-                if (ent == Player || ent.Disabled || !(ent is Character || ent is GameObject))
+                // A spawnpoint, where the player stands at the start, offers nothing.
+                if (ent == Player || ent.Disabled || !(ent is Character || ent is GameObject) || Spawnpoints.Contains(ent as GameObject))
                     continue;
                 float distance = Vector2.Distance(ent.Position, Player.Position);
                 if (distance <= nearest)

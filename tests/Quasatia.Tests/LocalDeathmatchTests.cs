@@ -80,7 +80,6 @@ namespace Quasatia.Tests
             QuasatiaGame match = StartMatch(game, new GameObject { Classfile = @"Weapons\thunderbolt-pickup", Position = new Vector2(-5, 0) });
             Character red = match.Player;
             Character blue = match.LocalPlayers.Single();
-            GameObject pickup = match.GameObjectsList.Single(g => g.Pickup != null);
 
             // The match's only weapon thrown, red's info draws from an empty inventory.
             game.Run(() => match.Throw(red, blue.Position));
@@ -90,8 +89,8 @@ namespace Quasatia.Tests
             Assert.Equal(blue.MaxHealth - 50, blue.Health);
             Assert.Equal(@"Weapons\thunderbolt", blue.LastAttackerWeapon.Classfile);
 
-            // A second thunderbolt, picked up, kills.
-            game.Run(() => Items.WeaponPickup(pickup, red), () => match.Throw(red, blue.Position));
+            // A second thunderbolt, picked up beside the spawnpoint (E), kills.
+            game.Run(() => match.Interact(), () => match.Throw(red, blue.Position));
             game.Run(Enumerable.Repeat<System.Action>(() => { }, 31).ToArray());
             Assert.Equal(CharacterState.DEAD, blue.State);
             Assert.Equal(1, red.Score);
