@@ -259,6 +259,13 @@ namespace Quasatia
                 Item.Strength = G.Strength;
             InventoryFunc.SwitchToItem(C, Item.Item);
             C.Engine.RemoveEntity(G);
+            // A class with a DivineRiseMap starts the rise, which opens that map at its DivineRiseTag.
+            if (!String.IsNullOrEmpty(G.Class.DivineRiseMap))
+            {
+                C.DivineRise = C.Engine.Time;
+                C.Engine.DivineRiseMap = G.Class.DivineRiseMap;
+                C.Engine.DivineRiseTag = G.Class.DivineRiseTag;
+            }
         }
     }
 

@@ -153,6 +153,33 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void ADivineRisePickupLiftsThePlayerToItsMap()
+        {
+            TestGame.NewDataFolder();
+            Classes.GameObjectClasses["test-relic"] = new GameObjectClass { Width = 1, Height = 1, PickupItem = @"Consumables\PotionHealth", DivineRiseMap = "test-olympus", DivineRiseTag = "arrive" };
+            WriteLevel("test-relic", Hero(0), new GameObject { Classfile = "test-relic", Position = new Vector2(1, 0) });
+            WriteLevel("test-olympus", Hero(0), Marker("arrive", 9));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "test-relic", null);
+            float risen = 0;
+
+            // A frame first: the rise holds the Time it began, which is 0 in the level's first one.
+            game.Run(() => { }, () =>
+            {
+                level.UpdateFocus();
+                level.Player.InteractType = InteractType.PICKUP;
+                level.Interact();
+            });
+            // The rise takes 2 s of its half-speed time, then the long fade.
+            for (int i = 0; i < 12 && level.Levelname != "test-olympus"; i++)
+                game.Run(Enumerable.Repeat<Action>(() => risen = Math.Min(risen, level.Player.Position.Y), 50).ToArray());
+
+            Assert.True(risen < 0);
+            Assert.Equal("test-olympus", level.Levelname);
+            Assert.Equal(new Vector2(9, 0), level.Player.Position);
+        }
+
+        [Fact]
         public void SpawnedObjectsAreFoundByTagOrID()
         {
             TestGame.NewDataFolder();
