@@ -158,5 +158,49 @@ namespace Quasatia.Tests
             Assert.True(level.Player.MainInventory.InventorySlotsDictionary.ContainsKey(@"Consumables\test-nectar")
                 || level.Player.OffhandInventory.InventorySlotsDictionary.ContainsKey(@"Consumables\test-nectar"));
         }
+
+        [Fact]
+        public void ABlackMarketShopOpensAndOffersTheStashKey()
+        {
+            TestGame.NewDataFolder();
+            Classes.GameObjectClasses[@"Keys\assassin-stash-key"] = new GameObjectClass { Classfile = @"Keys\assassin-stash-key", Price = 10 };
+            Classes.CharacterClasses["test-fence"] = new CharacterClass
+            {
+                Health = 10,
+                BlackMarket = true,
+                DialogType = new DialogType { Dialog = "conversations/zeus/zeus-level", OtherCharacterIDs = new List<string>() },
+            };
+            LevelTests.WriteLevel("test-fence", LevelTests.Hero(0), new Character { Classname = "test-fence", Height = 2, Position = new Vector2(2, 0) });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-fence", null);
+            Character npc = null;
+
+            game.Run(() =>
+            {
+                npc = (Character)level.Entities.Find(e => e != level.Player && e is Character);
+                npc.AI_DialogType.DialogFile = ShopConversation();
+                level.UpdateFocus();
+                level.Player.InteractType = InteractType.STORE_BLACKMARKET;
+                level.Interact();
+            });
+            // The "Buy" choice is taken once the hub waits for it.
+            System.Action step = () =>
+            {
+                DialogueSystem.HubPlayer hub = npc.dialogueplayer.hubPlayer;
+                if (level.ItemSelect == null && hub.State == DialogueSystem.HubPlayer.HubPlayerState.WaitingForInput && hub.dialogueWheel.Visible)
+                {
+                    npc.dialogueInput.LastKeyboardStates[0] = new KeyboardState();
+                    npc.dialogueInput.CurrentKeyboardStates[0] = new KeyboardState(Keys.D1);
+                    npc.dialogueplayer.HandleInput(npc.dialogueInput);
+                }
+            };
+            for (int i = 0; i < 24 && level.ItemSelect != npc; i++)
+                game.Run(Enumerable.Repeat(step, 50).ToArray());
+
+            // No crash notice took the game screen's place.
+            Assert.Contains(level, game.ScreenManager._screens);
+            Assert.Same(npc, level.ItemSelect);
+            Assert.Equal(@"Keys\assassin-stash-key", level.ItemSelectItems.Single().Classfile);
+        }
     }
 }

@@ -76,7 +76,7 @@ namespace Quasatia.Play
         }
 
         public TopBoxes TopBoxes;
-        public List<string> FoundBlackmarketItems;
+        public List<string> FoundBlackmarketItems = new List<string>();
         public int ItemSelectItems_OriginalCount;
         public Rectangle ScreenLayer;
         public Vector2 NewMousePosition;
