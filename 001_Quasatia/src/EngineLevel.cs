@@ -325,6 +325,9 @@ namespace Quasatia
                     G.Height = G.Class.Height;
                 if (G.Class.Type == GameObjectType.DOOR)
                     G.Interact = OFunc.DoorInteract;
+                // An object of a breakable class gets its breakable body, as Apollo's death breaks.
+                if (G.Class.BreakableBody)
+                    G.BreakableBody = new BreakableBody();
             }
             else if (Ent is SoundEffectEnt)
                 SoundEffectEntities.Add((SoundEffectEnt)Ent);
