@@ -114,8 +114,9 @@ namespace Quasatia
             // Off screen: outside what the camera shows.
             Vector2 onScreen = Camera.ConvertWorldToScreen(C.Position);
             C.OffScreen = onScreen.X < 0 || onScreen.Y < 0 || onScreen.X > ScreenManager.ScreenSize.X || onScreen.Y > ScreenManager.ScreenSize.Y;
-            // With no bones, the hips are where the character is.
+            // With no bones, the hips and the shot are where the character is.
             C.HipsPosition = C.Position;
+            C.ShotPosition = C.Position;
             if (C.PreUpdate != null)
                 C.PreUpdate(C);
             if (C.Control != null)
