@@ -113,6 +113,9 @@ namespace Quasatia.Tests
                 // the next Run after one frame.
                 object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
                 platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(platform, 0);
+                // Nor its last tick's time, against which the next Run's new timer would first
+                // wait out the whole of this one.
+                Game.ResetElapsedTime();
                 if (driver.Error != null)
                     driver.Error.Throw();
                 if (driver.Step < steps.Length)
