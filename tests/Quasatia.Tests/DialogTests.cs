@@ -163,7 +163,6 @@ namespace Quasatia.Tests
         public void ABlackMarketShopOpensAndOffersTheStashKey()
         {
             TestGame.NewDataFolder();
-            Classes.GameObjectClasses[@"Keys\assassin-stash-key"] = new GameObjectClass { Classfile = @"Keys\assassin-stash-key", Price = 10 };
             Classes.CharacterClasses["test-fence"] = new CharacterClass
             {
                 Health = 10,
