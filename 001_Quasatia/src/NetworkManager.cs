@@ -39,12 +39,15 @@ namespace Quasatia
         public void ServerStart()
         {
             _listener = new TcpListener(IPAddress.Any, _engine.ScreenManager.GameConfig.Port);
+            // Each line goes at once, not held back until the last one is acknowledged; the
+            // connections it accepts take this too.
+            _listener.Server.NoDelay = true;
             _listener.Start();
         }
 
         public void ClientStart(string Host)
         {
-            _server = new TcpClient();
+            _server = new TcpClient { NoDelay = true };
             _server.Connect(Host, _engine.ScreenManager.GameConfig.Port);
             Send(_server, "JOIN " + (_engine.ScreenManager.CurrentProfile ?? "Player"));
         }
