@@ -15,9 +15,8 @@ namespace Quasatia
     /// "ADD id own class colour name" for each character (own 1 for the client's), and all its
     /// clients of bots that leave with "BOTREMOVED name", and of its match's console lines with
     /// "CONSOLE text". Each frame the host sends "STATE id x y facingleft health state score" for
-    /// each character, and "END" once the match is
-    /// over; a client sends "CONTROLS left right up down throw aimx aimy", and the host throws for
-    /// it on a new press of throw.
+    /// each character, and "END" once the match is over; a client sends "CONTROLS left right up
+    /// down throw aimx aimy", and the host throws for it on a new press of throw.
     /// </summary>
     public class NetworkManager
     {
