@@ -861,7 +861,7 @@ namespace Quasatia.Play
             }
             if (TimeLimit != 0)
             {
-                TimeSpan Span = TimeSpan.FromSeconds(Time);
+                TimeSpan Span = TimeSpan.FromSeconds(MapTime);
                 Int32 Seconds = Span.Seconds;
                 String FinalSeconds;
                 // Seconds are padded to two digits, so 7 becomes "07". A full line reads like "2nd
