@@ -184,7 +184,9 @@ namespace Quasatia
                         G.Interact(G, Player, null, false);
                     break;
                 case InteractType.PICKUP:
-                    Items.WeaponPickup(G, Player);
+                    // A client's pickup is its host's, which its E reaches with its controls.
+                    if (!isClient)
+                        Items.WeaponPickup(G, Player);
                     break;
                 case InteractType.SWITCH:
                     G.On = !G.On;

@@ -354,6 +354,9 @@ namespace Quasatia
 
             if (StartedGame && CurrentLevelScript != null)
                 CurrentLevelScript.SetupFunctions(Ent);
+            // An object that a host's match adds once the level runs reaches its clients.
+            if (StartedGame && isHost && Ent is GameObject)
+                this.Network.ServerObjectAdded((GameObject)Ent);
         }
 
         public void RemoveEntity(Entity Ent)
@@ -374,6 +377,9 @@ namespace Quasatia
                 GameObjectsList.Remove((GameObject)Ent);
                 WaypointList.Remove((GameObject)Ent);
                 Spawnpoints.Remove((GameObject)Ent);
+                // The host's clients take it away too.
+                if (isHost)
+                    Network.ServerObjectRemoved((GameObject)Ent);
             }
             else if (Ent is SoundEffectEnt)
                 SoundEffectEntities.Remove((SoundEffectEnt)Ent);

@@ -62,8 +62,9 @@ namespace Quasatia
                     Vector2 aim = Camera.ConvertScreenToWorld(input.Cursor);
                     Player.Controls.CursorX = aim.X;
                     Player.Controls.CursorY = aim.Y;
-                    // A new press of Throw throws the weapon in hand toward the cursor.
-                    if (Player.Controls.throwkey && !throwHeld && !Player.InDialog)
+                    // A new press of Throw throws the weapon in hand toward the cursor; a client's
+                    // host throws for it.
+                    if (Player.Controls.throwkey && !throwHeld && !Player.InDialog && !isClient)
                         Throw(Player, aim);
                     UpdateFocus();
                     if (Player.Controls.interact_new && Player.FocusEntity != null && !Player.InDialog)
@@ -210,13 +211,21 @@ namespace Quasatia
                 return;
             InventoryFunc.RemoveItem(C, weapon);
             GameObject G = SpawnObject(weapon.Classfile, C.Position, false);
-            G.Projectile = true;
-            G.Owner = C;
-            G.StartTime = Time;
-            G.Body.BodyType = BodyType.Dynamic;
-            G.Body.LinearVelocity = Vector2.Normalize(Target - C.Position) * ThrowSpeed;
+            Launch(G, C, Vector2.Normalize(Target - C.Position) * ThrowSpeed);
             if (weapon.RemoveAfterThrown > 0)
                 G.RemoveTime = Time + weapon.RemoveAfterThrown;
+        }
+
+        /// <summary>
+        /// The object flies as Owner's projectile at Velocity: a throw, or on a client the host's.
+        /// </summary>
+        public void Launch(GameObject G, Character Owner, Vector2 Velocity)
+        {
+            G.Projectile = true;
+            G.Owner = Owner;
+            G.StartTime = Time;
+            G.Body.BodyType = BodyType.Dynamic;
+            G.Body.LinearVelocity = Velocity;
         }
 
         /// <summary>

@@ -11,12 +11,17 @@ namespace Quasatia
 {
     /// <summary>
     /// The online game's link between a host and its clients: plain TCP lines, read each frame.
-    /// A client says "JOIN name"; the host makes it a character and tells it "LEVEL name" and
-    /// "ADD id own class colour name" for each character (own 1 for the client's), and all its
-    /// clients of bots that leave with "BOTREMOVED name", and of its match's console lines with
-    /// "CONSOLE text". Each frame the host sends "STATE id x y facingleft health state score" for
-    /// each character, and "END" once the match is over; a client sends "CONTROLS left right up
-    /// down throw aimx aimy", and the host throws for it on a new press of throw.
+    /// A client says "JOIN name"; the host makes it a character and tells it "LEVEL name fraglimit
+    /// timelimit maptime" and "ADD id own class colour name" for each character (own 1 for the
+    /// client's), and all its clients of bots that leave with "BOTREMOVED name", and of its match's
+    /// console lines with "CONSOLE text". Each object that the match adds once the level runs goes
+    /// as "OBJECT id x y vx vy thrower class" (thrower 0 for an object that is not thrown), and
+    /// each that it takes away as "REMOVE id"; a client that joins later gets those so far. Each
+    /// frame the host sends "STATE id x y facingleft health state score deaths item" for each
+    /// character (item the class in hand, - for none), "TEAMS red blue" with the team scores, and
+    /// "END" once the match is over; a client sends "CONTROLS left right up down throw aimx aimy
+    /// interact", and the host throws for it on a new press of throw and picks up for it on a new
+    /// press of interact.
     /// </summary>
     public class NetworkManager
     {
@@ -26,6 +31,9 @@ namespace Quasatia
         private TcpClient _server;
         private Dictionary<TcpClient, Character> _players = new Dictionary<TcpClient, Character>();
         private long _nextID;
+        private List<GameObject> _added = new List<GameObject>();
+        private List<string> _objectLines = new List<string>();
+        private int _objectLinesSent;
 
         public NetworkManager(Engine engine)
         {
@@ -83,6 +91,23 @@ namespace Quasatia
         }
 
         /// <summary>
+        /// An object that the match added goes to the clients with the next frame, in its flight.
+        /// </summary>
+        public void ServerObjectAdded(GameObject G)
+        {
+            _added.Add(G);
+        }
+
+        /// <summary>
+        /// The clients take the object away; one added since the last frame is never told of.
+        /// </summary>
+        public void ServerObjectRemoved(GameObject G)
+        {
+            if (!_added.Remove(G))
+                _objectLines.Add("REMOVE " + G.ID);
+        }
+
+        /// <summary>
         /// Takes new clients and the lines that have come in.
         /// </summary>
         public void Update()
@@ -99,9 +124,11 @@ namespace Quasatia
                             player.CharacterColorName = ((Play.QuasatiaGame)_engine).AutoSelectTeam();
                             _engine.AddClient(++_nextID, player);
                             _players[client] = player;
-                            Send(client, "LEVEL " + _engine.Levelname);
+                            Send(client, string.Format(CultureInfo.InvariantCulture, "LEVEL {0} {1} {2} {3}", _engine.Levelname, _engine.FragLimit, _engine.TimeLimit, _engine.MapTime));
                             foreach (Character C in _engine.CharacterList)
                                 Send(client, Added(C, C == player));
+                            for (int i = 0; i < _objectLinesSent; i++)
+                                Send(client, _objectLines[i]);
                             foreach (TcpClient other in _clients)
                                 if (other != client)
                                     Send(other, Added(player, false));
@@ -120,13 +147,28 @@ namespace Quasatia
                             player.Controls.CursorY = float.Parse(part[7], CultureInfo.InvariantCulture);
                             if (player.Controls.throwkey && !throwHeld)
                                 _engine.Throw(player, new Vector2(player.Controls.CursorX, player.Controls.CursorY));
+                            bool interactHeld = player.Controls.interact;
+                            player.Controls.interact = part[8] == "1";
+                            if (player.Controls.interact && !interactHeld)
+                                Pickup(player);
                             player.LastNetResponse = _engine.Time;
                         }
-                // The frame's state goes to every client in one write.
-                List<string> frame = new List<string>();
+                // The frame's new objects, with the state they have now, and the objects taken away
+                // since the last, then its state go to every client in one write.
+                foreach (GameObject G in _added)
+                {
+                    Vector2 velocity = G.Body == null ? Vector2.Zero : G.Body.LinearVelocity;
+                    _objectLines.Add(string.Format(CultureInfo.InvariantCulture, "OBJECT {0} {1} {2} {3} {4} {5} {6}",
+                        G.ID, G.Position.X, G.Position.Y, velocity.X, velocity.Y, G.Projectile && G.Owner != null ? G.Owner.ID : 0, G.Classfile));
+                }
+                _added.Clear();
+                List<string> frame = _objectLines.GetRange(_objectLinesSent, _objectLines.Count - _objectLinesSent);
+                _objectLinesSent = _objectLines.Count;
                 foreach (Character C in _engine.CharacterList)
-                    frame.Add(string.Format(CultureInfo.InvariantCulture, "STATE {0} {1} {2} {3} {4} {5} {6}",
-                        C.ID, C.Position.X, C.Position.Y, C.FacingLeft ? 1 : 0, C.Health, C.State, C.Score));
+                    frame.Add(string.Format(CultureInfo.InvariantCulture, "STATE {0} {1} {2} {3} {4} {5} {6} {7} {8}",
+                        C.ID, C.Position.X, C.Position.Y, C.FacingLeft ? 1 : 0, C.Health, C.State, C.Score, C.Deaths,
+                        C.MainInventory.CurrentInvItem == null ? "-" : C.MainInventory.CurrentInvItem.Classfile));
+                frame.Add("TEAMS " + _engine.RedScore + " " + _engine.BlueScore);
                 if (_engine.EndedGame)
                     frame.Add("END");
                 foreach (TcpClient client in new List<TcpClient>(_players.Keys))
@@ -157,11 +199,15 @@ namespace Quasatia
                             if (C.Name == line.Substring(11))
                                 _engine.RemoveEntity(C);
                     }
-                    // The level opens as Engine.LoadContent opens it on the host.
+                    // The level opens as Engine.LoadContent opens it on the host, with the host's limits
+                    // and the time its match has run.
                     else if (part[0] == "LEVEL")
                     {
                         _engine.Levelname = part[1];
+                        _engine.FragLimit = int.Parse(part[2]);
+                        _engine.TimeLimit = int.Parse(part[3]);
                         _engine.OpenLevel();
+                        _engine.MapTime = float.Parse(part[4], CultureInfo.InvariantCulture);
                     }
                     else if (part[0] == "ADD")
                         _engine.AddClient(long.Parse(part[1]), new Character { Player = part[2] == "1", Classname = part[3], CharacterColorName = part[4], Name = part[5] });
@@ -172,16 +218,57 @@ namespace Quasatia
                             if (C.NetID == id)
                                 Follow(C, line.Split(' '));
                     }
+                    else if (part[0] == "TEAMS")
+                    {
+                        _engine.RedScore = int.Parse(part[1]);
+                        _engine.BlueScore = int.Parse(part[2]);
+                    }
                     else if (part[0] == "END")
                         _engine.EndedGame = true;
+                    // The host's object, under the host's ID; a thrown one flies as its thrower's.
+                    else if (part[0] == "OBJECT")
+                    {
+                        part = line.Split(new[] { ' ' }, 8);
+                        GameObject G = new GameObject { ID = int.Parse(part[1]), Classfile = part[7] };
+                        G.Position = new Vector2(float.Parse(part[2], CultureInfo.InvariantCulture), float.Parse(part[3], CultureInfo.InvariantCulture));
+                        _engine.AddEntity(G);
+                        Vector2 velocity = new Vector2(float.Parse(part[4], CultureInfo.InvariantCulture), float.Parse(part[5], CultureInfo.InvariantCulture));
+                        foreach (Character C in _engine.CharacterList)
+                            if (part[6] != "0" && C.NetID == long.Parse(part[6]))
+                                _engine.Launch(G, C, velocity);
+                    }
+                    else if (part[0] == "REMOVE")
+                    {
+                        foreach (GameObject G in _engine.GameObjectsList.ToArray())
+                            if (G.ID == int.Parse(part[1]))
+                                _engine.RemoveEntity(G);
+                    }
                 }
                 if (_engine.Player != null)
                 {
                     Controls controls = _engine.Player.Controls;
                     Send(_server, "CONTROLS " + (controls.left ? 1 : 0) + " " + (controls.right ? 1 : 0) + " " + (controls.up ? 1 : 0) + " " + (controls.down ? 1 : 0)
-                        + " " + (controls.throwkey ? 1 : 0) + string.Format(CultureInfo.InvariantCulture, " {0} {1}", controls.CursorX, controls.CursorY));
+                        + " " + (controls.throwkey ? 1 : 0) + string.Format(CultureInfo.InvariantCulture, " {0} {1} ", controls.CursorX, controls.CursorY) + (controls.interact ? 1 : 0));
                 }
             }
+        }
+
+        /// <summary>
+        /// A client's new press of interact takes, for its character, the nearest pickup in reach
+        /// that it has room for, as the host's own player takes the pickup in its focus.
+        /// </summary>
+        private void Pickup(Character C)
+        {
+            GameObject nearest = null;
+            float distance = Engine.InteractReach;
+            foreach (GameObject G in _engine.GameObjectsList)
+                if (G.Pickup != null && !G.Disabled && Vector2.Distance(G.Position, C.Position) <= distance && Play.CFunc.CheckPickup(C, G))
+                {
+                    distance = Vector2.Distance(G.Position, C.Position);
+                    nearest = G;
+                }
+            if (nearest != null)
+                Items.WeaponPickup(nearest, C);
         }
 
         /// <summary>
@@ -205,6 +292,17 @@ namespace Quasatia
             C.FacingLeft = part[4] == "1";
             C.Health = float.Parse(part[5], CultureInfo.InvariantCulture);
             C.Score = int.Parse(part[7]);
+            C.Deaths = int.Parse(part[8]);
+            // The item in hand is the one the host's character holds.
+            string held = C.MainInventory.CurrentInvItem == null ? "-" : C.MainInventory.CurrentInvItem.Classfile;
+            if (held != part[9])
+            {
+                if (C.MainInventory.CurrentItem != null)
+                    InventoryFunc.RemoveItem(C, C.MainInventory.CurrentItem);
+                InventoryItem item = part[9] == "-" ? null : InventoryFunc.AddItem(C, part[9]);
+                if (item != null)
+                    InventoryFunc.SwitchToItem(C, item.Item);
+            }
             if (state != CharacterState.DEAD)
                 C.State = state;
             C.LastNetResponse = _engine.Time;

@@ -68,6 +68,7 @@ namespace Quasatia.Tests
             float x = mine.Position.X;
             host.Run(() => { }, () => { });
             Assert.Equal("net-test", client.Levelname);
+            Assert.Equal(server.FragLimit, client.FragLimit);
             Assert.Equal(server.CharacterList.Select(c => c.Name), client.CharacterList.Select(c => c.Name));
             Assert.Equal("Player", client.Player.Name);
             Assert.True(mine.Position.X > x);
@@ -99,6 +100,7 @@ namespace Quasatia.Tests
             joining.Run(() => { });
             Assert.True(Shows(client, "Player killed " + left.Name));
             Assert.Equal(1, client.CharacterList.Single(c => c.Name == "Player" && !c.Player).Score);
+            Assert.Equal(1, client.CharacterList.Single(c => c.Name == left.Name).Deaths);
             Assert.Equal(1, left.RespawnCount);
             Assert.Equal(left.MaxHealth, left.Health);
 
@@ -115,9 +117,10 @@ namespace Quasatia.Tests
         }
 
         [Fact]
-        public void TheHostThrowsForAClient()
+        public void AClientPicksUpAndThrowsThroughItsHost()
         {
             Classes.GameObjectClasses[@"Weapons\test-spear"] = new GameObjectClass { Classfile = @"Weapons\test-spear", Width = 0.5f, Height = 0.5f };
+            Classes.GameObjectClasses[@"Weapons\test-spear-pickup"] = new GameObjectClass { PickupItem = @"Weapons\test-spear", Width = 0.5f, Height = 0.5f };
             QuasatiaGame server = Host();
             TestGame joining = new TestGame("+connect", "127.0.0.1");
             joining.Run();
@@ -128,20 +131,36 @@ namespace Quasatia.Tests
                 mine = server.NetPlayers.Single();
                 // Away from the spawn points, where the others stand.
                 mine.Position = Vector2.Zero;
-                InventoryFunc.AddItem(mine, @"Weapons\test-spear");
-            });
+                server.SpawnObject(@"Weapons\test-spear-pickup", new Vector2(1, 0), false);
+            }, () => { });
 
-            // The client presses Throw aiming straight up from its character.
+            // The client sees the host's new object, and presses E by it: the host picks it up.
+            joining.Run(() => { }, () => client.Player.Controls.interact = true, () => { });
+            Assert.Single(client.GameObjectsList, g => g.Classfile == @"Weapons\test-spear-pickup");
+            TestGame.Shared.Run(() => { });
+            joining.Run(() => { });
+            Assert.Equal(@"Weapons\test-spear", mine.MainInventory.CurrentInvItem.Classfile);
+            Assert.DoesNotContain(server.GameObjectsList, g => g.Classfile == @"Weapons\test-spear-pickup");
+            Assert.DoesNotContain(client.GameObjectsList, g => g.Classfile == @"Weapons\test-spear-pickup");
+            Assert.Equal(@"Weapons\test-spear", client.Player.MainInventory.CurrentInvItem.Classfile);
+
+            // The client presses Throw aiming straight up from its character: the host throws,
+            // and the client sees its spear fly.
             joining.Run(() =>
             {
                 client.Player.Controls.throwkey = true;
                 client.Player.Controls.CursorY = -10;
             }, () => { });
             TestGame.Shared.Run(() => { });
+            joining.Run(() => { });
 
             GameObject spear = server.GameObjectsList.Single(g => g.Classfile == @"Weapons\test-spear");
             Assert.Same(mine, spear.Owner);
             Assert.Equal(new Vector2(0, -Engine.ThrowSpeed), spear.Body.LinearVelocity);
+            GameObject seen = client.GameObjectsList.Single(g => g.Classfile == @"Weapons\test-spear");
+            Assert.Same(client.Player, seen.Owner);
+            Assert.True(seen.Body.LinearVelocity.Y < 0);
+            Assert.Null(client.Player.MainInventory.CurrentItem);
         }
 
         [Fact]
