@@ -138,17 +138,22 @@ namespace Quasatia
         }
 
         /// <summary>
-        /// Removes every entity but the player, who goes on to the next level, and the level's
-        /// triggers and script; the level becomes the last level.
+        /// Removes every entity, and the level's triggers and script; the player goes on to the
+        /// next level, its rise over (an online host's comes again with its bots). The level
+        /// becomes the last level.
         /// </summary>
         public void ClearLevel()
         {
             ScreenManager.LastLevel = Levelname;
+            Character player = isHost ? null : Player;
             foreach (Entity ent in Entities.ToArray())
                 if (ent != Player)
                     RemoveEntity(ent);
             if (Player != null)
                 RemoveEntity(Player);
+            Player = player;
+            if (Player != null)
+                Player.DivineRise = 0;
             World = new World(World.Gravity);
             World.JointBroken += Projectiles.WeldJoint_Broke;
             LevelTriggers.Clear();

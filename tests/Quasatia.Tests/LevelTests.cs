@@ -180,6 +180,36 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void ThePlayerGoesThroughALevelDoorWithItsHealthItemsAndCoins()
+        {
+            TestGame.NewDataFolder();
+            Classes.GameObjectClasses["test-level-door"] = new GameObjectClass { Type = GameObjectType.LEVELDOOR, Width = 1, Height = 4 };
+            WriteLevel("test-door-a", Hero(0), new GameObject { Classfile = "test-level-door", ToLevelname = "test-door-b", DoorID = "arrive", Position = new Vector2(1, 0) });
+            WriteLevel("test-door-b", Hero(0), Marker("arrive", 9));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "test-door-a", null);
+            Character hero = level.Player;
+
+            game.Run(() =>
+            {
+                hero.MaxHealth = hero.Health = 60;
+                InventoryFunc.GiveCoins(hero, 25);
+                InventoryFunc.AddItem(hero, @"Consumables\PotionHealth");
+                level.UpdateFocus();
+                hero.InteractType = InteractType.LEVELDOOR;
+                level.Interact();
+            });
+            game.Run(Enumerable.Repeat<Action>(() => { }, 60).ToArray());
+
+            Assert.Equal("test-door-b", level.Levelname);
+            Assert.Same(hero, Assert.Single(level.CharacterList));
+            Assert.Equal(new Vector2(9, 0), hero.Position);
+            Assert.Equal(60, hero.Health);
+            Assert.Equal(25, hero.Coins);
+            Assert.Equal(@"Consumables\PotionHealth", hero.MainInventory.CurrentItem.Classfile);
+        }
+
+        [Fact]
         public void SpawnedObjectsAreFoundByTagOrID()
         {
             TestGame.NewDataFolder();
