@@ -128,9 +128,12 @@ namespace Quasatia.Play
             // is created before the worker starts, and SwitchLevel runs on this thread while the
             // worker runs. The event is then set and Join blocks until the worker returns, so the
             // worker has to finish once backgroundThreadExit is set or the frame never completes.
+            // A switch that throws never sets it; the worker, in the background, then keeps no
+            // process alive.
             if (GameScreenFade && GameScreenFadeTransition <= 0)
             {
                 backgroundThread = new Thread(BackgroundLoaderWorkerThread);
+                backgroundThread.IsBackground = true;
                 backgroundThreadExit = new ManualResetEvent(false);
 
                 backgroundThread.Start();
