@@ -246,12 +246,10 @@ namespace Quasatia
         public static void WeaponPickup(GameObject G, Character C)
         {
             string Classfile = G.Classfile;
-            // A pickup object can stand for another class: its PickupItem, or its base file when
-            // PickupBaseFile is set (Weapons\thunderbolt-pickup gives Weapons\thunderbolt).
+            // A pickup object can stand for another class, its PickupItem; one picked up for
+            // PickupBaseFile stays its class (the Zeus fight looks for Weapons\thunderbolt-pickup).
             if (!String.IsNullOrEmpty(G.Class.PickupItem))
                 Classfile = G.Class.PickupItem;
-            else if (G.Class.PickupBaseFile && !String.IsNullOrEmpty(G.Class.BaseFile))
-                Classfile = G.Class.BaseFile;
             InventoryItem Item = InventoryFunc.AddItem(C, Classfile);
             if (Item == null)
                 return;
