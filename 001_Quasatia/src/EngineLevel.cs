@@ -391,6 +391,9 @@ namespace Quasatia
             if (Ent.Body != null)
             {
                 Vector2 position = Ent.Body.Position;
+                // A character's own body, standing for its bones, goes too; AddEntity gives the new one.
+                if (Ent is Character)
+                    ((Character)Ent).BoneBodyList.Remove(Ent.Body);
                 World.RemoveBody(Ent.Body);
                 Ent.Body = null;
                 Ent.Position = position;

@@ -204,6 +204,7 @@ namespace Quasatia.Tests
             Assert.Equal("test-door-b", level.Levelname);
             Assert.Same(hero, Assert.Single(level.CharacterList));
             Assert.Equal(new Vector2(9, 0), hero.Position);
+            Assert.Same(hero.Body, Assert.Single(hero.BoneBodyList));
             Assert.Equal(60, hero.Health);
             Assert.Equal(25, hero.Coins);
             Assert.Equal(@"Consumables\PotionHealth", hero.MainInventory.CurrentItem.Classfile);
