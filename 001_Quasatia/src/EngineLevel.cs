@@ -147,10 +147,7 @@ namespace Quasatia
             ScreenManager.LastLevel = Levelname;
             Character player = isHost ? null : Player;
             foreach (Entity ent in Entities.ToArray())
-                if (ent != Player)
-                    RemoveEntity(ent);
-            if (Player != null)
-                RemoveEntity(Player);
+                RemoveEntity(ent);
             Player = player;
             if (Player != null)
                 Player.DivineRise = 0;

@@ -233,14 +233,17 @@ namespace Quasatia
                         G.Position = new Vector2(float.Parse(part[2], CultureInfo.InvariantCulture), float.Parse(part[3], CultureInfo.InvariantCulture));
                         _engine.AddEntity(G);
                         Vector2 velocity = new Vector2(float.Parse(part[4], CultureInfo.InvariantCulture), float.Parse(part[5], CultureInfo.InvariantCulture));
-                        foreach (Character C in _engine.CharacterList)
-                            if (part[6] != "0" && C.NetID == long.Parse(part[6]))
-                                _engine.Launch(G, C, velocity);
+                        long thrower = long.Parse(part[6]);
+                        if (thrower != 0)
+                            foreach (Character C in _engine.CharacterList)
+                                if (C.NetID == thrower)
+                                    _engine.Launch(G, C, velocity);
                     }
                     else if (part[0] == "REMOVE")
                     {
+                        int id = int.Parse(part[1]);
                         foreach (GameObject G in _engine.GameObjectsList.ToArray())
-                            if (G.ID == int.Parse(part[1]))
+                            if (G.ID == id)
                                 _engine.RemoveEntity(G);
                     }
                 }
@@ -262,11 +265,14 @@ namespace Quasatia
             GameObject nearest = null;
             float distance = Engine.InteractReach;
             foreach (GameObject G in _engine.GameObjectsList)
-                if (G.Pickup != null && !G.Disabled && Vector2.Distance(G.Position, C.Position) <= distance && Play.CFunc.CheckPickup(C, G))
+            {
+                float apart = Vector2.Distance(G.Position, C.Position);
+                if (G.Pickup != null && !G.Disabled && apart <= distance && Play.CFunc.CheckPickup(C, G))
                 {
-                    distance = Vector2.Distance(G.Position, C.Position);
+                    distance = apart;
                     nearest = G;
                 }
+            }
             if (nearest != null)
                 Items.WeaponPickup(nearest, C);
         }
