@@ -258,6 +258,9 @@ namespace Quasatia
                 if (G.Projectile_HitList == null)
                     G.Projectile_HitList = new HashSet<Character>();
                 G.Projectile_HitList.Add(C);
+                // The host's clients stop their copy where it stuck.
+                if (isHost)
+                    Network.ServerObjectHit(G);
                 // A client's health comes from its host.
                 if (!isClient)
                     C.Health -= G.Class.MaxDamage;

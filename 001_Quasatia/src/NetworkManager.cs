@@ -15,13 +15,13 @@ namespace Quasatia
     /// timelimit maptime" and "ADD id own class colour name" for each character (own 1 for the
     /// client's), and all its clients of bots that leave with "BOTREMOVED name", and of its match's
     /// console lines with "CONSOLE text". Each object that the match adds once the level runs goes
-    /// as "OBJECT id x y vx vy thrower class" (thrower 0 for an object that is not thrown), and
-    /// each that it takes away as "REMOVE id"; a client that joins later gets those so far. Each
-    /// frame the host sends "STATE id x y facingleft health state score deaths item" for each
-    /// character (item the class in hand, - for none), "TEAMS red blue" with the team scores, and
-    /// "END" once the match is over; a client sends "CONTROLS left right up down throw aimx aimy
-    /// interact", and the host throws for it on a new press of throw and picks up for it on a new
-    /// press of interact.
+    /// as "OBJECT id x y vx vy thrower class" (thrower 0 for an object that is not thrown), each
+    /// that it takes away as "REMOVE id", and a thrown one that sticks in a character as "HIT id x
+    /// y"; a client that joins later gets those so far. Each frame the host sends "STATE id x y
+    /// facingleft health state score deaths item" for each character (item the class in hand, -
+    /// for none), "TEAMS red blue" with the team scores, and "END" once the match is over; a
+    /// client sends "CONTROLS left right up down throw aimx aimy interact", and the host throws
+    /// for it on a new press of throw and picks up for it on a new press of interact.
     /// </summary>
     public class NetworkManager
     {
@@ -105,6 +105,17 @@ namespace Quasatia
         {
             if (!_added.Remove(G))
                 _objectLines.Add("REMOVE " + G.ID);
+        }
+
+        /// <summary>
+        /// The clients stop their copy of the thrown object where the host's stuck, since their
+        /// copy of the character it hit may already be dead and let it fly on. One added since
+        /// the last frame goes with its stopped flight.
+        /// </summary>
+        public void ServerObjectHit(GameObject G)
+        {
+            if (!_added.Contains(G))
+                _objectLines.Add(string.Format(CultureInfo.InvariantCulture, "HIT {0} {1} {2}", G.ID, G.Position.X, G.Position.Y));
         }
 
         /// <summary>
@@ -238,6 +249,16 @@ namespace Quasatia
                             foreach (Character C in _engine.CharacterList)
                                 if (C.NetID == thrower)
                                     _engine.Launch(G, C, velocity);
+                    }
+                    else if (part[0] == "HIT")
+                    {
+                        int id = int.Parse(part[1]);
+                        foreach (GameObject G in _engine.GameObjectsList)
+                            if (G.ID == id)
+                            {
+                                G.Position = new Vector2(float.Parse(part[2], CultureInfo.InvariantCulture), float.Parse(part[3], CultureInfo.InvariantCulture));
+                                G.Body.LinearVelocity = Vector2.Zero;
+                            }
                     }
                     else if (part[0] == "REMOVE")
                     {

@@ -164,6 +164,36 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void AWeaponThatKillsLiesOnAClientWhereItStuckOnTheHost()
+        {
+            Classes.GameObjectClasses[@"Weapons\test-spear"] = new GameObjectClass { Classfile = @"Weapons\test-spear", Width = 0.5f, Height = 0.5f, MaxDamage = 1000 };
+            QuasatiaGame server = Host();
+            TestGame joining = new TestGame("+connect", "127.0.0.1");
+            joining.Run();
+            QuasatiaGame client = joining.ScreenManager._screens.OfType<QuasatiaGame>().Single();
+            Character bot = server.BotPlayers.First(b => b.CharacterColorName != server.Player.CharacterColorName);
+            GameObject spear = null;
+
+            // The host's player throws at a bot beside it, and the spear kills it before the client
+            // hears of the throw: the client's copy of the bot is dead before its spear gets there.
+            TestGame.Shared.Run(() =>
+            {
+                server.NetPlayers.Single().Position = new Vector2(0, 20);
+                server.Player.Position = Vector2.Zero;
+                bot.Position = new Vector2(3, 0);
+                InventoryFunc.AddItem(server.Player, @"Weapons\test-spear");
+                server.Throw(server.Player, bot.Position);
+                spear = server.GameObjectsList.Single(g => g.Classfile == @"Weapons\test-spear");
+            });
+            TestGame.Shared.Run(Enumerable.Repeat<System.Action>(() => { }, 10).ToArray());
+            joining.Run(Enumerable.Repeat<System.Action>(() => { }, 20).ToArray());
+
+            Assert.Equal(CharacterState.DEAD, bot.State);
+            GameObject seen = client.GameObjectsList.Single(g => g.Classfile == @"Weapons\test-spear");
+            Assert.True(Vector2.Distance(spear.Position, seen.Position) < 1);
+        }
+
+        [Fact]
         public void QuitThenHostAgainHosts()
         {
             TestGame host = TestGame.Shared;
