@@ -241,9 +241,9 @@ namespace Quasatia
                     {
                         part = line.Split(new[] { ' ' }, 8);
                         GameObject G = new GameObject { ID = int.Parse(part[1]), Classfile = part[7] };
-                        G.Position = new Vector2(float.Parse(part[2], CultureInfo.InvariantCulture), float.Parse(part[3], CultureInfo.InvariantCulture));
+                        G.Position = ReadVector(part, 2);
                         _engine.AddEntity(G);
-                        Vector2 velocity = new Vector2(float.Parse(part[4], CultureInfo.InvariantCulture), float.Parse(part[5], CultureInfo.InvariantCulture));
+                        Vector2 velocity = ReadVector(part, 4);
                         long thrower = long.Parse(part[6]);
                         if (thrower != 0)
                             foreach (Character C in _engine.CharacterList)
@@ -256,7 +256,7 @@ namespace Quasatia
                         foreach (GameObject G in _engine.GameObjectsList)
                             if (G.ID == id)
                             {
-                                G.Position = new Vector2(float.Parse(part[2], CultureInfo.InvariantCulture), float.Parse(part[3], CultureInfo.InvariantCulture));
+                                G.Position = ReadVector(part, 2);
                                 G.Body.LinearVelocity = Vector2.Zero;
                             }
                     }
@@ -315,7 +315,7 @@ namespace Quasatia
             CharacterState state = Enum.Parse<CharacterState>(part[6]);
             if (C.State == CharacterState.DEAD && state != CharacterState.DEAD)
                 _engine.Respawn(C);
-            C.Position = new Vector2(float.Parse(part[2], CultureInfo.InvariantCulture), float.Parse(part[3], CultureInfo.InvariantCulture));
+            C.Position = ReadVector(part, 2);
             C.FacingLeft = part[4] == "1";
             C.Health = float.Parse(part[5], CultureInfo.InvariantCulture);
             C.Score = int.Parse(part[7]);
@@ -333,6 +333,14 @@ namespace Quasatia
             if (state != CharacterState.DEAD)
                 C.State = state;
             C.LastNetResponse = _engine.Time;
+        }
+
+        /// <summary>
+        /// The point a line gives in its parts at index and the one after.
+        /// </summary>
+        private static Vector2 ReadVector(string[] part, int index)
+        {
+            return new Vector2(float.Parse(part[index], CultureInfo.InvariantCulture), float.Parse(part[index + 1], CultureInfo.InvariantCulture));
         }
 
         private static void Send(TcpClient client, string line)
