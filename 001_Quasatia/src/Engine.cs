@@ -40,6 +40,8 @@ namespace Quasatia
 
                 // The cast throws if the body's UserData is not an Entity.
                 Entity ent = (Entity)fixture.Body.UserData; //the entity that the fixture belongs to
+                // Whether this fixture blocks; a block found at another fixture stays.
+                bool blocks = false;
 
                 if (ent.Type is EntityType.BRUSH) //blocks
                 {
@@ -47,7 +49,7 @@ namespace Quasatia
 
                     if (!brush.OneSided && brush.Solid) //only two-sided & solid brushes can block light
                     {
-                        Blocked = true; //light reached a two-sided solid brush; noone can see through wall
+                        blocks = true; //light reached a two-sided solid brush; noone can see through wall
                     }
                 }
 
@@ -63,7 +65,7 @@ namespace Quasatia
                             // Y above 168 block.
                             if (!IgnoreDoor && point.Y > (obj.StartPosition.Y - obj.Height / 2f)) //doors block vision depending of the spot on their surface that the ray reached
                             {
-                                Blocked = true;
+                                blocks = true;
                             }
 
                             // Recorded for any unsealed door that is hit, even when IgnoreDoor is
@@ -76,7 +78,7 @@ namespace Quasatia
                         
                         else
                         {
-                            Blocked = true; //sealed doors are always opaque
+                            blocks = true; //sealed doors are always opaque
                         }
                     }
 
@@ -84,18 +86,17 @@ namespace Quasatia
                     {
                         if (!obj.Broken)
                         {
-                            Blocked = true;
+                            blocks = true;
                         }
                     }
 
                     else if (obj.Class.Type is GameObjectType.BOAT && obj.Layer != Layer.GAME)
                     {
-                        Blocked = true; //boats block vision
+                        blocks = true; //boats block vision
 
                         if (self != null && self.UserData.Type is EntityType.CHARACTER && (self.UserData as Character).Class.IgnoreBoatCollision) //characters that ignore boat collision see through the boat
                         {
-                            // This also clears a block set by an earlier fixture in the same cast.
-                            Blocked = false;
+                            blocks = false;
                         }
                     }
 
@@ -105,10 +106,10 @@ namespace Quasatia
                     }
                 }
 
-                // Blocked is never cleared here, so once set, every later reported fixture also
-                // moves Sight and clips the ray.
-                if (Blocked)
+                // Only a fixture that blocks moves Sight and clips the ray.
+                if (blocks)
                 {
+                    Blocked = true;
                     Sight = point; //the ray was blocked and this is the location of the block
                     
                     hits++;

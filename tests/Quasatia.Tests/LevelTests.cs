@@ -232,10 +232,14 @@ namespace Quasatia.Tests
         public void RaycastIsBlockedByASealedOrClosedDoorAndClearPastAnOpenOne()
         {
             TestGame.NewDataFolder();
-            WriteLevel("test-doors", Hero(0), Door("sealed", 5, true), Door("closed", 5, false), Door("open", 5, false));
+            Classes.GameObjectClasses["test-boat"] = new GameObjectClass { Type = GameObjectType.BOAT, Width = 1, Height = 4 };
+            Classes.CharacterClasses["test-boatman"] = new CharacterClass { Health = 10, IgnoreBoatCollision = true };
+            WriteLevel("test-doors", Hero(0), Door("sealed", 5, true), Door("closed", 5, false), Door("open", 5, false), Door("wall", 5, true),
+                new GameObject { Tag = "boat", Classfile = "test-boat", Position = new Vector2(5, 60) },
+                new Character { Tag = "boatman", Classname = "test-boatman", Height = 2, Position = new Vector2(0, 80) });
             TestGame game = TestGame.Shared;
             QuasatiaGame level = StartLevel(game, "test-doors", null);
-            Vector2 sealedHit = Vector2.Zero, closedHit = Vector2.Zero, openHit = Vector2.One;
+            Vector2 sealedHit = Vector2.Zero, closedHit = Vector2.Zero, openHit = Vector2.One, wallHit = Vector2.Zero;
 
             game.Run(() =>
             {
@@ -249,11 +253,16 @@ namespace Quasatia.Tests
                 // Raised by its height, the open door is above the line.
                 openDoor.Position = new Vector2(5, 36);
                 openHit = level.Raycast(new Vector2(0, 40), new Vector2(10, 40), level.Player.Body, null);
+                // One who sees through boats still sees a wall reached as far off as a boat.
+                level.EntityByTagOrID("wall").Position = new Vector2(5, 60);
+                level.EntityByTagOrID("boat").Layer = Layer.BACKGROUND;
+                wallHit = level.Raycast(new Vector2(0, 60), new Vector2(10, 60), level.EntityByTagOrID("boatman").Body, null);
             });
 
             Assert.Equal(4.5f, sealedHit.X, 3);
             Assert.Equal(4.5f, closedHit.X, 3);
             Assert.Equal(Vector2.Zero, openHit);
+            Assert.Equal(4.5f, wallHit.X, 3);
         }
 
         [Fact]
