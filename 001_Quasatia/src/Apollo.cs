@@ -132,9 +132,9 @@ namespace Quasatia
 				if (C.State == CharacterState.DEAD)
 				{
 					// Fades 10% per call toward white, and hides the darkness brush once blue
-					// reaches 255.
+					// passes 245, where the byte lerp stops gaining.
 					Brush.Color = Color.Lerp(Brush.Color, Color.White, 0.1f);
-					if (Brush.Color.B == 255)
+					if (Brush.Color.B > 245)
 						Brush.NonVisible = true;
 				}
 				else

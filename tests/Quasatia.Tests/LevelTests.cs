@@ -283,6 +283,30 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void TheDarknessGoesOnceApolloIsDead()
+        {
+            TestGame.NewDataFolder();
+            Classes.CharacterClasses["test-apollo"] = new CharacterClass { Health = 100, BodyRemoveTime = 30 };
+            WriteLevel("Apollo-upperpalace", Hero(0), new Character { Tag = "apollo", Classname = "test-apollo", Height = 2, Position = new Vector2(20, 0) },
+                new Brush { Tag = "darkness", Color = Color.Black });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = StartLevel(game, "Apollo-upperpalace", null);
+            Brush darkness = null;
+
+            game.Run(() =>
+            {
+                darkness = (Brush)level.EntityByTagOrID("darkness");
+                level.AddLevelTrigger("ApolloNoLights");
+                ((Character)level.EntityByTagOrID("apollo")).Health = 0;
+            });
+            // The darkness fades toward white a tenth a frame.
+            for (int i = 0; i < 10 && !darkness.NonVisible; i++)
+                game.Run(Enumerable.Repeat<Action>(() => { }, 25).ToArray());
+
+            Assert.True(darkness.NonVisible);
+        }
+
+        [Fact]
         public void AthenaScriptTurnsTheSpinnersOnWithItsTrigger()
         {
             TestGame.NewDataFolder();
