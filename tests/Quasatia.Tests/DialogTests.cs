@@ -65,6 +65,9 @@ namespace Quasatia.Tests
                 dialogue.SpeechLines["X1"] = new SpeechLine { SpeechLineID = "X1", Subtitle = "Hail." };
                 dialogue.DialogueBranches["1"] = new DialogueBranch { DialogueBranchID = "1", SpeechLineIDs = { "X1" }, NextHubID = "" };
                 npc.AI_DialogType.DialogFile = dialogue;
+                // Its after-talk event plays a second-long animation as the conversation ends.
+                npc.AI_DialogType.AfterDialogEvent = new Event { SetCustomAnimation = "bow" };
+                npc.animationPlayer.animations["bow"] = new Demina.Animation { Keyframes = new[] { new Demina.Keyframe { FrameTime = 1 } } };
                 level.UpdateFocus();
                 level.Player.InteractType = InteractType.TALK;
                 level.Interact();
@@ -80,6 +83,58 @@ namespace Quasatia.Tests
             Assert.Same(level, game.ScreenManager._screens.Last());
             Assert.Equal(InteractType.TALK, prompt);
             Assert.True(npc.InDialog && level.Player.InDialog);
+        }
+
+        [Fact]
+        public void ATalkerKilledWhileItsChoicesWaitEndsItsConversation()
+        {
+            TestGame.NewDataFolder();
+            Classes.CharacterClasses["test-victim"] = new CharacterClass
+            {
+                Health = 10,
+                BodyRemoveTime = 30,
+                DialogType = new DialogType { Dialog = "conversations/zeus/zeus-level", OtherCharacterIDs = new List<string>() },
+            };
+            LevelTests.WriteLevel("test-victim", LevelTests.Hero(0), new Character { Classname = "test-victim", Height = 2, Position = new Vector2(2, 0) });
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-victim", null);
+            Character npc = null;
+            bool ended = false;
+
+            game.Run(() =>
+            {
+                npc = (Character)level.Entities.Find(e => e != level.Player && e is Character);
+                // A greeting, then a choice whose line the partner speaks.
+                Dialogue dialogue = new Dialogue { StartingBranchID = "1" };
+                dialogue.SpeechLines["L1"] = new SpeechLine { SpeechLineID = "L1", Subtitle = "Hail." };
+                dialogue.SpeechLines["L2"] = new SpeechLine { SpeechLineID = "L2", CharacterID = 1, Subtitle = "Farewell." };
+                dialogue.DialogueBranches["1"] = new DialogueBranch { DialogueBranchID = "1", SpeechLineIDs = { "L1" }, NextHubID = "H1" };
+                dialogue.DialogueBranches["2"] = new DialogueBranch { DialogueBranchID = "2", SpeechLineIDs = { "L2" }, NextHubID = "", PreviewText = "Bye" };
+                dialogue.DialogueHubs["H1"] = new DialogueHub { DialogueHubID = "H1", Branches = { { BranchPosition.UpRight, "2" } } };
+                npc.AI_DialogType.DialogFile = dialogue;
+                level.UpdateFocus();
+                level.Player.InteractType = InteractType.TALK;
+                level.Interact();
+            });
+            // Killed as its choices show, then its choice is taken.
+            System.Action step = () =>
+            {
+                DialogueSystem.HubPlayer hub = npc.dialogueplayer.hubPlayer;
+                if (npc.State != CharacterState.DEAD && hub.dialogueWheel.Visible)
+                    npc.Health = 0;
+                else if (npc.State == CharacterState.DEAD && hub.dialogueWheel.Visible)
+                {
+                    npc.dialogueInput.LastKeyboardStates[0] = new KeyboardState();
+                    npc.dialogueInput.CurrentKeyboardStates[0] = new KeyboardState(Keys.D1);
+                    npc.dialogueplayer.HandleInput(npc.dialogueInput);
+                }
+                ended = ended || !npc.InDialog;
+            };
+            for (int i = 0; i < 24 && !ended; i++)
+                game.Run(Enumerable.Repeat(step, 25).ToArray());
+
+            Assert.Contains(level, game.ScreenManager._screens);
+            Assert.True(ended);
         }
 
         /// <summary>

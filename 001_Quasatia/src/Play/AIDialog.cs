@@ -61,7 +61,7 @@ namespace Quasatia.Play
                     // Animation2 takes over once the branch has run longer than the first
                     // animation lasts from its start frame. It plays from frame 0 with a 0.2 s
                     // blend.
-                    if (C.dialogueplayer.branchPlayer.elapsedTime.TotalSeconds > CFunc.GetAnimationTime(C, C.animationPlayer, C.DialogAnimation, C.DialogAnimationStartFrame))
+                    if (player.branchPlayer.elapsedTime.TotalSeconds > CFunc.GetAnimationTime(C, C.animationPlayer, C.DialogAnimation, C.DialogAnimationStartFrame))
                     {
                         C.DialogAnimation = sp.Animation2;
                         C.DialogAnimationStartFrame = 0;
@@ -97,7 +97,9 @@ namespace Quasatia.Play
 
         public static void IdleAnimation(Character C)
         {
-            C.DialogAnimation = "";
+            // A dialogue whose partner is gone has no one else to idle.
+            if (C != null)
+                C.DialogAnimation = "";
         }
 
         /// <summary>
@@ -272,7 +274,7 @@ namespace Quasatia.Play
                 C.ShowAllGestureText = true;
                 // LastCharacterID is the speaker of the last line of the previous branch. When
                 // that was the partner (1), the partner's full text stays shown.
-                if (C.dialogueplayer.LastCharacterID == 1)
+                if (C.dialogueplayer.LastCharacterID == 1 && C.DialogChar != null)
                 {
                     C.DialogChar.ShowAllGestureText = true;
                 }
@@ -338,7 +340,7 @@ namespace Quasatia.Play
 
                     // Cutscene dialogues also held the player. The camera is held for 1 s of real
                     // time after the player is released.
-                    if (C.AI_DialogType_Last.CutScene)
+                    if (C.AI_DialogType_Last != null && C.AI_DialogType_Last.CutScene)
                     {
                         C.Engine.Player.InDialog = false;
                         C.Engine.Player.DialogEntity = null;
@@ -403,7 +405,7 @@ namespace Quasatia.Play
                                 // are taken out of dialog until a line of theirs puts them back.
                                 C.GestureText.Clear();
 
-                                if (C.DialogChar.InDialog && C.DialogChar != C.Engine.Player)
+                                if (C.DialogChar != null && C.DialogChar.InDialog && C.DialogChar != C.Engine.Player)
                                 {
                                     C.DialogChar.GestureText.Clear();
                                 }
@@ -422,8 +424,9 @@ namespace Quasatia.Play
 
                                     // CharacterID 1 is the dialog partner. IDs above 1 index
                                     // OtherCharacterIDs from 0, so ID 3 maps to
-                                    // OtherCharacterIDs[1]. Other IDs leave the speaker unchanged.
-                                    if (currentSpeechLine.CharacterID == 1)
+                                    // OtherCharacterIDs[1]. Other IDs, and 1 with no partner,
+                                    // leave the speaker unchanged.
+                                    if (currentSpeechLine.CharacterID == 1 && C.DialogChar != null)
                                     {
                                         gestureChar = C.DialogChar;
                                     }
@@ -497,12 +500,15 @@ namespace Quasatia.Play
                             C.dialogueplayer.hubPlayer.dialogueWheel.Center.Y = C.Engine.ScreenManager.ScreenCenter.Y + 110 + 25 * Engine.ItemSelectItems.Count;
                         }
 
-                        // The partner is locked into the dialogue on every hub frame.
-                        C.DialogChar.InDialog = true;
-                        C.DialogChar.CurrentCharge = 0;
-                        C.DialogChar.ChargeTime = 0;
-                        C.DialogChar.DialogEntity = C;
-                        C.DialogChar.DialogChar = C;
+                        // The partner, if any, is locked into the dialogue on every hub frame.
+                        if (C.DialogChar != null)
+                        {
+                            C.DialogChar.InDialog = true;
+                            C.DialogChar.CurrentCharge = 0;
+                            C.DialogChar.ChargeTime = 0;
+                            C.DialogChar.DialogEntity = C;
+                            C.DialogChar.DialogChar = C;
+                        }
 
                         if (Engine.ItemSelect == null)
                         {
@@ -673,7 +679,7 @@ namespace Quasatia.Play
             // cutscene keeps holding the player for that time.
             if (C.CustomAnimationTime > C.Engine.Time)
             {
-                if (C.AI_DialogType.CutScene)
+                if (C.AI_DialogType != null && C.AI_DialogType.CutScene)
                 {
                     C.Engine.Player.InDialog = true;
                     C.Engine.Player.DialogChar = C;
@@ -688,7 +694,7 @@ namespace Quasatia.Play
 
             // Only cutscene dialogues read input here. The HUD offset is copied first so input and
             // layout use the current config.
-            if (C.InDialog && C.AI_DialogType.CutScene)
+            if (C.InDialog && C.AI_DialogType != null && C.AI_DialogType.CutScene)
             {
                 C.dialogueplayer.HudOffset = C.Engine.ScreenManager.GameConfig.HudOffset;
                 C.dialogueInput.Update();
