@@ -205,7 +205,8 @@ namespace Quasatia.Play {
                                 i.Rotation = GetBoneRotation(C, "weapon");
                                 i.Owner = C;
                                 i.OffScreenRemove = true;
-                                i.SelectedRandomTexture = C.MainInventory.CurrentInvItem.SelectedRandomTexture;
+                                if (C.MainInventory.CurrentInvItem != null)
+                                    i.SelectedRandomTexture = C.MainInventory.CurrentInvItem.SelectedRandomTexture;
                                 if (C.Engine.QuasatiaNetworkMode == QuasatiaType.ONLINE)
                                     i.RemoveTime = 10;
                                 C.Engine.AddEntity(i);
@@ -241,7 +242,8 @@ namespace Quasatia.Play {
                                         g.Position = GetBonePosition(C, "shield", false);
                                         g.Rotation = GetBoneRotation(C, "shield");
                                         g.Owner = C;
-                                        g.SelectedRandomTexture = C.OffhandInventory.CurrentInvItem.SelectedRandomTexture;
+                                        if (C.OffhandInventory.CurrentInvItem != null)
+                                            g.SelectedRandomTexture = C.OffhandInventory.CurrentInvItem.SelectedRandomTexture;
                                         g.OffScreenRemove = true;
                                         if (C.Engine.QuasatiaNetworkMode == QuasatiaType.ONLINE)
                                             g.RemoveTime = 10;
