@@ -107,6 +107,24 @@ namespace Quasatia.Tests
         }
 
         [Fact]
+        public void ATriggerUnderTheAchievementPrefixStillTakesItsQuestItem()
+        {
+            TestGame.NewDataFolder();
+            Classes.GameObjectClasses[@"Keys\test-sheaf"] = new GameObjectClass { Classfile = @"Keys\test-sheaf", RemoveFromInventoryOnTrigger = "remove-sheaf" };
+            LevelTests.WriteLevel("test-quest", LevelTests.Hero(0));
+            TestGame game = TestGame.Shared;
+            QuasatiaGame level = LevelTests.StartLevel(game, "test-quest", null);
+
+            game.Run(() =>
+            {
+                InventoryFunc.AddItem(level.Player, @"Keys\test-sheaf");
+                level.AddLevelTrigger("achi-remove-sheaf");
+            });
+
+            Assert.False(level.Player.MainInventory.InventorySlotsDictionary.ContainsKey(@"Keys\test-sheaf"));
+        }
+
+        [Fact]
         public void AShopListsItsItemsCheapestFirst()
         {
             Classes.GameObjectClasses["test-dear"] = new GameObjectClass { Price = 90 };

@@ -469,7 +469,7 @@ namespace Quasatia.Play
 		{
 			if (Trigger.Length > 5 && Trigger.Substring(0, 5) == "achi-")
 			{
-				Trigger.Remove(0, 5);
+				Trigger = Trigger.Remove(0, 5);
 			}
 			//Quest Items
 
@@ -695,7 +695,7 @@ namespace Quasatia.Play
 					StartLevel();
 
 					if (ScreenManager.GameConfig.DeveloperMode)
-						AddDevConsoleText("Level load time: " + StopWatch.Elapsed.Milliseconds.ToString());
+						AddDevConsoleText("Level load time: " + StopWatch.ElapsedMilliseconds.ToString());
 
 				System.Threading.Monitor.Pulse(physicsSimLock);
 			}
