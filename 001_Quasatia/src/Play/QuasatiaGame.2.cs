@@ -128,8 +128,7 @@ namespace Quasatia.Play
             // is created before the worker starts, and SwitchLevel runs on this thread while the
             // worker runs. The event is then set and Join blocks until the worker returns, so the
             // worker has to finish once backgroundThreadExit is set or the frame never completes.
-            // A switch that throws never sets it; the worker, in the background, then keeps no
-            // process alive.
+            // A switch that throws sets it too, and the event is released once the worker is done.
             if (GameScreenFade && GameScreenFadeTransition <= 0)
             {
                 backgroundThread = new Thread(BackgroundLoaderWorkerThread);
@@ -138,9 +137,16 @@ namespace Quasatia.Play
 
                 backgroundThread.Start();
 
-                SwitchLevel();
-                backgroundThreadExit.Set();
-                backgroundThread.Join();
+                try
+                {
+                    SwitchLevel();
+                }
+                finally
+                {
+                    backgroundThreadExit.Set();
+                    backgroundThread.Join();
+                    backgroundThreadExit.Dispose();
+                }
 
                 // Nothing else runs in the frame a level is switched.
                 base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
@@ -565,8 +571,11 @@ namespace Quasatia.Play
             {
                 if (DelayedEvents[i].Time < Time)
                 {
-                    RunEvent(DelayedEvents[i].Character, DelayedEvents[i].Trigger, true);
-                    DelayedEvents.Remove(DelayedEvents[i]);
+                    // Taken off the list before it runs; the next one is looked at where it now
+                    // stands.
+                    DelayedEvent Due = DelayedEvents[i];
+                    DelayedEvents.RemoveAt(i--);
+                    RunEvent(Due.Character, Due.Trigger, true);
                 }
             }
 
@@ -850,6 +859,7 @@ namespace Quasatia.Play
                         chr.HearSound += AI.Hear;
                         chr.GamepadPlayer = -1;
                         LocalPlayers.Remove(chr);
+                        i--;
                         PossiblePlayers.Add(chr);
                     }
                 }
