@@ -148,8 +148,8 @@ namespace Quasatia
 				}
 
 				// A box goes when its character dies, or after a second unseen unless the class
-				// has a top health bar.
-				for (int i = 0; i < CombatBoxes.Count; i++)
+				// has a top health bar. Walked backwards, so a removal skips no box.
+				for (int i = CombatBoxes.Count - 1; i >= 0; i--)
 					if ((!CombatBoxes[i].C.Class.TopHealthBar && CombatBoxes[i].LastSeen < Engine.Time - 1)
 						|| CombatBoxes[i].C.State == CharacterState.DEAD)
 						CombatBoxes.Remove(CombatBoxes[i]);
@@ -203,11 +203,12 @@ namespace Quasatia
 					if (box.C.Class.TopHealthBar)
 					{
 						// TopBarAlpha is shared by all bars. It rises 0.1 per frame while the
-						// character was seen in the last second, otherwise 0.01.
+						// character was seen in the last second, otherwise 0.01, up to 1.
 						if (box.LastSeen > Engine.Time - 1)
 							TopBarAlpha += 0.1f;
 						else
 							TopBarAlpha += 0.01f;
+						TopBarAlpha = MathHelper.Clamp(TopBarAlpha, 0, 1);
 						// The 600 px bar scales by Health/MaxHealth. 250 of 1000 gives 600 / 4 =
 						// 150.
 						float HealthWidth = 600 / (box.C.MaxHealth / box.C.Health);
@@ -231,11 +232,12 @@ namespace Quasatia
 				}
 				if (Engine.Levelname == "Apollo-garden" && Engine.IsTriggered("Daphne-bringwater"))
 				{
-					// Once Daphne is watered her bar fades out at 0.5 per frame.
+					// Once Daphne is watered her bar fades out at 0.5 per frame, down to 0.
 					if (Engine.IsTriggered("DaphneWatered"))
 						TopBarAlpha -= 0.5f;
 					else
 						TopBarAlpha += 0.1f;
+					TopBarAlpha = MathHelper.Clamp(TopBarAlpha, 0, 1);
 					Character Daphne = Engine.CharacterByClassTag("daphne");
 					float HealthWidth = 600 / (Daphne.MaxHealth / Daphne.Health);
 					Vector2 Pos = new Vector2(ScreenManager.GraphicsDevice.PresentationParameters.BackBufferWidth / 2 - 300,

@@ -67,6 +67,8 @@ namespace Quasatia.Tests
             Assert.Equal(CursorType.MELEE, level.Player.CursorType);
             Assert.Equal(new[] { "Far" }, level.CharacterList.Where(c => c.OffScreen).Select(c => c.Name));
             Assert.True(level.TopBoxes.TopBarAlpha > 0 && level.TopBoxes.HudFollowersAlpha > 0);
+            // The boss bar, shown for many frames, is fully opaque and no more.
+            Assert.Equal(1f, level.TopBoxes.TopBarAlpha);
             Assert.Equal(new[] { "Game saved", "Find the key" }, shown);
             Assert.Equal(new[] { "Find the key" }, afterTime);
             Assert.Empty(afterTrigger);
