@@ -76,6 +76,10 @@ namespace Quasatia
 
 		protected override void UnloadContent()
 		{
+			spriteBatch.Dispose();
+			MainScreen.Dispose();
+			Bumpmapped.Dispose();
+			HudOverLay.Dispose();
 		}
 
 		/// <summary>
