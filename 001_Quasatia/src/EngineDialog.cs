@@ -31,7 +31,7 @@ namespace Quasatia
             player.DialogSoundCueList = ScreenManager.DialogSoundCueList;
             player.branchPlayer.WaveBank = ScreenManager.WaveBank_dialog;
             player.branchPlayer.SoundBank = ScreenManager.SoundBank_dialog;
-            // Its choices are written in the dialogue font, whose rows are 30 px apart as the wheel picks them.
+            // Its choices are written, and picked by the pointer, in the dialogue font.
             player.font = ScreenManager.dialogContent.Load<SpriteFont>("dialogueFont");
             player.CheckValidBranch = ((QuasatiaGame)this).CheckIfValidBranch;
             // Commands go where an event's ConsoleCommand goes.

@@ -119,13 +119,13 @@ namespace DialogueSystem
                     playingSpeechLine.SoundSource = Player.Filename + "_" + playingSpeechLine.SpeechLineID;
                 }
             }
-            // Lowercase filename
+            // Lowercase filename, for this line only
             if (string.IsNullOrEmpty(playingSpeechLine.SoundSource)) {
-                Player.Filename = Player.Filename.ToLower();
-                if (Player.DialogSoundCueList.Contains(Player.Filename + "-" + playingSpeechLine.SpeechLineID)) {
-                    playingSpeechLine.SoundSource = Player.Filename + "-" + playingSpeechLine.SpeechLineID;
-                } else if (Player.DialogSoundCueList.Contains(Player.Filename + "_" + playingSpeechLine.SpeechLineID)) {
-                    playingSpeechLine.SoundSource = Player.Filename + "_" + playingSpeechLine.SpeechLineID;
+                string lowerFilename = Player.Filename.ToLower();
+                if (Player.DialogSoundCueList.Contains(lowerFilename + "-" + playingSpeechLine.SpeechLineID)) {
+                    playingSpeechLine.SoundSource = lowerFilename + "-" + playingSpeechLine.SpeechLineID;
+                } else if (Player.DialogSoundCueList.Contains(lowerFilename + "_" + playingSpeechLine.SpeechLineID)) {
+                    playingSpeechLine.SoundSource = lowerFilename + "_" + playingSpeechLine.SpeechLineID;
                 }
             }
 
@@ -192,11 +192,11 @@ namespace DialogueSystem
             }
             currentSound = null;
 
-            // Runs the commands of the current line and every line after it, so skipping keeps the
-            // side effects. After PlayNextLine reaches the end, playingSpeechLine is null, IndexOf
-            // returns -1 and every command runs.
+            // Runs the commands of every line after the current one (whose command ran when it
+            // started), so skipping keeps the side effects. Before the first line starts,
+            // playingSpeechLine is null, IndexOf returns -1 and every command runs.
             foreach (var line in speechLines) {
-                if (speechLines.IndexOf(line) >= speechLines.IndexOf(playingSpeechLine)) {
+                if (speechLines.IndexOf(line) > speechLines.IndexOf(playingSpeechLine)) {
                     if (!string.IsNullOrEmpty(line.Command)) {
                         if (Player.ExecCommand != null) {
                             Player.ExecCommand(line.Command);

@@ -217,7 +217,8 @@ namespace DialogueSystem
                         BranchNumber = (Int32)(r.NextDouble() * dialogue.DialogueBranches.Keys.Count);
                         FirstRandom = false;
                     }
-                    BranchToPick = BranchNumber;
+                    // An index left over from a dialogue of more branches wraps into this one's.
+                    BranchToPick = BranchNumber % dialogue.DialogueBranches.Count;
                     BranchNumber++;
                     // Wraps the next index to 0 once it reaches the branch count, so with 5
                     // branches the order after 4 is 0.

@@ -110,7 +110,7 @@ namespace DialogueSystem
                 highlightedChoice = -1;
                 for (var i = 0; i < entries.Count; i++) {
                     var size = font.MeasureString(entries[i].PreviewText);
-                    var position = Center + new Vector2(0, 30 * i);
+                    var position = Center + new Vector2(0, size.Y * i);
                     if (Math.Abs(mouse.X - position.X) < size.X / 2 && Math.Abs(mouse.Y - position.Y) < size.Y / 2) {
                         highlightedChoice = i;
                     }

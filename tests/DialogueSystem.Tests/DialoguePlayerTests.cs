@@ -3,6 +3,8 @@ using System.Linq;
 using System.Xml;
 using DialoguePipeline;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content.Pipeline.Serialization.Intermediate;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -112,7 +114,8 @@ namespace DialogueSystem.Tests
             Run(player, input, 0.1);
             Run(player, input, 0.1, Keys.Space);
 
-            Assert.Equal(new[] { "run L1", "run L1", "run L2", "run L3" }, commands);
+            // L1's command ran when L1 started, and runs no second time.
+            Assert.Equal(new[] { "run L1", "run L2", "run L3" }, commands);
             Assert.Equal(DialoguePlayer.DialogueState.Stopped, player.currentState);
         }
 
@@ -120,15 +123,17 @@ namespace DialogueSystem.Tests
         public void CueNamesAreFoundByFileIdThenFileUnderscoreIdThenLowerCase()
         {
             Dialogue d = Talk();
-            Branch(d, "Start", "", "", "L1", "L2", "L3");
-            var player = Start(d, "conversations/Hephaestus.xml", "Hephaestus-L1", "Hephaestus_L2", "hephaestus-L3");
+            Branch(d, "Start", "", "", "L1", "L2", "L3", "L4");
+            var player = Start(d, "conversations/Hephaestus.xml", "Hephaestus-L1", "Hephaestus_L2", "hephaestus-L3", "Hephaestus-L4");
             var input = new DialogInputState();
 
             Run(player, input, 0.1);
             player.branchPlayer.SkipLine();
             player.branchPlayer.SkipLine();
+            player.branchPlayer.SkipLine();
 
-            Assert.Equal(new[] { "Hephaestus-L1", "Hephaestus_L2", "hephaestus-L3" }, d.SpeechLines.Values.Select(l => l.SoundSource));
+            // A lower-cased find is for its own line: the next is looked up as given again.
+            Assert.Equal(new[] { "Hephaestus-L1", "Hephaestus_L2", "hephaestus-L3", "Hephaestus-L4" }, d.SpeechLines.Values.Select(l => l.SoundSource));
         }
 
         [Fact]
@@ -147,6 +152,27 @@ namespace DialogueSystem.Tests
         }
 
         [Fact]
+        public void RandomStartsStepOnThroughTheBranchesOfEachDialogue()
+        {
+            Dialogue three = Talk();
+            foreach (string id in new[] { "A", "B", "C" })
+                Branch(three, id, "", "", id + "1");
+            Dialogue two = new Dialogue();
+            foreach (string id in new[] { "D", "E" })
+                Branch(two, id, "", "", id + "1");
+            var player = Start(three);
+            // Its first random pick made, as branch 0.
+            player.FirstRandom = false;
+
+            player.Start(three, "three.xml", null, true, 0, 0);
+            player.Start(three, "three.xml", null, true, 0, 0);
+            Assert.Equal("B1", player.branchPlayer.speechLines.Single().SpeechLineID);
+            player.Start(two, "two.xml", null, true, 0, 0);
+
+            Assert.Equal("D1", player.branchPlayer.speechLines.Single().SpeechLineID);
+        }
+
+        [Fact]
         public void ClickOnTheLastRowOfASixChoiceHubPicksIt()
         {
             Dialogue d = Talk();
@@ -155,6 +181,9 @@ namespace DialogueSystem.Tests
                 Branch(d, id, "", "Ask " + id, id + "1");
             Hub(d, "Hub", "A", "B", "C", "D", "E", "F");
             var player = Start(d);
+            // A font of rows 40 px apart, as a game may give.
+            player.font = new ContentManager(Preview.Game.Services, "Dialog").Load<SpriteFont>("dialogueFont");
+            player.font.LineSpacing = 40;
             player.hubPlayer.Play(d, "Hub");
             var wheel = player.hubPlayer.dialogueWheel;
             wheel.Show();
