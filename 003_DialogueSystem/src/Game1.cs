@@ -95,6 +95,7 @@ namespace DialogueSystem
                 lastline = line;
                 line = s;
             }
+            sr.Close();
 
             using (XmlReader xmlReader = XmlReader.Create(dialogFile))
             {
