@@ -305,9 +305,9 @@ namespace Steamworks
 		}
 
 		/// <summary>
-		/// externID is the index passed to FindLeaderboard by ProcessNextLeaderboard, which is also
-		/// the entry's index in leaderboardInfoList; the next lookup is started only after this one
-		/// reports, so lookups run one at a time in list order.
+		/// externID is the entry's index in leaderboardInfoList, passed to FindLeaderboard by
+		/// ProcessNextLeaderboard; the next lookup is started only after this one reports, so
+		/// lookups run one at a time in list order.
 		/// </summary>
 		public static void OnLeaderboardInitialized( int externID , ulong hndle )
 		{
@@ -726,13 +726,12 @@ namespace Steamworks
 				for (int i = 0; i < listLength; ++i)
 				{
 					bool newLeaderboard = true;
-					// Entries are added only on first setup or when no existing entry has a handle
-					// yet; once any leaderboard is found, later calls add no new entries.
+					// An entry is added for each name that no earlier call has added.
 					if (!leaderboardInfoListNeedsSetup)
 					{
 						for (int j = 0; j < infoListCount; ++j)
 						{
-							if (leaderboardInfoList[j].hndle != 0)
+							if (leaderboardInfoList[j].leaderboardName == leaderboardNameList[i].leaderboardName)
 							{
 								newLeaderboard = false;
 							}
@@ -898,7 +897,11 @@ namespace Steamworks
 				if ( currentLeaderboardIndex < leaderboardNameList.Count )
 				{
 					LeaderboardInfo lbInfo = Steam.Leaderboards.leaderboardNameList[ currentLeaderboardIndex ];
-					FindLeaderboard( lbInfo.leaderboardName , currentLeaderboardIndex, true );
+					// The lookup carries the index of the board's entry in leaderboardInfoList.
+					int infoIndex = 0;
+					while ( leaderboardInfoList[ infoIndex ].leaderboardName != lbInfo.leaderboardName )
+						++infoIndex;
+					FindLeaderboard( lbInfo.leaderboardName , infoIndex, true );
 				}
 				else
 				{
@@ -992,8 +995,10 @@ namespace Steamworks
 			if ( GetFriendCount() != 0 )
 			{
 				Friend[] friendArray = new Friend[ ( int )GetFriendCount() ];
-				// Only the first friend's name is filled; the other entries keep default values.
-				friendArray[ 0 ].friendName = Steam.GetFriendNameByID( Steam.GetFriendByIndex( 0 ) );
+				for ( int i = 0; i < friendArray.Length; ++i )
+				{
+					friendArray[ i ].friendName = Steam.GetFriendNameByID( Steam.GetFriendByIndex( i ) );
+				}
 				return friendArray;
 			}
 

@@ -28,7 +28,7 @@ namespace Steamworks.Tests
 
     public class SteamTests : IClassFixture<SteamFolder>
     {
-        const uint Player = 10001, Alice = 10002, Dlc = 481;
+        const uint Player = 10001, Alice = 10002, Bob = 10003, Dlc = 481;
 
         // Test-only exports of the stand-in: settings from a file of the test's, and a bought DLC.
         [DllImport("SteamworksNative.dll")]
@@ -43,13 +43,13 @@ namespace Steamworks.Tests
         {
             folder = steamFolder.Folder;
             Steam.Leaderboards.leaderboardInfoList = null;
-            SignIn(Player + " Player", Alice + " Alice");
+            SignIn(Player + " Player", Alice + " Alice", Bob + " Bob");
         }
 
-        void SignIn(string user, string friend)
+        void SignIn(string user, params string[] friends)
         {
             string settings = Path.Combine(folder, "settings.ini");
-            File.WriteAllText(settings, "appid=480\nuser=" + user + "\nfriend=" + friend + "\nlanguage=english\nquota=65536\nfolder=" + folder + "\n");
+            File.WriteAllText(settings, "appid=480\nuser=" + user + "\nfriend=" + string.Join("\nfriend=", friends) + "\nlanguage=english\nquota=65536\nfolder=" + folder + "\n");
             TestUseSettingsFile(settings);
             Assert.True(Steam.Initialize());
         }
@@ -79,7 +79,7 @@ namespace Steamworks.Tests
             Assert.Equal(480u, Steam.GetAppID());
             Assert.Equal(Player, Steam.GetUserAccountID());
             Assert.Equal("Player", Steam.GetPlayersName());
-            Assert.Equal("Alice", Assert.Single(Steam.GetFriendArray()).friendName);
+            Assert.Equal(new[] { "Alice", "Bob" }, Array.ConvertAll(Steam.GetFriendArray(), f => f.friendName));
         }
 
         [Fact]
@@ -123,13 +123,30 @@ namespace Steamworks.Tests
         }
 
         [Fact]
+        public void Leaderboards_ASecondInitializationAddsItsNewBoardsAndKeepsTheFoundOnes()
+        {
+            InitializeBoards("First", "Second");
+            Frames(2);
+            ulong first = Steam.Leaderboards.GetLeaderboardHandleByName("First");
+            ulong second = Steam.Leaderboards.GetLeaderboardHandleByName("Second");
+
+            InitializeBoards("Second", "Third");
+            Frames(2);
+
+            Assert.Equal(new[] { "First", "Second", "Third" }, Steam.Leaderboards.leaderboardInfoList.ConvertAll(lb => lb.leaderboardName));
+            Assert.Equal(first, Steam.Leaderboards.GetLeaderboardHandleByName("First"));
+            Assert.Equal(second, Steam.Leaderboards.GetLeaderboardHandleByName("Second"));
+            Assert.NotEqual(0ul, Steam.Leaderboards.GetLeaderboardHandleByName("Third"));
+        }
+
+        [Fact]
         public void FriendScores_ReachGetLeaderboardScoreList()
         {
             SignIn(Alice + " Alice", Player + " Player");
             InitializeBoards("Friends");
             Frames(1);
             Steam.Leaderboards.UpdateScore("Friends", 700, false);
-            SignIn(Player + " Player", Alice + " Alice");
+            SignIn(Player + " Player", Alice + " Alice", Bob + " Bob");
             Steam.Leaderboards.UpdateScore("Friends", 500, false);
             LeaderboardEventArgs downloaded = null;
             EventHandler<LeaderboardEventArgs> onDownloaded = (sender, e) => downloaded = e;
