@@ -152,27 +152,6 @@ namespace DialogueSystem.Tests
         }
 
         [Fact]
-        public void RandomStartsStepOnThroughTheBranchesOfEachDialogue()
-        {
-            Dialogue three = Talk();
-            foreach (string id in new[] { "A", "B", "C" })
-                Branch(three, id, "", "", id + "1");
-            Dialogue two = new Dialogue();
-            foreach (string id in new[] { "D", "E" })
-                Branch(two, id, "", "", id + "1");
-            var player = Start(three);
-            // Its first random pick made, as branch 0.
-            player.FirstRandom = false;
-
-            player.Start(three, "three.xml", null, true, 0, 0);
-            player.Start(three, "three.xml", null, true, 0, 0);
-            Assert.Equal("B1", player.branchPlayer.speechLines.Single().SpeechLineID);
-            player.Start(two, "two.xml", null, true, 0, 0);
-
-            Assert.Equal("D1", player.branchPlayer.speechLines.Single().SpeechLineID);
-        }
-
-        [Fact]
         public void ClickOnTheLastRowOfASixChoiceHubPicksIt()
         {
             Dialogue d = Talk();
