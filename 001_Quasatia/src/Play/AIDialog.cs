@@ -598,7 +598,7 @@ namespace Quasatia.Play
                                         Engine.ItemSelectItems.Sort(InventoryFunc.SortItemBuyByPrice);
                                     }
                                 }
-                                else if (C.dialogueplayer.hubPlayer.ItemSell)
+                                else if (C.dialogueplayer.hubPlayer.ItemSell && C.DialogChar != null)
                                 {
                                     Engine.ItemSelect = C;
 
