@@ -23,7 +23,7 @@ namespace Steamworks
 														ManagedLeaderboardFoundDelegate leaderboardFound,
 														ManagedLeaderboardInitializedDelegate leaderboardInitialized,
 														ManagedLeaderboardFriendScoreDownloadedDelegate leadboardFriendScoreDownloaded,
-														ManagedLeaderboardCompletedFriendScoreDownloadDelegate leaderboardFriendScoreDownload,
+														ManagedLeaderboardCompletedFriendScoreDownloadDelegate leaderboardCompletedFriendScoreDownload,
 														ManagedSharedFileDelegate sharedFile,
 														ManagedPublishedFileDelegate publishedFile,
 														ManagedUpdatedFileDelegate updatedFile,
@@ -145,7 +145,7 @@ namespace Steamworks
 		private static ManagedLeaderboardFoundDelegate						INTERNAL_leaderboardFound						= new ManagedLeaderboardFoundDelegate(OnLeaderboardFound);
 		private static ManagedLeaderboardInitializedDelegate				INTERNAL_leaderboardInitialized					= new ManagedLeaderboardInitializedDelegate(OnLeaderboardInitialized);
 		private static ManagedLeaderboardFriendScoreDownloadedDelegate		INTERNAL_leadboardFriendScoreDownloaded			= new ManagedLeaderboardFriendScoreDownloadedDelegate(OnLeaderboardFriendScoreReceived);
-		private static ManagedLeaderboardCompletedFriendScoreDownloadDelegate INTERNAL_leaderboardFriendScoreDownload			= new ManagedLeaderboardCompletedFriendScoreDownloadDelegate ( OnLeaderboardCompletedDownload );
+		private static ManagedLeaderboardCompletedFriendScoreDownloadDelegate INTERNAL_leaderboardCompletedFriendScoreDownload	= new ManagedLeaderboardCompletedFriendScoreDownloadDelegate ( OnLeaderboardCompletedDownload );
 
 
 
@@ -176,7 +176,7 @@ namespace Steamworks
 				INTERNAL_leaderboardFound,
 				INTERNAL_leaderboardInitialized,
 				INTERNAL_leadboardFriendScoreDownloaded,
-				INTERNAL_leaderboardFriendScoreDownload,
+				INTERNAL_leaderboardCompletedFriendScoreDownload,
 				INTERNAL_sharedFile,
 				INTERNAL_publishedFile,
 				INTERNAL_updatedFile,
@@ -284,8 +284,7 @@ namespace Steamworks
 			// A cancelled input raises no event, so subscribers only ever see submitted text.
 			if ( submitted )
 			{
-				IntPtr hGlobal = submittedText;
-				string textString = Marshal.PtrToStringAnsi(hGlobal);
+				string textString = Marshal.PtrToStringAnsi(submittedText);
 				
 				if ( SteamTextInputDismissedEvent != null )
 					SteamTextInputDismissedEvent( null, new GamepadTextInputEventArgs( textString, submitted ) );
@@ -442,10 +441,9 @@ namespace Steamworks
 											IntPtr fileName,
 											IntPtr URL)
 		{
-			GotUGCDetailsEventArgs args = null;
 			// Every native string is copied into a managed string before the event is raised, so
 			// handlers never hold a native pointer.
-			args = new GotUGCDetailsEventArgs(result, 
+			GotUGCDetailsEventArgs args = new GotUGCDetailsEventArgs(result, 
 												publishedFileId, 
 												Marshal.PtrToStringAnsi(title),
 												Marshal.PtrToStringAnsi(description),
@@ -797,9 +795,7 @@ namespace Steamworks
 			public static void UpdateLeaderboardInfo( int externID, UInt64 hndle )
 			{
 				// externID must be a valid index into leaderboardInfoList or this throws.
-				string savedLbName = leaderboardInfoList[ externID ].leaderboardName;
 				Leaderboard lb = leaderboardInfoList[ externID ];
-				lb.leaderboardName = savedLbName;
 				lb.hndle = hndle;
 
 				leaderboardInfoList[ externID ] = lb;

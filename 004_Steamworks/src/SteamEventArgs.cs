@@ -214,12 +214,12 @@ namespace Steamworks
                 byte* p = StringPointers[i];
                 if(p != null)
                 {
-                    Marshal.FreeHGlobal(new IntPtr((void*)p));
+                    Marshal.FreeHGlobal(new IntPtr(p));
                 }
             }
 
             // The table itself is freed only after every string it points to has been freed.
-            Marshal.FreeHGlobal(new IntPtr((void*)StringPointers));
+            Marshal.FreeHGlobal(new IntPtr(StringPointers));
             Marshal.FreeHGlobal(Pointer);
         }
 
