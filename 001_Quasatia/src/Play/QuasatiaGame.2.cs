@@ -211,13 +211,11 @@ namespace Quasatia.Play
                         // 300 length circle left
                         float circlereach = 300 * _screenManager.ScreenScale;
 
-                        Vector2 nowcircle = input.Cursor;
-
                         // The cursor offset from screen center is stretched by 1.77 on Y. Only the
                         // part beyond the 300 circle counts, scaled by 1.9 and capped at 900. At
                         // scale 1, a cursor 500 px right of center gives (500-300)*1.9 = 380, and
                         // anything past about 773 px hits the cap.
-                        Vector2 centricpos = nowcircle - _screenManager.ScreenCenter;
+                        Vector2 centricpos = input.Cursor - _screenManager.ScreenCenter;
                         centricpos = new Vector2(centricpos.X, centricpos.Y * 1.77f);
                         if (centricpos.Length() > circlereach)
                         {
@@ -817,8 +815,7 @@ namespace Quasatia.Play
                     Player.ShowHealthAlpha = 1.0f;
                 for (int i = 0; i < LocalPlayers.Count; i++)
                 {
-                    var chr = LocalPlayers[i];
-                    chr.ShowHealthAlpha = 1.0f;
+                    LocalPlayers[i].ShowHealthAlpha = 1.0f;
                 }
             }
             else if (LocalPlayers.Count > 0 && input != null)

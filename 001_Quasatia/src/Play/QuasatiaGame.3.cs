@@ -74,8 +74,8 @@ namespace Quasatia.Play {
             // shrinks. For example, a base height of 100 and HPShow of 0.5 × 0.8 = 0.4 gives a
             // height of 40 at y offset (100 − 40) / 2 = 30.
             Rectangle cracked_bounds = new Rectangle(ActiveBaseBounds.Location.X,
-                                                     ActiveBaseBounds.Location.Y + (int)(((float)(ActiveBaseBounds.Location.Height) - ((float)ActiveBaseBounds.Location.Height * ((float)HPShow))) / 2f),
-                                                     ActiveBaseBounds.Location.Width, (int)((float)ActiveBaseBounds.Location.Height * ((float)HPShow)));
+                                                     ActiveBaseBounds.Location.Y + (int)(((float)(ActiveBaseBounds.Location.Height) - ((float)ActiveBaseBounds.Location.Height * HPShow)) / 2f),
+                                                     ActiveBaseBounds.Location.Width, (int)((float)ActiveBaseBounds.Location.Height * HPShow));
             
             Vector2 Location = C.HipsPosition;
             
@@ -215,7 +215,7 @@ namespace Quasatia.Play {
                 }
             }
 
-            bool foundbranch = false;
+            bool noncompass = false;
             if (Branch == "North") {
                 i--;
             } else if (Branch == "South") {
@@ -226,10 +226,10 @@ namespace Quasatia.Play {
                 j++;
             } else {
                 // A branch name that is not a compass direction is always accepted.
-                foundbranch = true;
+                noncompass = true;
             }
 
-            if (!foundbranch) {
+            if (!noncompass) {
                 if (i < 0 || i > 4 || j < 0 || j > 4) {
                     return false;
                 }

@@ -299,14 +299,14 @@ namespace Quasatia.Play
 
 			Vector2 Attempt;
 			bool Near = false;
-			bool Considered = false;
+			bool Rejected = false;
 			bool TooCloseToTeam = false;
 			int Tries = 0;
 
 			do
 			{
 				Near = false;
-				Considered = false;
+				Rejected = false;
 				TooCloseToTeam = false;
 
 				// The index must stay within 0 to Spawnpoints.Count - 1; an empty list is handled
@@ -344,7 +344,7 @@ namespace Quasatia.Play
 					if ((Color == "Blue" && Spawnpoints[Selection].Class.Type == GameObjectType.SPAWNPOINT_RED) ||
 						(Color == "Red" && Spawnpoints[Selection].Class.Type == GameObjectType.SPAWNPOINT_BLUE))
 					{
-						Considered = true;
+						Rejected = true;
 					}
 				}
 
@@ -358,25 +358,25 @@ namespace Quasatia.Play
 					// In Elimination a plain SPAWNPOINT is always rejected, so only coloured
 					// spawns are ever used.
 					if (Spawnpoints[Selection].Class.Type == GameObjectType.SPAWNPOINT)
-						Considered = true;
+						Rejected = true;
 
 					else
 					{
 						if (((!RedAttackingSide && Color == "Red") || (RedAttackingSide && Color == "Blue")) &&
 						Spawnpoints[Selection].Class.Type == GameObjectType.SPAWNPOINT_BLUE)
 						{
-							Considered = true;
+							Rejected = true;
 						}
 
 						if (((!RedAttackingSide && Color == "Blue") || (RedAttackingSide && Color == "Red")) &&
 						Spawnpoints[Selection].Class.Type == GameObjectType.SPAWNPOINT_RED)
-							Considered = true;
+							Rejected = true;
 					}
 				}
 
 				Tries++;
 
-			} while ((Near || Considered || (TooCloseToTeam && Tries < 15)) && Tries < 100);
+			} while ((Near || Rejected || (TooCloseToTeam && Tries < 15)) && Tries < 100);
 
 			// After 100 tries the last attempt is returned even if it is rejected. Too close to a
 			// teammate only counts for the first 15 tries, so a crowded team falls back to

@@ -56,8 +56,8 @@ namespace Quasatia.Play
         /// <summary>
         /// A client of the game hosted at the address.
         /// </summary>
-        public QuasatiaGame(string Level, bool b, string Host)
-            : this(Level, b)
+        public QuasatiaGame(string Level, bool IsHost, string Host)
+            : this(Level, IsHost)
         {
             isClient = true;
             this.Host = Host;

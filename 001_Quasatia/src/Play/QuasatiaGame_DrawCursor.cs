@@ -274,13 +274,13 @@ namespace Quasatia.Play
                         {
                             Loc = Loc + new Vector2(0, 70);
                         }
-                        TextureBounds Cursor = _screenManager.ButtonTextures[Buttons.X];
+                        TextureBounds XButton = _screenManager.ButtonTextures[Buttons.X];
                         // In local split play, the second player's prompt for the entity the first
                         // player is also focusing is moved two button heights down so the two
                         // prompts do not overlap.
                         if (C.Engine.LocalDMMode && C != C.Engine.Player && FocusEntity == C.Engine.Player.FocusEntity)
                         {
-                            Loc.Y = Loc.Y + Cursor.Height * 2;
+                            Loc.Y = Loc.Y + XButton.Height * 2;
                         }
 
                         {
@@ -365,7 +365,7 @@ namespace Quasatia.Play
                                                                         Texture = cursor_grab;
                                                                         Vector2 Position = Loc - new Vector2(Texture.Width / 2, Texture.Height / 2);
                                                                         Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            new Vector2(Position.X, Position.Y),
+                                            Position,
                                             Texture.Location,
                                             new Color(0.1f * InteractAlpha, 0.1f * InteractAlpha, 0.1f * InteractAlpha, InteractAlpha));
                                                                         // Filled height is Height * (1 - remaining / total),
@@ -374,11 +374,11 @@ namespace Quasatia.Play
                                                                         // 0.25 left gives 32 - 8 = 24 px. The full icon
                                                                         // drawn just above at 10% brightness is the unfilled
                                                                         // background.
-                                                                        Single Tex = (Single)(Texture.Height - (Texture.Height * ((C.InteractWaitTime - RealTime) / C.InteractWaitTimeTotal)));
+                                                                        Single FilledHeight = (Single)(Texture.Height - (Texture.Height * ((C.InteractWaitTime - RealTime) / C.InteractWaitTimeTotal)));
                                                                         Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            new Rectangle((int)Position.X, (int)Position.Y, Texture.Width, (int)Tex),
-                                            new Rectangle(Texture.Location.X, Texture.Location.Y, Texture.Width, (int)Tex),
-                                            new Color((Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha));
+                                            new Rectangle((int)Position.X, (int)Position.Y, Texture.Width, (int)FilledHeight),
+                                            new Rectangle(Texture.Location.X, Texture.Location.Y, Texture.Width, (int)FilledHeight),
+                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
                                                                     }
                                                                     // A strength bar appears for shield items every
                                                                     // time. Outside online play, it also appears for
@@ -395,28 +395,28 @@ namespace Quasatia.Play
                                                                         }
                                                                         // The bar is centred horizontally on Loc and starts
                                                                         // 10 px below it.
-                                                                        Vector2 Green = Loc - new Vector2(Width / 2, -10);
+                                                                        Vector2 BarPosition = Loc - new Vector2(Width / 2, -10);
                                                                         Color Color = new Color(0.1f, 0.1f, 0.1f, 0.1f);
-                                                                        Spritebatch.Draw(White, new Rectangle((int)Green.X, (int)Green.Y, Width, 10), Color * InteractAlpha);
+                                                                        Spritebatch.Draw(White, new Rectangle((int)BarPosition.X, (int)BarPosition.Y, Width, 10), Color * InteractAlpha);
                                                                         Color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-                                                                        Spritebatch.Draw(White, new Rectangle((int)Green.X, (int)Green.Y, (int)(Width * (FocusObject.Strength / FocusObject.Class.Strength)), 10), Color * InteractAlpha);
+                                                                        Spritebatch.Draw(White, new Rectangle((int)BarPosition.X, (int)BarPosition.Y, (int)(Width * (FocusObject.Strength / FocusObject.Class.Strength)), 10), Color * InteractAlpha);
                                                                         // The button goes 40 px down when the bar is shown
-                                                                        // and 20 px down otherwise (see 371), so it clears
+                                                                        // and 20 px down otherwise (below), so it clears
                                                                         // the bar.
                                                                         if (DrawButton)
                                                                         {
                                                                             Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            Loc + new Vector2(0, 40) - new Vector2(Cursor.Width / 2, Cursor.Height / 2),
-                                            Cursor.Location,
-                                            new Color((Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha));
+                                            Loc + new Vector2(0, 40) - new Vector2(XButton.Width / 2, XButton.Height / 2),
+                                            XButton.Location,
+                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
                                                                         }
                                                                     }
                                                                     else if (DrawButton)
                                                                     {
                                                                         Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            Loc + new Vector2(0, 20) - new Vector2(Cursor.Width / 2, Cursor.Height / 2),
-                                            Cursor.Location,
-                                            new Color((Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha));
+                                            Loc + new Vector2(0, 20) - new Vector2(XButton.Width / 2, XButton.Height / 2),
+                                            XButton.Location,
+                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
                                                                     }
                                                                 }
                                                                 break;
@@ -489,7 +489,7 @@ namespace Quasatia.Play
                                                                             {
                                                                                 if (C.MainInventory.InventorySlotsDictionary.ContainsKey("Consumables\\lockpick01"))
                                                                                 {
-                                                                                    Texture = Cursor;
+                                                                                    Texture = XButton;
                                                                                 }
                                                                             }
                                                                             else if (Texture == cursor_door_sealed_key)
@@ -499,7 +499,7 @@ namespace Quasatia.Play
                                                                                 // inventory has an item under the object's Tag.
                                                                                 if (!String.IsNullOrEmpty(FocusObject.Tag) && C.MainInventory.InventorySlotsDictionary.ContainsKey(FocusObject.Tag))
                                                                                 {
-                                                                                    Texture = Cursor;
+                                                                                    Texture = XButton;
                                                                                 }
                                                                             }
                                                                             else if (Texture != cursor_grab || C.InteractType != InteractType.PICKUP)
@@ -508,7 +508,7 @@ namespace Quasatia.Play
                                                                                 // swapped for the button.
                                                                                 if (Texture != cursor_door_sealed && Texture != cursor_door_combat)
                                                                                 {
-                                                                                    Texture = Cursor;
+                                                                                    Texture = XButton;
                                                                                 }
                                                                             }
                                                                         }
@@ -516,7 +516,7 @@ namespace Quasatia.Play
                                                                         {
                                                                             Vector2 Position = Loc - new Vector2(Texture.Width / 2, Texture.Height / 2);
                                                                             Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            new Vector2(Position.X, Position.Y),
+                                            Position,
                                             Texture.Location,
                                             new Color(0.1f * InteractAlpha, 0.1f * InteractAlpha, 0.1f * InteractAlpha, InteractAlpha));
                                                                             // The generic hold fill is measured against the icon
@@ -534,14 +534,14 @@ namespace Quasatia.Play
                                                                             Spritebatch.Draw(_screenManager.UIDict.Texture,
                                             new Rectangle((int)Position.X, (int)Position.Y, Texture.Width, (int)Current),
                                             new Rectangle(Texture.Location.X, Texture.Location.Y, Texture.Width, (int)Current),
-                                            new Color((Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha));
+                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
                                                                         }
                                                                         else
                                                                         {
                                                                             Spritebatch.Draw(_screenManager.UIDict.Texture,
                                             Loc - new Vector2(Texture.Width / 2, Texture.Height / 2),
                                             Texture.Location,
-                                            new Color((Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha, (Single)InteractAlpha));
+                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
                                                                         }
                                                                     }
                                                                     {
@@ -597,10 +597,10 @@ namespace Quasatia.Play
             // Cleared before Look Around is read, so the check below sees only a lock set since
             // this point. It is set again further on when directional mouse aiming is used.
             input.LockCursor = false;
-            Boolean LookAround = ControlsFunc.IsDown(input, _screenManager.KeysBinds["Look Around"]);
+            Boolean LookAroundHeld = ControlsFunc.IsDown(input, _screenManager.KeysBinds["Look Around"]);
             if (input.LockCursor)
             {
-                LookAround = false;
+                LookAroundHeld = false;
             }
 
             // Local deathmatch draws only the two melee markers and always returns. Each marker
@@ -610,9 +610,7 @@ namespace Quasatia.Play
             {
                 if (Player != null && LocalPlayers.Count > 0)
                 {
-                    GamePadThumbSticks PC1Thumbs = input.CurrentGamePadStates[Player.GamepadPlayer].ThumbSticks;
-                    Vector2 Right1 = PC1Thumbs.Right;
-                    if (Right1.Length() > 0.1f)
+                    if (input.CurrentGamePadStates[Player.GamepadPlayer].ThumbSticks.Right.Length() > 0.1f)
                     {
                         Vector2 PC1Position = Camera.ConvertWorldToScreen(Player.Position - Vector2.Normalize(Player.FocusDistance) * 20);
                         DrawCharge(Player, PC1Position, true);
@@ -628,13 +626,13 @@ namespace Quasatia.Play
 
             if (Cutscene || ItemSelect != null)
             {
-                // States 0 and 2 of either dialogue hub player show the menu cursor, and so does
-                // any item selection.
+                // WaitingForInput and WaitingToDisplay of either dialogue hub player show the menu
+                // cursor, and so does any item selection.
                 if (ItemSelect != null ||
-                    Player.dialogueplayer.hubPlayer.State == (HubPlayer.HubPlayerState)0 ||
-                    Player.dialogueplayer.hubPlayer.State == (HubPlayer.HubPlayerState)2 ||
-                    (Player.DialogChar != null && (Player.DialogChar.dialogueplayer.hubPlayer.State == (HubPlayer.HubPlayerState)0 ||
-                                                   Player.DialogChar.dialogueplayer.hubPlayer.State == (HubPlayer.HubPlayerState)2)))
+                    Player.dialogueplayer.hubPlayer.State == HubPlayer.HubPlayerState.WaitingForInput ||
+                    Player.dialogueplayer.hubPlayer.State == HubPlayer.HubPlayerState.WaitingToDisplay ||
+                    (Player.DialogChar != null && (Player.DialogChar.dialogueplayer.hubPlayer.State == HubPlayer.HubPlayerState.WaitingForInput ||
+                                                   Player.DialogChar.dialogueplayer.hubPlayer.State == HubPlayer.HubPlayerState.WaitingToDisplay)))
                 {
                     Vector2 Cursor2Position = realCursorPosition;
                     // Gamepad users get no menu cursor here; the method returns without drawing.
@@ -650,7 +648,7 @@ namespace Quasatia.Play
                     Spritebatch.Draw(_screenManager.UIDict.Texture,
                                     Cursor2Position - new Vector2(cursor_menu.Location.Width / 2, cursor_menu.Location.Height / 2),
                                     cursor_menu.Location,
-                                    Microsoft.Xna.Framework.Color.White);
+                                    Color.White);
                 }
                 return;
             }
@@ -662,7 +660,7 @@ namespace Quasatia.Play
                     Spritebatch.Draw(_screenManager.UIDict.Texture,
                                 realCursorPosition - new Vector2(cursor_menu.Location.Width / 2, cursor_menu.Location.Height / 2),
                                 cursor_menu.Location,
-                                Microsoft.Xna.Framework.Color.White);
+                                Color.White);
                 }
                 return;
             }
@@ -693,7 +691,7 @@ namespace Quasatia.Play
 
             // Directional mouse aiming, unless Look Around is held, anchors the cursor to the
             // player the same way, at 20 units.
-            if (_screenManager.GameConfig.MouseControl == MouseControl.Directional && !input.GamepadMode && !LookAround)
+            if (_screenManager.GameConfig.MouseControl == MouseControl.Directional && !input.GamepadMode && !LookAroundHeld)
             {
                 realCursorPosition =
                     Camera.ConvertWorldToScreen(Player.Position
@@ -722,7 +720,7 @@ namespace Quasatia.Play
 
             // With free mouse aim or Look Around held, the crosshair is drawn for the mouse only,
             // and only when the player is not on the ground.
-            if (_screenManager.GameConfig.MouseControl != MouseControl.Directional || LookAround)
+            if (_screenManager.GameConfig.MouseControl != MouseControl.Directional || LookAroundHeld)
             {
                 if (!input.GamepadMode)
                 {
@@ -735,7 +733,7 @@ namespace Quasatia.Play
                                 Spritebatch.Draw(_screenManager.UIDict.Texture,
                                         realCursorPosition - new Vector2(Tex.Width / 2, Tex.Height / 2),
                                         Tex.Location,
-                                        Microsoft.Xna.Framework.Color.White);
+                                        Color.White);
                             }
                         }
                     }
@@ -756,7 +754,7 @@ namespace Quasatia.Play
             {
                 // The marker is hidden while Look Around is held with the mouse, but never in
                 // gamepad mode.
-                if (!LookAround || input.GamepadMode)
+                if (!LookAroundHeld || input.GamepadMode)
                 {
                     DrawCharge(Player, realCursorPosition, input.GamepadMode);
                 }
@@ -765,12 +763,12 @@ namespace Quasatia.Play
 
         /// <summary>
         /// Draws the melee direction marker rotated about its centre at CursorPosition. Nothing is
-        /// drawn before the game starts, outside state 0, UP or RIDING, or while DivineRise is
+        /// drawn before the game starts, outside GROUND, UP or RIDING, or while DivineRise is
         /// positive.
         /// </summary>
         public void DrawCharge(Character C, Vector2 CursorPosition, Boolean Gamepad)
         {
-            if (!StartedGame || (C.State != 0 && C.State != CharacterState.UP && C.State != CharacterState.RIDING))
+            if (!StartedGame || (C.State != CharacterState.GROUND && C.State != CharacterState.UP && C.State != CharacterState.RIDING))
             {
                 return;
             }
@@ -818,10 +816,9 @@ namespace Quasatia.Play
                 // left, the same screen angle.
                 Final = Final + (Single)Math.PI;
             }
-            Vector2 CursorPosition2 = CursorPosition;
             // The origin is half the source size, so the sprite is centred on the cursor rather
             // than hanging from its corner.
-            Rectangle coord = new Rectangle((Int32)CursorPosition2.X, (Int32)CursorPosition2.Y, MeleeDirection.Width, MeleeDirection.Height);
+            Rectangle coord = new Rectangle((Int32)CursorPosition.X, (Int32)CursorPosition.Y, MeleeDirection.Width, MeleeDirection.Height);
             Spritebatch.Draw(_screenManager.UIDict.Texture, coord, MeleeDirection.Location, ColorA, Final, new Vector2(MeleeDirection.Location.Width / 2, MeleeDirection.Location.Height / 2), SpriteEffect, 0);
         }
 
@@ -896,12 +893,12 @@ namespace Quasatia.Play
                 {
                     // An XNA Color times 9 scales every channel, alpha included, and clamps at
                     // 255, so a channel of 20 becomes 180. This brightens the team colour.
-                    Color Color = ((Color)((Color)(_screenManager.PlayerColors["Red"])) * 9);
+                    Color Color = _screenManager.PlayerColors["Red"] * 9;
                     // The team boards sit 500 px left and 150 px right of the screen centre. The
                     // single free-for-all board is at 170 px left.
                     Vector2 Place = new Vector2(_screenManager.GraphicsDevice.PresentationParameters.BackBufferWidth / 2 - 500, Height);
                     DrawScoreboard(Place, "Red", Color);
-                    Color = ((Color)((Color)(_screenManager.PlayerColors["Blue"])) * 9);
+                    Color = _screenManager.PlayerColors["Blue"] * 9;
                     Place = new Vector2(_screenManager.GraphicsDevice.PresentationParameters.BackBufferWidth / 2 + 150, Height);
                     DrawScoreboard(Place, "Blue", Color);
                 }
