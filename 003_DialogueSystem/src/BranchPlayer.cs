@@ -16,7 +16,7 @@ namespace DialogueSystem
         public List<SpeechLine> speechLines;
         private IEnumerator<SpeechLine> speechLineEnumerator;
         public SpeechLine playingSpeechLine = null;
-        public TimeSpan playingSpeedLine_TextDuration;
+        public TimeSpan playingSpeechLine_TextDuration;
         public Cue currentSound;
         public TimeSpan elapsedTime;
         public string Animation;
@@ -88,15 +88,14 @@ namespace DialogueSystem
             // Reading time is one second per 20 characters, truncated to whole seconds. A
             // 45-character subtitle gets 2 seconds and anything under 20 characters gets 0, which
             // the checks below raise to 1.
-            playingSpeedLine_TextDuration = new TimeSpan(0, 0, (int)(double)playingSpeechLine.Subtitle.Length / 20);
-            TimeSpan timeSpan = playingSpeechLine.Duration;
-            if (timeSpan.TotalSeconds < 1.0) {
+            playingSpeechLine_TextDuration = new TimeSpan(0, 0, playingSpeechLine.Subtitle.Length / 20);
+            if (playingSpeechLine.Duration.TotalSeconds < 1.0) {
                 // This writes back into the shared SpeechLine, so the computed duration persists
                 // for later plays of the line.
-                playingSpeechLine.Duration = new TimeSpan(0, 0, (int)(double)playingSpeechLine.Subtitle.Length / 20);
+                playingSpeechLine.Duration = new TimeSpan(0, 0, playingSpeechLine.Subtitle.Length / 20);
             }
-            if (playingSpeedLine_TextDuration.TotalSeconds < 1.0) {
-                playingSpeedLine_TextDuration = new TimeSpan(0, 0, 1);
+            if (playingSpeechLine_TextDuration.TotalSeconds < 1.0) {
+                playingSpeechLine_TextDuration = new TimeSpan(0, 0, 1);
             }
             if (playingSpeechLine.Duration.TotalSeconds < 1.0) {
                 playingSpeechLine.Duration = new TimeSpan(0, 0, 1);

@@ -188,7 +188,7 @@ namespace DialogueSystem
         /// </summary>
         /// <param name="dialogue"></param>
         /// <param name="startingbranch"></param>
-        public void Start(Dialogue dialogue, string filePath, string startingbranch, Boolean Random, double GlobalMin, double Time)
+        public void Start(Dialogue dialogue, string filePath, string startingbranch, Boolean RandomBranch, double GlobalMin, double Time)
         {
             Filename = Util.GetFileName(filePath);
             DrawFaded = false;
@@ -200,14 +200,14 @@ namespace DialogueSystem
             if (!string.IsNullOrEmpty(startingbranch))
                 StartingBranch = startingbranch;
             // Falls back to index-based choice when random play is asked for or the requested
-            // branch is missing; without Random, BranchToPick stays 0, so the first key in
+            // branch is missing; without RandomBranch, BranchToPick stays 0, so the first key in
             // enumeration order is used.
-            if (Random || string.IsNullOrEmpty(StartingBranch) || !dialogue.DialogueBranches.ContainsKey(StartingBranch))
+            if (RandomBranch || string.IsNullOrEmpty(StartingBranch) || !dialogue.DialogueBranches.ContainsKey(StartingBranch))
             {
                 int i = 0;
                 int BranchToPick = 0;
 
-                if (Random)
+                if (RandomBranch)
                 {
                     if (FirstRandom)
                     {
@@ -228,10 +228,10 @@ namespace DialogueSystem
 
                 // The branch is found by counting keys in enumeration order, so the pick depends
                 // on the dictionary's ordering.
-                foreach (string j in dialogue.DialogueBranches.Keys)
+                foreach (string branchID in dialogue.DialogueBranches.Keys)
                 {
                     if (i == BranchToPick)
-                        StartingBranch = j;
+                        StartingBranch = branchID;
                     i++;
                 }
             }
@@ -242,10 +242,9 @@ namespace DialogueSystem
                 dialogue.DialogueBranches[StartingBranch].GlobalMinTime = Time + GlobalMin;
 
             DialogueBranch b = branchPlayer.Play(currentDialogue, StartingBranch);
-            Dictionary<string, string>.KeyCollection ConsequenceName = b.Consequences.Keys;
             // Consequences of the starting branch are only recorded as text here, while later
             // branches pass them to ExecCommand in HandleHubEnd.
-            foreach (string s in ConsequenceName)
+            foreach (string s in b.Consequences.Keys)
                 consequences.Add(s + ": " + b.Consequences[s]);
         }
 
@@ -289,8 +288,7 @@ namespace DialogueSystem
                     b = branchPlayer.Play(currentDialogue, choice, hubPlayer.HubID);
                 else
                     b = branchPlayer.Play(currentDialogue, choice);
-                Dictionary<string, string>.KeyCollection ConsequenceName = b.Consequences.Keys;
-                foreach (string s in ConsequenceName)
+                foreach (string s in b.Consequences.Keys)
                     if (ExecCommand != null)
                         ExecCommand(s);
                 currentState = DialogueState.PlayingBranch;
@@ -360,17 +358,17 @@ namespace DialogueSystem
                     branchPlayer.Update(gameTime);
                     if (branchPlayer.playingSpeechLine != null)
                     {
-                        string s = branchPlayer.playingSpeechLine.Subtitle;
-                        int a = (int)branchPlayer.playingSpeechLine.Amount;
+                        string subtitle = branchPlayer.playingSpeechLine.Subtitle;
+                        int printed = (int)branchPlayer.playingSpeechLine.Amount;
                         float IncrementAmount = .5f;
                         // The check looks at the character just printed; the upper bound keeps the
                         // index inside the subtitle once all of it is shown.
-                        if (a >= 1 && a < s.Length)
+                        if (printed >= 1 && printed < subtitle.Length)
                         {
                             // After a comma, exclamation mark, full stop or question mark the step
                             // drops from .5 to .05 letters per update, so print-out pauses about
                             // ten times longer after punctuation.
-                            if (s[a - 1].ToString() == "," || s[a - 1].ToString() == "!" || s[a - 1].ToString() == "." || s[a - 1].ToString() == "?")
+                            if (subtitle[printed - 1].ToString() == "," || subtitle[printed - 1].ToString() == "!" || subtitle[printed - 1].ToString() == "." || subtitle[printed - 1].ToString() == "?")
                                 IncrementAmount = .05f;
                         }
                         // A PrintOutSpeed of zero means default speed, not a stop; otherwise it
@@ -399,8 +397,7 @@ namespace DialogueSystem
         /// <param name="Faded"></param>
         public void DrawLines(Boolean Faded)
         {
-            Vector2 TextLocation;
-            TextLocation = new Vector2(Game.GraphicsDevice.Viewport.Width / 2, Game.GraphicsDevice.Viewport.Height - 90 * MenuScale);
+            Vector2 TextLocation = new Vector2(Game.GraphicsDevice.Viewport.Width / 2, Game.GraphicsDevice.Viewport.Height - 90 * MenuScale);
             // Moves the first line up by one text height per extra line, so the block of lines
             // ends at the same place near the bottom; 3 lines start two heights higher.
             TextLocation.Y -= ((branchPlayer.speechLines.Count - 1) * font.MeasureString("blah").Y);

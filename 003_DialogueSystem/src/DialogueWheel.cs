@@ -40,7 +40,7 @@ namespace DialogueSystem
             buttons.Add(dialoguePlayer.Content.Load<Texture2D>("dialogue-button-4"));
             buttons.Add(dialoguePlayer.Content.Load<Texture2D>("dialogue-button-5"));
             buttons.Add(dialoguePlayer.Content.Load<Texture2D>("dialogue-button-6"));
-            Center = new Vector2(this.dialoguePlayer.Game.GraphicsDevice.Viewport.Width / 2, this.dialoguePlayer.Game.GraphicsDevice.Viewport.Height - 200);
+            Center = new Vector2(dialoguePlayer.Game.GraphicsDevice.Viewport.Width / 2, dialoguePlayer.Game.GraphicsDevice.Viewport.Height - 200);
             GamepadButton = dialoguePlayer.Content.Load<Texture2D>("dialogue-button");
             Black = dialoguePlayer.Content.Load<Texture2D>("black");
         }
@@ -187,8 +187,7 @@ namespace DialogueSystem
                     } else if (dialoguePlayer.UsedBranches != null && dialoguePlayer.UsedBranches.Contains(entries[i].BranchID)) {
                         color = Color.Gray;
                     }
-                    var size2 = font.MeasureString(entries[i].PreviewText);
-                    spriteBatch.Draw(Black, new Rectangle((int)position.X - GamepadButton.Width, (int)position.Y, (int)size2.X + GamepadButton.Width, (int)size2.Y), new Color(0.85f, 0.85f, 0.85f, 0.85f));
+                    spriteBatch.Draw(Black, new Rectangle((int)position.X - GamepadButton.Width, (int)position.Y, (int)size.X + GamepadButton.Width, (int)size.Y), new Color(0.85f, 0.85f, 0.85f, 0.85f));
                     // Small upward nudge, one tenth of a line height, to line the gamepad icon up
                     // with the text.
                     float dy = font.MeasureString("Y").Y * -0.1f;

@@ -29,7 +29,7 @@ namespace DialogueSystem
 
         String dialogFile;
 
-        Dialogue d;
+        Dialogue dialogue;
         DialoguePlayer dp;
 
         public Game1(string[] args)
@@ -62,9 +62,9 @@ namespace DialogueSystem
 
             // Get the sound to play
             Emitter = new AudioEmitter();
-            Emitter.Position = Microsoft.Xna.Framework.Vector3.Zero;
+            Emitter.Position = Vector3.Zero;
             Listener = new AudioListener();
-            Listener.Position = Microsoft.Xna.Framework.Vector3.Zero;
+            Listener.Position = Vector3.Zero;
             // These paths are relative to the working directory, not to Content.RootDirectory, so
             // the program must be started from the folder containing Dialog.
             AudEngine = new AudioEngine("Dialog/VoiceCompiled/voice.xgs");
@@ -101,7 +101,7 @@ namespace DialogueSystem
             {
                 // Loads the conversation with the content pipeline's XML serializer, so the file
                 // must be in its intermediate format for Dialogue.
-                d = IntermediateSerializer.Deserialize<Dialogue>(xmlReader, null);
+                dialogue = IntermediateSerializer.Deserialize<Dialogue>(xmlReader, null);
             }
 
             dp = new DialoguePlayer(this, this.Content);
@@ -118,7 +118,7 @@ namespace DialogueSystem
 
             // Null starting branch means the dialogue's own StartingBranchID is used; false and
             // the two zeros turn off random choice and the minimum time override.
-            dp.Start(d, dialogFile, null, false, 0, 0); // start dialog
+            dp.Start(dialogue, dialogFile, null, false, 0, 0); // start dialog
             dp.DrawPreview = true;  // Used by Dialog Editor. Set to false if need to hide dialog that will be drawn by Engine UI.
         }
 

@@ -71,10 +71,10 @@ namespace DialogueSystem
         private void FillEntries()
         {
             dialogueWheel.ClearEntries();
-            foreach(var entry in entries.Keys) {
-                if (Player.CheckValidBranch == null || Player.CheckValidBranch(entries[entry].BranchID)) {
-                    if(!Player.UsedBranches.Contains(entries[entry].BranchID))
-                        dialogueWheel.AddEntry(entries[entry]);
+            foreach(var position in entries.Keys) {
+                if (Player.CheckValidBranch == null || Player.CheckValidBranch(entries[position].BranchID)) {
+                    if(!Player.UsedBranches.Contains(entries[position].BranchID))
+                        dialogueWheel.AddEntry(entries[position]);
                 }
             }
             dialogueWheel.entries.Reverse();
@@ -95,10 +95,10 @@ namespace DialogueSystem
             investigateTopics.Clear();
 
             DialogueHub dialogueHub = dialogue.DialogueHubs[hubID];
-            foreach (var branch in dialogueHub.Branches.Keys) {
-                var id = dialogueHub.Branches[branch];
+            foreach (var position in dialogueHub.Branches.Keys) {
+                var id = dialogueHub.Branches[position];
                 var preview = dialogue.DialogueBranches[id].PreviewText;
-                entries.Add(branch, new DialogueWheel.WheelEntry(id, preview));
+                entries.Add(position, new DialogueWheel.WheelEntry(id, preview));
             }
 
             foreach(var branch in dialogueHub.InvestigateTopics) {
