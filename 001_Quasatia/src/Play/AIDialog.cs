@@ -109,8 +109,6 @@ namespace Quasatia.Play
         /// </summary>
         public static void RefreshWeaponUpgradeBuy(Character C)
         {
-            QuasatiaGame Engine = (QuasatiaGame)C.Engine;
-
             C.ItemBuys = new List<ItemBuy>();
 
             Character ply = C.Engine.Player;
@@ -248,8 +246,6 @@ namespace Quasatia.Play
         /// </summary>
         public static void RefreshArmorBuy(Character C)
         {
-            QuasatiaGame Engine = (QuasatiaGame)C.Engine;
-
             C.ItemBuys = new List<ItemBuy>();
 
             List<string> Armors = GetArmorList(C.Engine, C);
@@ -605,9 +601,9 @@ namespace Quasatia.Play
                                     Engine.ItemSelectItems = new List<ItemBuy>();
                                     Engine.ItemSelectItems_Free = false;
 
-                                    // t counts added entries and is tested after each add, so at
+                                    // offered counts added entries and is tested after each add, so at
                                     // most 9 are offered.
-                                    int t = 0;
+                                    int offered = 0;
 
                                     foreach (InventorySlot slot in C.DialogChar.MainInventory.InventorySlots)
                                     {
@@ -628,8 +624,8 @@ namespace Quasatia.Play
                                         ib.Amount = slot.Items.Count;
                                         Engine.ItemSelectItems.Add(ib);
 
-                                        t++;
-                                        if (t > 8)
+                                        offered++;
+                                        if (offered > 8)
                                             break;
                                     }
 

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Xna.Framework;
 
 namespace Quasatia.Play
 {
@@ -10,7 +11,7 @@ namespace Quasatia.Play
     public class Athena : LevelScript
     {
         bool Alerted = false;
-        public Microsoft.Xna.Framework.Vector2 LastOngroundWaypointPosition;
+        public Vector2 LastOngroundWaypointPosition;
 
         public Athena()
             : base()
@@ -39,7 +40,7 @@ namespace Quasatia.Play
                 }
                 else
                 {
-                    Door.Body.ApplyForce(new Microsoft.Xna.Framework.Vector2(0, Door.Body.Mass * 200));
+                    Door.Body.ApplyForce(new Vector2(0, Door.Body.Mass * 200));
                     if (Door.Body.Position.Y >= Door.StartPosition.Y)
                     {
                         if (!Door.Sealed && Door.Engine.EntityByTagOrID("inviswall") != null)
@@ -94,10 +95,10 @@ namespace Quasatia.Play
                     float prev = float.MaxValue;
                     foreach (GameObject go in Engine.WaypointList)
                     {
-                        if (Microsoft.Xna.Framework.Vector2.Distance(go.Position, Engine.Player.Body.Position) < prev)
+                        if (Vector2.Distance(go.Position, Engine.Player.Body.Position) < prev)
                         {
                             this.LastOngroundWaypointPosition = go.Position;
-                            prev = Microsoft.Xna.Framework.Vector2.Distance(go.Position, Engine.Player.Body.Position);
+                            prev = Vector2.Distance(go.Position, Engine.Player.Body.Position);
                         }
                     }
                 }
@@ -106,7 +107,7 @@ namespace Quasatia.Play
                 // keep falling after being moved.
                 if (Engine.Player.Body.Position.Y > -110)
                 {
-                    Engine.Player.Body.LinearVelocity = new Microsoft.Xna.Framework.Vector2(0, 0);
+                    Engine.Player.Body.LinearVelocity = new Vector2(0, 0);
                     Engine.Player.Body.Position = this.LastOngroundWaypointPosition;
                 }
 

@@ -145,7 +145,7 @@ namespace Quasatia.Play {
                 foreach (KeyValuePair<String, Body> KVP in C.BoneBodies)
                     if (KVP.Value.UserData_joint != null)
                     {
-                        Joint joint = (Joint)KVP.Value.UserData_joint;
+                        Joint joint = KVP.Value.UserData_joint;
                         if (!joint.Enabled)
                         {
                             ProjectMercury.Emitters.Emitter e = Particles.bleed["blood"];
@@ -167,7 +167,6 @@ namespace Quasatia.Play {
             if (C.Class.EndGiant) { return; }
             if (C.Classname.Contains("guard-flying-end"))
             {
-                LevelScript script = C.Engine.CurrentLevelScript;
                 C.animationPlayer.NoShield = true;
                 // This gives a 2-in-5 chance of a health potion, followed by exactly one of the
                 // shield or thunderbolt.
@@ -224,15 +223,15 @@ namespace Quasatia.Play {
                             if (!C.Engine.LocalDMMode && !C.Engine.isClient && !C.Class.NoOffhandDrop && C.OffhandInventory.CurrentItem != null)
                                 if (C.Class.OffhandDrop || C.OffhandInventory.CurrentItem.AlwaysDropOnDeath)
                                 {
-                                    Boolean HaveTorch = false;
+                                    Boolean KeepLamp = false;
                                     // A lamp is not dropped when the local player's offhand
                                     // inventory lacks "Items\torch". It is dropped only if the
                                     // player already holds a torch.
                                     if (C.OffhandInventory.CurrentItem.Classname == "lamp")
                                         if (C.Engine.Player != null)
                                             if (!C.Engine.Player.OffhandInventory.InventorySlotsDictionary.ContainsKey("Items\\torch"))
-                                                HaveTorch = true;
-                                    if (!HaveTorch && !C.OffhandInventory.CurrentItem.Hands && !C.OffhandInventory.CurrentItem.NoItemDrop)
+                                                KeepLamp = true;
+                                    if (!KeepLamp && !C.OffhandInventory.CurrentItem.Hands && !C.OffhandInventory.CurrentItem.NoItemDrop)
                                     {
                                         GameObject g = new GameObject();
                                         if (!String.IsNullOrEmpty(C.OffhandInventory.CurrentItem.DropItemClass))
@@ -722,26 +721,24 @@ namespace Quasatia.Play {
             // one exists.
             if (top || side)
             {
-                Demina.AnimationPlayer a = animationPlayer;
-                List<Demina.TextureEntry> tex = a.currentAnim.Textures;
-                Int32 tt = a.currentAnim.Keyframes[a.currentKeyframeIndex].Bones[index].TextureIndex;
-                Demina.TextureEntry te = tex[tt];
-                if (animationPlayer.SkinReplacements.ContainsKey(tex[tt].Name))
-                    te = animationPlayer.SkinReplacements[tex[tt].Name];
+                List<Demina.TextureEntry> tex = animationPlayer.currentAnim.Textures;
+                Int32 textureIndex = animationPlayer.currentAnim.Keyframes[animationPlayer.currentKeyframeIndex].Bones[index].TextureIndex;
+                Demina.TextureEntry te = tex[textureIndex];
+                if (animationPlayer.SkinReplacements.ContainsKey(tex[textureIndex].Name))
+                    te = animationPlayer.SkinReplacements[tex[textureIndex].Name];
                 if (top)
                     if (side)
-                        pos -= ProjectMercury.Util.RotateZ(new Vector2(-(te.TextureBounds.Original.X / 2F) - Offset, (te.TextureBounds.Original.Y / 2F) - Offset), animationPlayer.BoneTransformations[index].Rotation);
+                        pos -= Util.RotateZ(new Vector2(-(te.TextureBounds.Original.X / 2F) - Offset, (te.TextureBounds.Original.Y / 2F) - Offset), animationPlayer.BoneTransformations[index].Rotation);
                     else
-                        pos -= ProjectMercury.Util.RotateZ(new Vector2(0, (te.TextureBounds.Original.Y / 2F) - Offset), animationPlayer.BoneTransformations[index].Rotation);
+                        pos -= Util.RotateZ(new Vector2(0, (te.TextureBounds.Original.Y / 2F) - Offset), animationPlayer.BoneTransformations[index].Rotation);
                 else
-                    pos -= ProjectMercury.Util.RotateZ(new Vector2(-(te.TextureBounds.Original.X / 2F) - Offset, 0), animationPlayer.BoneTransformations[index].Rotation);
+                    pos -= Util.RotateZ(new Vector2(-(te.TextureBounds.Original.X / 2F) - Offset, 0), animationPlayer.BoneTransformations[index].Rotation);
             }
             if (C.FacingLeft)
                 pos.X = -pos.X;
             // The point is mirrored for facing, scaled, converted from display to sim units,
             // rotated by body rotation, then added to the body position.
-            Vector2 realPos = C.Body.Position + ProjectMercury.Util.RotateZ(ConvertUnits.ToSimUnits(pos * C.AnimationScale), C.Rotation);
-            return realPos;
+            return C.Body.Position + Util.RotateZ(ConvertUnits.ToSimUnits(pos * C.AnimationScale), C.Rotation);
         }
 
         public static Single GetBoneRotation(Character C, String BoneName)

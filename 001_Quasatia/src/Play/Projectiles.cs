@@ -8,24 +8,24 @@ namespace Quasatia.Play
 
     internal class Projectiles
     {
-        public static void WeldJoint_Broke(Joint arg1, float arg2)
+        public static void WeldJoint_Broke(Joint joint, float force)
         {
             // BodyA holds the stuck projectile and BodyB the thing it is stuck in.
-            GameObject userData = (GameObject) arg1.BodyA.UserData;
-            Entity entity = arg1.BodyB.UserData;
+            GameObject projectile = (GameObject) joint.BodyA.UserData;
+            Entity entity = joint.BodyB.UserData;
             if (entity.Type == EntityType.CHARACTER)
             {
-                Emitter emitter = (Emitter) Particles.playerhit_light["blood"];
+                Emitter emitter = Particles.playerhit_light["blood"];
                 // Blood sprays from the joint body toward the hit character at a length of 100.
-                emitter.ReleaseImpulse = Vector2.Normalize(entity.Body.Position - arg1.BodyA.Position) * 100f;
-                Particles.playerhit_light.Trigger(arg1.WorldAnchorA, userData.ID);
+                emitter.ReleaseImpulse = Vector2.Normalize(entity.Body.Position - joint.BodyA.Position) * 100f;
+                Particles.playerhit_light.Trigger(joint.WorldAnchorA, projectile.ID);
             }
             else
             {
-                Particles.object_hit_small.Trigger(arg1.WorldAnchorA, userData.ID);
+                Particles.object_hit_small.Trigger(joint.WorldAnchorA, projectile.ID);
             }
             // Cleared so later updates and ProjectileDie do not touch the broken joint.
-            userData.WeldJoint = null;
+            projectile.WeldJoint = null;
         }
 
         public static void ProjectileUpdate(Entity Ent)
@@ -46,8 +46,7 @@ namespace Quasatia.Play
             // knocked loose; grappling hooks keep theirs.
             if ((projectile.WeldJoint != null) && (!projectile.Class.GrapplingHook && projectile.WeldJoint.Active))
             {
-                Vector2 jointVelocity = projectile.Body.LinearVelocity;
-                if (jointVelocity.Length() < 10f)
+                if (projectile.Body.LinearVelocity.Length() < 10f)
                 {
                     projectile.WeldJoint.Breakpoint = 500f;
                 }
@@ -63,10 +62,9 @@ namespace Quasatia.Play
                 {
                     projectile.Body.ApplyForce(toOwner * 200f);
                 }
-                Vector2 returnVelocity = projectile.Body.LinearVelocity;
                 // Speed is capped at 100 while returning; the vector is non-zero here, so
                 // normalizing is defined.
-                if (returnVelocity.Length() > 100f)
+                if (projectile.Body.LinearVelocity.Length() > 100f)
                 {
                     projectile.Body.LinearVelocity = 100f * Vector2.Normalize(projectile.Body.LinearVelocity);
                 }
@@ -78,9 +76,8 @@ namespace Quasatia.Play
             }
             if (projectile.Projectile)
             {
-                Vector2 flightVelocity = projectile.Body.LinearVelocity;
                 // No trail in the first 0.05 s after StartTime or below a speed of 1.
-                if ((flightVelocity.Length() > 1f) && (projectile.StartTime < (Ent.Engine.Time - 0.05000000074505806)))
+                if ((projectile.Body.LinearVelocity.Length() > 1f) && (projectile.StartTime < (Ent.Engine.Time - 0.05f)))
                 {
                     if (projectile.Class.ProjectileTrail == ProjectileTrail.GHOST)
                     {
@@ -94,28 +91,28 @@ namespace Quasatia.Play
                         // ProjectileTrail says.
                         if (projectile.Class.ErosArrow || projectile.Class.MindControl)
                         {
-                            erosEmitter = (Emitter) Particles.weapontrail_eros["Basic Emitter"];
+                            erosEmitter = Particles.weapontrail_eros["Basic Emitter"];
                             // Rotation is set before Trigger so the particles line up with the
                             // projectile.
-                            erosEmitter.ReleaseRotation = (float) projectile.Body.Rotation;
+                            erosEmitter.ReleaseRotation = projectile.Body.Rotation;
                             Particles.weapontrail_eros.Trigger(Ent.Position, Ent.ID);
                         }
                         else if (projectile.Class.ProjectileTrail == ProjectileTrail.FIRE)
                         {
-                            fireEmitter = (Emitter) Particles.weapontrail["Basic Emitter"];
-                            fireEmitter.ReleaseRotation = (float) projectile.Body.Rotation;
+                            fireEmitter = Particles.weapontrail["Basic Emitter"];
+                            fireEmitter.ReleaseRotation = projectile.Body.Rotation;
                             Particles.weapontrail.Trigger(Ent.Position, Ent.ID);
                         }
                         else if (projectile.Class.ProjectileTrail == ProjectileTrail.GHOST)
                         {
-                            ghostEmitter = (Emitter) Particles.weapontrail_ghostsmoke["Basic Emitter"];
-                            ghostEmitter.ReleaseRotation = (float) projectile.Body.Rotation;
+                            ghostEmitter = Particles.weapontrail_ghostsmoke["Basic Emitter"];
+                            ghostEmitter.ReleaseRotation = projectile.Body.Rotation;
                             Particles.weapontrail_ghostsmoke.Trigger(Ent.Position, Ent.ID);
                         }
                         else if (projectile.Class.ProjectileTrail == ProjectileTrail.SPIN)
                         {
-                            spinEmitter = (Emitter) Particles.throw_spin_trail["Basic Emitter"];
-                            spinEmitter.ReleaseRotation = (float) projectile.Body.Rotation;
+                            spinEmitter = Particles.throw_spin_trail["Basic Emitter"];
+                            spinEmitter.ReleaseRotation = projectile.Body.Rotation;
                             Particles.throw_spin_trail.Trigger(Ent.Position, Ent.ID);
                         }
                         else if (projectile.Class.ProjectileTrail == ProjectileTrail.DOT)

@@ -126,24 +126,24 @@ namespace Quasatia.Play
         /// </summary>
         public void HeraAI(Entity Ent)
         {
-            Character artemis = Ent as Character;
+            Character hera = Ent as Character;
             if (!Ent.Engine.IsTriggered("ZeusFight") || Ent.Engine.IsTriggered("ZeusDead")) return; // shouldn't appear if Zeus is not present.
             if (!Ent.Engine.StartedGame) return;
-            if (artemis.FocusCharacterDistance.X > 0)
+            if (hera.FocusCharacterDistance.X > 0)
             {
-                if (artemis.Position.X > artemis.StartPosition.X - 3)
+                if (hera.Position.X > hera.StartPosition.X - 3)
                 {
-                    artemis.Controls.left = true;
+                    hera.Controls.left = true;
                 }
-                artemis.SetFocus = artemis.Position + new Vector2(-10, 0);
+                hera.SetFocus = hera.Position + new Vector2(-10, 0);
             }
             else
             {
-                if (artemis.Position.X < artemis.StartPosition.X + 3)
+                if (hera.Position.X < hera.StartPosition.X + 3)
                 {
-                    artemis.Controls.right = true;
+                    hera.Controls.right = true;
                 }
-                artemis.SetFocus = artemis.Position + new Vector2(10, 0);
+                hera.SetFocus = hera.Position + new Vector2(10, 0);
             }
         }
 
@@ -272,7 +272,7 @@ namespace Quasatia.Play
                     // DialogAmount is the number of revealed characters. A finished line counts
                     // its length plus one for the newline. For example, "Hi" shown in full (3)
                     // plus 4 characters of the next line gives 7.
-                    float amount = (float)Line.Amount;
+                    float amount = Line.Amount;
                     if (amount < Line.Subtitle.Length)
                     {
                         DialogAmount += amount;
