@@ -26,7 +26,7 @@ namespace Quasatia
 {
     public partial class Engine : GameScreen
     {
-        private sealed partial class m
+        private sealed partial class SightRay
         {
             #region Ray callback
 
@@ -38,8 +38,7 @@ namespace Quasatia
                     return 1;
                 }
 
-                // The cast throws if the body's UserData is not an Entity.
-                Entity ent = (Entity)fixture.Body.UserData; //the entity that the fixture belongs to
+                Entity ent = fixture.Body.UserData; //the entity that the fixture belongs to
                 // Whether this fixture blocks; a block found at another fixture stays.
                 bool blocks = false;
 

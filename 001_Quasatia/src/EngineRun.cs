@@ -278,7 +278,7 @@ namespace Quasatia
         /// </summary>
         public Vector2 Raycast(Vector2 From, Vector2 To, Body Self, Body Target)
         {
-            m ray = new m();
+            SightRay ray = new SightRay();
             ray.self = Self;
             ray.target = Target;
             World.RayCast(ray.RayCallback, From, To);

@@ -11,7 +11,7 @@ namespace Quasatia
 {
     public abstract partial class Engine
     {
-        private sealed partial class m
+        private sealed partial class SightRay
         {
             public Body self;
             public Body target;

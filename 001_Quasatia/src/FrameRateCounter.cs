@@ -45,7 +45,7 @@ namespace Quasatia
 
             // Milliseconds per frame: 0.2 s over 12 frames gives 16.67. With no frames drawn it
             // shows 0 instead of dividing by zero.
-            var fpms = _frameCounter == 0 ? 0 : totalSeconds / _frameCounter * 1000;
+            var msPerFrame = _frameCounter == 0 ? 0 : totalSeconds / _frameCounter * 1000;
 
             // sample ended, start next sample
             _stopwatch.Restart();
@@ -53,7 +53,7 @@ namespace Quasatia
 
             // The builder is cleared and reused, so updating the text allocates no new builder.
             _fpsText.Length = 0;
-            _fpsText.AppendFormat("FPS: {0:0.00}/{1:0.00}", _fps, Math.Max(0, fpms));
+            _fpsText.AppendFormat("FPS: {0:0.00}/{1:0.00}", _fps, Math.Max(0, msPerFrame));
 
             _frameCounter = 0;
             _fpsText.AppendFormat("\nGen 0 GCs: {0}", GC.CollectionCount(0));
@@ -102,7 +102,7 @@ namespace Quasatia
 		public float flashalpha;
 		public bool flashalphaDown;
 		public ConsoleTextType ConsoleTextType;
-		public Microsoft.Xna.Framework.Graphics.Texture2D Button;
+		public Texture2D Button;
 		public string TriggerToRemove;
 	}
 

@@ -25,7 +25,7 @@ namespace Quasatia
 		public Vector2 LightPosition;
 		public Texture2D HudOverlay, HudOverlayDialogue;
 		public Effect ScreenShader;
-		public RenderTarget2D MainScreen, Bumpmapped, HudOverLay;
+		public RenderTarget2D MainScreen, Bumpmapped, HudOverlayTarget;
 
 		public ScreenEffects_old(Game game)
 			: base(game)
@@ -49,7 +49,7 @@ namespace Quasatia
 
 
 			// Centre of the back buffer; 1280x720 gives (640, 360).
-			LightPosition = new Vector2((int)(width / 2), (int)(height / 2));
+			LightPosition = new Vector2(width / 2, height / 2);
 
 			ScreenShader = ScreenManager.Content.Load<Effect>("ScreenShader");
 
@@ -69,7 +69,7 @@ namespace Quasatia
 			GraphicsDevice.SetRenderTargets(OriginalRenderTargets);
 
 			HudOverlay = ScreenManager.Content.Load<Texture2D>("UI\\hud-overlay");
-			HudOverLay = new RenderTarget2D(ScreenManager.GraphicsDevice, width, height, false, format, pp.DepthStencilFormat, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
+			HudOverlayTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, width, height, false, format, pp.DepthStencilFormat, pp.MultiSampleCount, RenderTargetUsage.DiscardContents);
 			HudOverlayDialogue = ScreenManager.Content.Load<Texture2D>("UI\\dialogue-overlay");
 
 		}
@@ -79,7 +79,7 @@ namespace Quasatia
 			spriteBatch.Dispose();
 			MainScreen.Dispose();
 			Bumpmapped.Dispose();
-			HudOverLay.Dispose();
+			HudOverlayTarget.Dispose();
 		}
 
 		/// <summary>
@@ -96,7 +96,7 @@ namespace Quasatia
 		public override void Draw(GameTime gameTime)
 		{
 
-			ScreenManager.GraphicsDevice.SetRenderTarget(HudOverLay);
+			ScreenManager.GraphicsDevice.SetRenderTarget(HudOverlayTarget);
 			// Cleared to white so areas the overlay texture leaves transparent stay white.
 			ScreenManager.GraphicsDevice.Clear(Color.White);
 			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.LinearWrap, null, null);
@@ -115,7 +115,6 @@ namespace Quasatia
 
 
 
-			PresentationParameters pp = GraphicsDevice.PresentationParameters;
 			GraphicsDevice.SetRenderTarget(Bumpmapped);
 			GraphicsDevice.Clear(new Color(0.5f, 0.5f, 1, 1));
 			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.LinearWrap, DepthStencilState.Default, RasterizerState.CullNone);
@@ -135,7 +134,7 @@ namespace Quasatia
 
 
 			//Draw HudOverlay on top of backbuffer
-			ScreenShader.Parameters["Texture0"].SetValue(HudOverLay);
+			ScreenShader.Parameters["Texture0"].SetValue(HudOverlayTarget);
 
 			ScreenShader.CurrentTechnique = ScreenShader.Techniques["Technique1"];
 

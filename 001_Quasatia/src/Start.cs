@@ -93,7 +93,7 @@ namespace Quasatia
     /// <summary>
     /// This is the main type for your game
     /// </summary>
-    public class Start : Microsoft.Xna.Framework.Game
+    public class Start : Game
     {
         /// <summary>
         /// Declared for locking the cursor to a screen rectangle.
@@ -141,7 +141,7 @@ namespace Quasatia
             // position.
             if (args.Length > 0 && args[0] == "-nofixedtimestep")
                 IsFixedTimeStep = false;
-            TargetElapsedTime = TimeSpan.FromTicks(166666);
+            TargetElapsedTime = TimeStep;
             IsMouseVisible = false;
             
             _graphics.SynchronizeWithVerticalRetrace = ScreenManager.GameConfig.VSync;
@@ -188,8 +188,7 @@ namespace Quasatia
             ScreenManager.AddScreen(new LogoScreen(TimeSpan.FromSeconds(initialDelay)));
             // Game content loads on its own thread while the logo screen is up; Draw skips screen
             // effects until GameContentLoaded is set.
-            ThreadStart ts = (() => { ScreenManager.LoadGameContent(); });
-            preloadThread = new Thread(ts);
+            preloadThread = new Thread(() => { ScreenManager.LoadGameContent(); });
             preloadThread.Priority = ThreadPriority.Highest;
             preloadThread.Start();
         }
@@ -441,8 +440,7 @@ namespace Quasatia
             }
             // Starts another background load of in-game content at normal priority; the field
             // holds only the latest thread.
-            ThreadStart ts = (() => { ScreenManager.PreloadInGameContent(); });
-            preloadThread = new Thread(ts);
+            preloadThread = new Thread(() => { ScreenManager.PreloadInGameContent(); });
             preloadThread.Priority = ThreadPriority.Normal;
             preloadThread.Start();
         }

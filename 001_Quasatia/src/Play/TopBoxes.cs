@@ -114,8 +114,7 @@ namespace Quasatia
 						if (tex != null)
 						{
 
-							var vec4 = BoxC.CharacterColor.ToVector4();
-							Engine.HudShader.Parameters["CharacterColor"].SetValue(vec4);
+							Engine.HudShader.Parameters["CharacterColor"].SetValue(BoxC.CharacterColor.ToVector4());
 							Vector2 Size = new Vector2(tex.Width, tex.Height);
 							var fullHeight = tex.Height;
 							// Remaining search time as a fraction of AISearchTime, capped at 1. A
@@ -131,7 +130,7 @@ namespace Quasatia
 							// all.
 							int Partheight = (int)(fullHeight * (1f - CannotSee));
 							if (Partheight > fullHeight)
-								Partheight = (int)fullHeight;
+								Partheight = fullHeight;
 
 							// Heads are bottom-aligned 60 px below HudOffset.
 							var HeadPos = new Vector2(width, 60 + ScreenManager.GameConfig.HudOffset);
@@ -185,8 +184,7 @@ namespace Quasatia
 
 					foreach (var f in C.Followers)
 					{
-						var vec4 = f.CharacterColor.ToVector4();
-						Engine.HudShader.Parameters["CharacterColor"].SetValue(vec4);
+						Engine.HudShader.Parameters["CharacterColor"].SetValue(f.CharacterColor.ToVector4());
 						var tex = f.HeadHudTexture;
 						if (tex != null)
 						{
