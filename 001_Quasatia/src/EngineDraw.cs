@@ -162,16 +162,16 @@ namespace Quasatia
         }
 
         /// <summary>
-        /// Text on the HUD. Center puts its middle at Pos; b puts its bottom middle there, a caption
+        /// Text on the HUD. Center puts its middle at Pos; Above puts its bottom middle there, a caption
         /// above the point (the callers pass it for captions above prompts); neither, its top left.
         /// </summary>
-        public void DrawGameText(string Text, Vector2 Pos, bool Center, bool b, float Alpha)
+        public void DrawGameText(string Text, Vector2 Pos, bool Center, bool Above, float Alpha)
         {
             SpriteFont font = ScreenManager.Fonts.TimesNewRoman16;
             Vector2 size = font.MeasureString(Text);
             if (Center)
                 Pos -= size / 2;
-            else if (b)
+            else if (Above)
                 Pos -= new Vector2(size.X / 2, size.Y);
             Spritebatch.DrawString(font, Text, Pos, Color.White * Alpha);
         }
@@ -233,26 +233,26 @@ namespace Quasatia.Play
 
         /// <summary>
         /// Text on a label centred on Pos.X with its top at Pos.Y: the label stretched under the
-        /// icon and text, a cap at each end (the left one flipped). Alpha1 is the label's, Alpha2
-        /// the text's; the last flag (false at every call) is not read.
+        /// icon and text, a cap at each end (the left one flipped). LabelAlpha is the label's,
+        /// TextAlpha the text's; the last flag (false at every call) is not read.
         /// </summary>
-        public void DrawObjectiveLabel(Vector2 Pos, string Text, SpriteFont Font, TextureBounds Label, TextureBounds Cap, float Scale, float Alpha1, float Alpha2, Texture2D Icon, bool b)
+        public void DrawObjectiveLabel(Vector2 Pos, string Text, SpriteFont Font, TextureBounds Label, TextureBounds Cap, float Scale, float LabelAlpha, float TextAlpha, Texture2D Icon, bool b)
         {
             Texture2D atlas = _screenManager.UIDict.Texture;
             Vector2 size = Font.MeasureString(Text) * Scale;
             float iconWidth = Icon != null ? Icon.Width * Scale : 0;
             Rectangle label = new Rectangle((int)(Pos.X - (size.X + iconWidth) / 2 - 10), (int)Pos.Y, (int)(size.X + iconWidth) + 20, (int)(Label.Height * Scale));
             int capWidth = (int)(Cap.Width * Scale);
-            Spritebatch.Draw(atlas, label, Label.Location, Color.White * Alpha1);
-            Spritebatch.Draw(atlas, new Rectangle(label.X - capWidth, label.Y, capWidth, label.Height), Cap.Location, Color.White * Alpha1, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
-            Spritebatch.Draw(atlas, new Rectangle(label.Right, label.Y, capWidth, label.Height), Cap.Location, Color.White * Alpha1);
+            Spritebatch.Draw(atlas, label, Label.Location, Color.White * LabelAlpha);
+            Spritebatch.Draw(atlas, new Rectangle(label.X - capWidth, label.Y, capWidth, label.Height), Cap.Location, Color.White * LabelAlpha, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, 0);
+            Spritebatch.Draw(atlas, new Rectangle(label.Right, label.Y, capWidth, label.Height), Cap.Location, Color.White * LabelAlpha);
             Vector2 position = new Vector2(label.X + 10, label.Y + (label.Height - size.Y) / 2);
             if (Icon != null)
             {
-                Spritebatch.Draw(Icon, new Rectangle((int)position.X, (int)(label.Y + (label.Height - Icon.Height * Scale) / 2), (int)iconWidth, (int)(Icon.Height * Scale)), Color.White * Alpha2);
+                Spritebatch.Draw(Icon, new Rectangle((int)position.X, (int)(label.Y + (label.Height - Icon.Height * Scale) / 2), (int)iconWidth, (int)(Icon.Height * Scale)), Color.White * TextAlpha);
                 position.X += iconWidth;
             }
-            Spritebatch.DrawString(Font, Text, position, Color.White * Alpha2, 0, Vector2.Zero, Scale, SpriteEffects.None, 0);
+            Spritebatch.DrawString(Font, Text, position, Color.White * TextAlpha, 0, Vector2.Zero, Scale, SpriteEffects.None, 0);
         }
 
         /// <summary>

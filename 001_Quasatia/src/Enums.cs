@@ -37,13 +37,13 @@ namespace Quasatia
 
     public enum BoneSetupType
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
     public enum BreakEffect
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
@@ -191,7 +191,7 @@ namespace Quasatia
 
     public enum HitEffect
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
@@ -221,13 +221,13 @@ namespace Quasatia
 
     public enum InventoryGroup
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
     public enum InventoryType
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
@@ -250,7 +250,7 @@ namespace Quasatia
 
     public enum MusicType
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
@@ -267,7 +267,7 @@ namespace Quasatia
 
     public enum ProjectileHit
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
@@ -294,25 +294,25 @@ namespace Quasatia
 
     public enum TriggerType
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
     public enum UpgradeType
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
     public enum WaypointType
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 
     public enum WeaponAIType
     {
-        // No value is named in the code; XmlSerializer needs one for the default.
+        // XmlSerializer needs a value for the default.
         None,
     }
 

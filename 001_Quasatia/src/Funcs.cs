@@ -302,7 +302,7 @@ namespace Quasatia
         /// drops (as Random\mp-common holds the deathmatch drops): one of them, at its
         /// RandomObjectsProbability, where the character is.
         /// </summary>
-        public static void ItemDrop(Character C, string SpawnType, bool b)
+        public static void ItemDrop(Character C, string SpawnType, bool Network)
         {
             string Classfile = "Random\\" + SpawnType;
             GameObjectClass Drops = C.Engine.ScreenManager.LoadClasses.FindGameObjectClass(Classfile);
@@ -313,8 +313,8 @@ namespace Quasatia
             }
             if (Drops.RandomObjectsSpawned == null || Drops.RandomObjectsSpawned.Count == 0 || MiscFunc.RandomBetween(0f, 1f) >= Drops.RandomObjectsProbability)
                 return;
-            // b goes on as the spawn's network flag, as DieDropItems spawns its own drops with true.
-            GameObject G = C.Engine.SpawnObject(MiscFunc.RandomElement(Drops.RandomObjectsSpawned), C.Position, b);
+            // Network goes on to the spawn, as DieDropItems spawns its own drops with true.
+            GameObject G = C.Engine.SpawnObject(MiscFunc.RandomElement(Drops.RandomObjectsSpawned), C.Position, Network);
             G.Owner = C;
         }
     }

@@ -145,7 +145,7 @@ namespace Quasatia
             WaveBank_dialog = new WaveBank(AudEngine, "Content/Audio/Dialog.xwb");
             SoundBank_dialog = new SoundBank(AudEngine, "Content/Audio/Dialog.xsb");
             // The dialogue cues are the Cue names of Dialog.xap: a "Name = ...;" line two lines
-            // after a line "Cue", as 003's Game1 reads voice.xap.
+            // after a line "Cue", as DialogueSystem's Game1 reads voice.xap.
             DialogSoundCueList = new HashSet<string>();
             string[] xap = File.ReadAllLines("Content/Audio/Dialog.xap");
             for (int i = 2; i < xap.Length; i++)

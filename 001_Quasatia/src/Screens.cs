@@ -130,29 +130,29 @@ namespace Quasatia
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
         }
 
-        public void AddMenuItem(string Text, bool b, string Level)
+        public void AddMenuItem(string Text, bool Large, string Level)
         {
-            AddMenuItem(Text, b, Level, EntryType.Game);
+            AddMenuItem(Text, Large, Level, EntryType.Game);
         }
 
-        public void AddMenuItem(string Text, bool b, string Level, EntryType Type)
+        public void AddMenuItem(string Text, bool Large, string Level, EntryType Type)
         {
-            AddMenuItem(Text, b, Level, Type, null);
+            AddMenuItem(Text, Large, Level, Type, null);
         }
 
-        public void AddMenuItem(string Text, bool b, string Level, EntryType Type, string StartTag)
+        public void AddMenuItem(string Text, bool Large, string Level, EntryType Type, string StartTag)
         {
-            Entries.Add(new MenuEntry { Text = Text, Large = b, Level = Level, Type = Type, StartTag = StartTag });
+            Entries.Add(new MenuEntry { Text = Text, Large = Large, Level = Level, Type = Type, StartTag = StartTag });
         }
 
-        public void AddMenuItem(string Text, bool b, EntryType Type)
+        public void AddMenuItem(string Text, bool Large, EntryType Type)
         {
-            AddMenuItem(Text, b, null, Type);
+            AddMenuItem(Text, Large, null, Type);
         }
 
-        public void AddMenuItem(string Text, bool b, EntryType Type, MenuScreen SubMenu)
+        public void AddMenuItem(string Text, bool Large, EntryType Type, MenuScreen SubMenu)
         {
-            Entries.Add(new MenuEntry { Text = Text, Large = b, Type = Type, SubMenu = SubMenu });
+            Entries.Add(new MenuEntry { Text = Text, Large = Large, Type = Type, SubMenu = SubMenu });
         }
 
         public void AddMenuItem(string Text, EntryType Type)
