@@ -239,342 +239,310 @@ namespace Quasatia.Play
                     }
                 }
             }
+            Vector2 Loc = Vector2.Zero;
+
+
+            Vector2 FocusPosition;
+            if (FocusEntity != null)
             {
-                Vector2 Loc = Vector2.Zero;
-
-
+                FocusPosition = FocusEntity.Position;
+                // When the entity has a physics body, its position takes precedence
+                // over the entity position.
+                if (FocusEntity.Body != null)
                 {
+                    FocusPosition = FocusEntity.Body.Position;
+                }
+                if (FocusEntity.Type == EntityType.OBJECT && ((GameObject)FocusEntity).Class.Type == GameObjectType.DOOR)
+                {
+                    GameObject Door = (GameObject)FocusEntity;
+                    // Keeps the door prompt from having a smaller Y than the top of
+                    // the door at its start position. Example: start Y 100 and height
+                    // 40 clamp the prompt to Y 80.
+                    if (FocusPosition.Y < Door.StartPosition.Y - Door.Height / 2)
                     {
-                        Vector2 FocusPosition;
-                        if (FocusEntity != null)
+                        FocusPosition.Y = Door.StartPosition.Y - Door.Height / 2;
+                    }
+                }
+                // Loc is in display units from here on. If FocusEntity were null, Loc
+                // would stay at zero.
+                Loc = ConvertUnits.ToDisplayUnits(FocusPosition);
+            }
+            if (FocusEntity.Type == EntityType.OBJECT && ((GameObject)FocusEntity).Class.Type == GameObjectType.DIFFICULTYSELECT)
+            {
+                Loc = Loc + new Vector2(0, 70);
+            }
+            TextureBounds XButton = _screenManager.ButtonTextures[Buttons.X];
+            // In local split play, the second player's prompt for the entity the first
+            // player is also focusing is moved two button heights down so the two
+            // prompts do not overlap.
+            if (C.Engine.LocalDMMode && C != C.Engine.Player && FocusEntity == C.Engine.Player.FocusEntity)
+            {
+                Loc.Y = Loc.Y + XButton.Height * 2;
+            }
+
+            // NONE has no case, so Texture stays null. PICKUP
+            // draws its own prompt and sets Texture only while a
+            // hold is in progress.
+            switch (C.InteractType)
+            {
+                case InteractType.TALK:
+                    Texture = cursor_talk;
+                    break;
+                case InteractType.STORE_ITEMS:
+                    Texture = Minimap.map_store_item;
+                    break;
+                case InteractType.STORE_WEAPONS:
+                    Texture = Minimap.map_store_weapon;
+                    break;
+                case InteractType.STORE_POTION:
+                    Texture = Minimap.map_store_potion;
+                    break;
+                case InteractType.STORE_ARMOUR:
+                    Texture = Minimap.map_store_armor;
+                    break;
+                case InteractType.STORE_BLACKMARKET:
+                    Texture = Minimap.map_store_blackmarket;
+                    break;
+                case InteractType.STORE_TRAINER:
+                    Texture = Minimap.map_store_trainer;
+                    break;
+                case InteractType.SWITCH:
+                    Texture = Minimap.map_switch;
+                    break;
+                case InteractType.DOOR:
+                    Texture = cursor_door;
+                    break;
+                case InteractType.DOOR_COMBAT:
+                    Texture = cursor_door_combat;
+                    break;
+                case InteractType.LEVELDOOR:
+                    Texture = cursor_door;
+                    break;
+                case InteractType.DOOR_LOCKED:
+                    Texture = cursor_door_locked;
+                    break;
+                case InteractType.DOOR_SEALED:
+                    Texture = cursor_door_sealed;
+                    break;
+                case InteractType.DOOR_SEALED_KEY:
+                    Texture = cursor_door_sealed_key;
+                    break;
+                case InteractType.ELEVATOR_UP:
+                    Texture = cursor_elevator_up;
+                    break;
+                case InteractType.ELEVATOR_DOWN:
+                    Texture = cursor_elevator_down;
+                    break;
+                case InteractType.FOUNTAIN:
+                    Texture = cursor_rejuv;
+                    // The fountain icon sits 70 px below the focus
+                    // point.
+                    Loc.Y = Loc.Y + 70;
+                    break;
+                case InteractType.HANDS:
+                    Texture = cursor_grab;
+                    break;
+                case InteractType.PICKUP:
+                    GameObject FocusObject = (GameObject)FocusEntity;
+                    // A pickup with no display name gets no text, bar or
+                    // button.
+                    if (!String.IsNullOrEmpty(FocusObject.Class.Displayname))
+                    {
+                        DrawGameText(FocusObject.Class.Displayname, Loc, false, true, InteractAlpha);
+                        if (C.InteractWaitTime > RealTime)
                         {
-                            FocusPosition = FocusEntity.Position;
-                            // When the entity has a physics body, its position takes precedence
-                            // over the entity position.
-                            if (FocusEntity.Body != null)
+                            Texture = cursor_grab;
+                            Vector2 Position = Loc - new Vector2(Texture.Width / 2, Texture.Height / 2);
+                            Spritebatch.Draw(_screenManager.UIDict.Texture,
+                                Position,
+                                Texture.Location,
+                                new Color(0.1f * InteractAlpha, 0.1f * InteractAlpha, 0.1f * InteractAlpha, InteractAlpha));
+                            // Filled height is Height * (1 - remaining / total),
+                            // and it grows from the top of the icon downward.
+                            // Example: a 32 px icon with a total wait of 1.0 and
+                            // 0.25 left gives 32 - 8 = 24 px. The full icon
+                            // drawn just above at 10% brightness is the unfilled
+                            // background.
+                            Single FilledHeight = (Single)(Texture.Height - (Texture.Height * ((C.InteractWaitTime - RealTime) / C.InteractWaitTimeTotal)));
+                            Spritebatch.Draw(_screenManager.UIDict.Texture,
+                                new Rectangle((int)Position.X, (int)Position.Y, Texture.Width, (int)FilledHeight),
+                                new Rectangle(Texture.Location.X, Texture.Location.Y, Texture.Width, (int)FilledHeight),
+                                new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
+                        }
+                        // A strength bar appears for shield items every
+                        // time. Outside online play, it also appears for
+                        // items with nonzero class strength whose current
+                        // strength differs from the class value.
+                        if (FocusObject.Class.ShieldSize != ShieldSize.NONE || (QuasatiaNetworkMode != QuasatiaType.ONLINE && FocusObject.Class.Strength != 0 && FocusObject.Strength != FocusObject.Class.Strength))
+                        {
+                            Int32 Width = 46;
+                            if (FocusObject.Class.ShieldSize != ShieldSize.NONE)
                             {
-                                FocusPosition = FocusEntity.Body.Position;
+                                // Shield bars scale with class strength: 100 gives
+                                // 70 px. All other bars are a fixed 46 px.
+                                Width = (Int32)(FocusObject.Class.Strength * 0.7f);
                             }
-                            if (FocusEntity.Type == EntityType.OBJECT && ((GameObject)FocusEntity).Class.Type == GameObjectType.DOOR)
+                            // The bar is centred horizontally on Loc and starts
+                            // 10 px below it.
+                            Vector2 BarPosition = Loc - new Vector2(Width / 2, -10);
+                            Color Color = new Color(0.1f, 0.1f, 0.1f, 0.1f);
+                            Spritebatch.Draw(White, new Rectangle((int)BarPosition.X, (int)BarPosition.Y, Width, 10), Color * InteractAlpha);
+                            Color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
+                            Spritebatch.Draw(White, new Rectangle((int)BarPosition.X, (int)BarPosition.Y, (int)(Width * (FocusObject.Strength / FocusObject.Class.Strength)), 10), Color * InteractAlpha);
+                            // The button goes 40 px down when the bar is shown
+                            // and 20 px down otherwise (below), so it clears
+                            // the bar.
+                            if (DrawButton)
                             {
-                                GameObject Door = (GameObject)FocusEntity;
-                                // Keeps the door prompt from having a smaller Y than the top of
-                                // the door at its start position. Example: start Y 100 and height
-                                // 40 clamp the prompt to Y 80.
-                                if (FocusPosition.Y < Door.StartPosition.Y - Door.Height / 2)
-                                {
-                                    FocusPosition.Y = Door.StartPosition.Y - Door.Height / 2;
-                                }
-                            }
-                            // Loc is in display units from here on. If FocusEntity were null, Loc
-                            // would stay at zero.
-                            Loc = ConvertUnits.ToDisplayUnits(FocusPosition);
-                        }
-                        if (FocusEntity.Type == EntityType.OBJECT && ((GameObject)FocusEntity).Class.Type == GameObjectType.DIFFICULTYSELECT)
-                        {
-                            Loc = Loc + new Vector2(0, 70);
-                        }
-                        TextureBounds XButton = _screenManager.ButtonTextures[Buttons.X];
-                        // In local split play, the second player's prompt for the entity the first
-                        // player is also focusing is moved two button heights down so the two
-                        // prompts do not overlap.
-                        if (C.Engine.LocalDMMode && C != C.Engine.Player && FocusEntity == C.Engine.Player.FocusEntity)
-                        {
-                            Loc.Y = Loc.Y + XButton.Height * 2;
-                        }
-
-                        {
-                            {
-                                {
-                                    {
-                                        {
-                                            {
-                                                {
-                                                    {
-                                                        // NONE has no case, so Texture stays null. PICKUP
-                                                        // draws its own prompt and sets Texture only while a
-                                                        // hold is in progress.
-                                                        switch (C.InteractType)
-                                                        {
-                                                            case InteractType.TALK:
-                                                                Texture = cursor_talk;
-                                                                break;
-                                                            case InteractType.STORE_ITEMS:
-                                                                Texture = Minimap.map_store_item;
-                                                                break;
-                                                            case InteractType.STORE_WEAPONS:
-                                                                Texture = Minimap.map_store_weapon;
-                                                                break;
-                                                            case InteractType.STORE_POTION:
-                                                                Texture = Minimap.map_store_potion;
-                                                                break;
-                                                            case InteractType.STORE_ARMOUR:
-                                                                Texture = Minimap.map_store_armor;
-                                                                break;
-                                                            case InteractType.STORE_BLACKMARKET:
-                                                                Texture = Minimap.map_store_blackmarket;
-                                                                break;
-                                                            case InteractType.STORE_TRAINER:
-                                                                Texture = Minimap.map_store_trainer;
-                                                                break;
-                                                            case InteractType.SWITCH:
-                                                                Texture = Minimap.map_switch;
-                                                                break;
-                                                            case InteractType.DOOR:
-                                                                Texture = cursor_door;
-                                                                break;
-                                                            case InteractType.DOOR_COMBAT:
-                                                                Texture = cursor_door_combat;
-                                                                break;
-                                                            case InteractType.LEVELDOOR:
-                                                                Texture = cursor_door;
-                                                                break;
-                                                            case InteractType.DOOR_LOCKED:
-                                                                Texture = cursor_door_locked;
-                                                                break;
-                                                            case InteractType.DOOR_SEALED:
-                                                                Texture = cursor_door_sealed;
-                                                                break;
-                                                            case InteractType.DOOR_SEALED_KEY:
-                                                                Texture = cursor_door_sealed_key;
-                                                                break;
-                                                            case InteractType.ELEVATOR_UP:
-                                                                Texture = cursor_elevator_up;
-                                                                break;
-                                                            case InteractType.ELEVATOR_DOWN:
-                                                                Texture = cursor_elevator_down;
-                                                                break;
-                                                            case InteractType.FOUNTAIN:
-                                                                Texture = cursor_rejuv;
-                                                                // The fountain icon sits 70 px below the focus
-                                                                // point.
-                                                                Loc.Y = Loc.Y + 70;
-                                                                break;
-                                                            case InteractType.HANDS:
-                                                                Texture = cursor_grab;
-                                                                break;
-                                                            case InteractType.PICKUP:
-                                                                GameObject FocusObject = (GameObject)FocusEntity;
-                                                                // A pickup with no display name gets no text, bar or
-                                                                // button.
-                                                                if (!String.IsNullOrEmpty(FocusObject.Class.Displayname))
-                                                                {
-                                                                    DrawGameText(FocusObject.Class.Displayname, Loc, false, true, InteractAlpha);
-                                                                    if (C.InteractWaitTime > RealTime)
-                                                                    {
-                                                                        Texture = cursor_grab;
-                                                                        Vector2 Position = Loc - new Vector2(Texture.Width / 2, Texture.Height / 2);
-                                                                        Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            Position,
-                                            Texture.Location,
-                                            new Color(0.1f * InteractAlpha, 0.1f * InteractAlpha, 0.1f * InteractAlpha, InteractAlpha));
-                                                                        // Filled height is Height * (1 - remaining / total),
-                                                                        // and it grows from the top of the icon downward.
-                                                                        // Example: a 32 px icon with a total wait of 1.0 and
-                                                                        // 0.25 left gives 32 - 8 = 24 px. The full icon
-                                                                        // drawn just above at 10% brightness is the unfilled
-                                                                        // background.
-                                                                        Single FilledHeight = (Single)(Texture.Height - (Texture.Height * ((C.InteractWaitTime - RealTime) / C.InteractWaitTimeTotal)));
-                                                                        Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            new Rectangle((int)Position.X, (int)Position.Y, Texture.Width, (int)FilledHeight),
-                                            new Rectangle(Texture.Location.X, Texture.Location.Y, Texture.Width, (int)FilledHeight),
-                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
-                                                                    }
-                                                                    // A strength bar appears for shield items every
-                                                                    // time. Outside online play, it also appears for
-                                                                    // items with nonzero class strength whose current
-                                                                    // strength differs from the class value.
-                                                                    if (FocusObject.Class.ShieldSize != ShieldSize.NONE || (QuasatiaNetworkMode != QuasatiaType.ONLINE && FocusObject.Class.Strength != 0 && FocusObject.Strength != FocusObject.Class.Strength))
-                                                                    {
-                                                                        Int32 Width = 46;
-                                                                        if (FocusObject.Class.ShieldSize != ShieldSize.NONE)
-                                                                        {
-                                                                            // Shield bars scale with class strength: 100 gives
-                                                                            // 70 px. All other bars are a fixed 46 px.
-                                                                            Width = (Int32)(FocusObject.Class.Strength * 0.7f);
-                                                                        }
-                                                                        // The bar is centred horizontally on Loc and starts
-                                                                        // 10 px below it.
-                                                                        Vector2 BarPosition = Loc - new Vector2(Width / 2, -10);
-                                                                        Color Color = new Color(0.1f, 0.1f, 0.1f, 0.1f);
-                                                                        Spritebatch.Draw(White, new Rectangle((int)BarPosition.X, (int)BarPosition.Y, Width, 10), Color * InteractAlpha);
-                                                                        Color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-                                                                        Spritebatch.Draw(White, new Rectangle((int)BarPosition.X, (int)BarPosition.Y, (int)(Width * (FocusObject.Strength / FocusObject.Class.Strength)), 10), Color * InteractAlpha);
-                                                                        // The button goes 40 px down when the bar is shown
-                                                                        // and 20 px down otherwise (below), so it clears
-                                                                        // the bar.
-                                                                        if (DrawButton)
-                                                                        {
-                                                                            Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            Loc + new Vector2(0, 40) - new Vector2(XButton.Width / 2, XButton.Height / 2),
-                                            XButton.Location,
-                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
-                                                                        }
-                                                                    }
-                                                                    else if (DrawButton)
-                                                                    {
-                                                                        Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            Loc + new Vector2(0, 20) - new Vector2(XButton.Width / 2, XButton.Height / 2),
-                                            XButton.Location,
-                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
-                                                                    }
-                                                                }
-                                                                break;
-                                                        }
-                                                        {
-                                                            {
-                                                                if (FocusEntity != null && C.InteractType != InteractType.NONE && C.InteractType != InteractType.PICKUP && FocusEntity.Type == EntityType.OBJECT)
-                                                                {
-                                                                    GameObject FocusObject = (GameObject)FocusEntity;
-                                                                    if (FocusObject.Class.Type == GameObjectType.LEVELDOOR || FocusObject.Class.Type == GameObjectType.SHRINE || FocusObject.Class.Type == GameObjectType.SAMELEVELDOOR)
-                                                                    {
-                                                                        // The caption starts with "Enter " and the map name
-                                                                        // whose file name matches ToLevelname, compared
-                                                                        // case-insensitively.
-                                                                        String Text = "Enter ";
-
-                                                                        {
-                                                                            foreach (Map Map in _screenManager.SingleplayerSettings.SinglePlayerMaps)
-                                                                            {
-                                                                                if (FocusObject.ToLevelname != null && (FocusObject.ToLevelname.ToLower() == Map.FileName.ToLower()))
-                                                                                {
-                                                                                    Text += Map.Name;
-                                                                                }
-                                                                            }
-                                                                            // The later overrides win in order: shrine, then
-                                                                            // same-level door, then tutorial mode. The object's
-                                                                            // Name is appended to whichever caption is left.
-                                                                            if (FocusObject.Class.Type == GameObjectType.SHRINE)
-                                                                            {
-                                                                                Text = "Travel";
-                                                                            }
-                                                                            if (FocusObject.Class.Type == GameObjectType.SAMELEVELDOOR)
-                                                                            {
-                                                                                Text = "Use Censer";
-                                                                            }
-                                                                            if (ArenaTutorialMode)
-                                                                            {
-                                                                                Text = "Finish Tutorial";
-                                                                            }
-                                                                            if (!String.IsNullOrEmpty(FocusObject.Name))
-                                                                            {
-                                                                                Text = Text + " " + FocusObject.Name;
-                                                                            }
-                                                                            // On this level, the caption is always "Enter ?" and
-                                                                            // every other caption is ignored.
-                                                                            if (Levelname == "Hades-lethe")
-                                                                            {
-                                                                                DrawGameText("Enter ?", Loc - new Vector2(0, 25), false, true, InteractAlpha);
-                                                                            }
-                                                                            else if (String.IsNullOrEmpty(Text))
-                                                                            {
-                                                                                DrawGameText("Enter", Loc - new Vector2(0, 25), false, true, InteractAlpha);
-                                                                            }
-                                                                            else
-                                                                            {
-                                                                                DrawGameText(Text, Loc - new Vector2(0, 25), false, true, InteractAlpha);
-                                                                            }
-                                                                        }
-                                                                    }
-                                                                }
-                                                                {
-                                                                    if (Texture != null)
-                                                                    {
-                                                                        if (DrawButton)
-                                                                        {
-                                                                            // A locked door shows the button only if the
-                                                                            // inventory holds the lockpick item; otherwise the
-                                                                            // locked icon stays.
-                                                                            if (Texture == cursor_door_locked)
-                                                                            {
-                                                                                if (C.MainInventory.InventorySlotsDictionary.ContainsKey("Consumables\\lockpick01"))
-                                                                                {
-                                                                                    Texture = XButton;
-                                                                                }
-                                                                            }
-                                                                            else if (Texture == cursor_door_sealed_key)
-                                                                            {
-                                                                                GameObject FocusObject = (GameObject)FocusEntity;
-                                                                                // A keyed seal shows the button only if the
-                                                                                // inventory has an item under the object's Tag.
-                                                                                if (!String.IsNullOrEmpty(FocusObject.Tag) && C.MainInventory.InventorySlotsDictionary.ContainsKey(FocusObject.Tag))
-                                                                                {
-                                                                                    Texture = XButton;
-                                                                                }
-                                                                            }
-                                                                            else if (Texture != cursor_grab || C.InteractType != InteractType.PICKUP)
-                                                                            {
-                                                                                // The sealed and combat-blocked icons are never
-                                                                                // swapped for the button.
-                                                                                if (Texture != cursor_door_sealed && Texture != cursor_door_combat)
-                                                                                {
-                                                                                    Texture = XButton;
-                                                                                }
-                                                                            }
-                                                                        }
-                                                                        if (C.InteractWaitTime > RealTime)
-                                                                        {
-                                                                            Vector2 Position = Loc - new Vector2(Texture.Width / 2, Texture.Height / 2);
-                                                                            Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            Position,
-                                            Texture.Location,
-                                            new Color(0.1f * InteractAlpha, 0.1f * InteractAlpha, 0.1f * InteractAlpha, InteractAlpha));
-                                                                            // The generic hold fill is measured against the icon
-                                                                            // height plus 10 and then clamped, so the icon shows
-                                                                            // full before the timer runs out. Example: height 32
-                                                                            // gives Currenth 42; with 20% of the wait left, 42 -
-                                                                            // 8.4 = 33.6, clamped to 32. The icon reads full
-                                                                            // once 10/42 (about 24%) of the wait is left.
-                                                                            Single Currenth = Texture.Height + 10;
-                                                                            Single Current = (Single)(Currenth - (Currenth * ((C.InteractWaitTime - RealTime) / C.InteractWaitTimeTotal)));
-                                                                            if (Current > Texture.Height)
-                                                                            {
-                                                                                Current = Texture.Height;
-                                                                            }
-                                                                            Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            new Rectangle((int)Position.X, (int)Position.Y, Texture.Width, (int)Current),
-                                            new Rectangle(Texture.Location.X, Texture.Location.Y, Texture.Width, (int)Current),
-                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
-                                                                        }
-                                                                        else
-                                                                        {
-                                                                            Spritebatch.Draw(_screenManager.UIDict.Texture,
-                                            Loc - new Vector2(Texture.Width / 2, Texture.Height / 2),
-                                            Texture.Location,
-                                            new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
-                                                                        }
-                                                                    }
-                                                                    {
-                                                                        if (FocusEntity != null && FocusEntity.Type == EntityType.CHARACTER)
-                                                                        {
-                                                                            Character FocusChar = (Character)FocusEntity;
-                                                                            if (FocusChar.Class.DisplayName && !String.IsNullOrEmpty(FocusChar.Name))
-                                                                            {
-                                                                                // A character's name is drawn here only while
-                                                                                // ShowNameAlpha is below 0.1, placed at 0.525 of the
-                                                                                // character's height plus 45 px.
-                                                                                if (FocusChar.ShowNameAlpha < 0.1f)
-                                                                                {
-                                                                                    DrawGameText(FocusChar.Name, ConvertUnits.ToDisplayUnits(FocusChar.Position + new Vector2(0, FocusChar.Height * 0.525f)) + new Vector2(0, 45), true, false, InteractAlpha);
-                                                                                }
-                                                                            }
-                                                                        }
-                                                                    }
-                                                                }
-                                                            }
-                                                        }
-                                                    }
-                                                }
-                                            }
-
-                                        }
-                                    }
-                                }
+                                Spritebatch.Draw(_screenManager.UIDict.Texture,
+                                    Loc + new Vector2(0, 40) - new Vector2(XButton.Width / 2, XButton.Height / 2),
+                                    XButton.Location,
+                                    new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
                             }
                         }
+                        else if (DrawButton)
+                        {
+                            Spritebatch.Draw(_screenManager.UIDict.Texture,
+                                Loc + new Vector2(0, 20) - new Vector2(XButton.Width / 2, XButton.Height / 2),
+                                XButton.Location,
+                                new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
+                        }
+                    }
+                    break;
+            }
+            if (FocusEntity != null && C.InteractType != InteractType.NONE && C.InteractType != InteractType.PICKUP && FocusEntity.Type == EntityType.OBJECT)
+            {
+                GameObject FocusObject = (GameObject)FocusEntity;
+                if (FocusObject.Class.Type == GameObjectType.LEVELDOOR || FocusObject.Class.Type == GameObjectType.SHRINE || FocusObject.Class.Type == GameObjectType.SAMELEVELDOOR)
+                {
+                    // The caption starts with "Enter " and the map name
+                    // whose file name matches ToLevelname, compared
+                    // case-insensitively.
+                    String Text = "Enter ";
+
+                    foreach (Map Map in _screenManager.SingleplayerSettings.SinglePlayerMaps)
+                    {
+                        if (FocusObject.ToLevelname != null && (FocusObject.ToLevelname.ToLower() == Map.FileName.ToLower()))
+                        {
+                            Text += Map.Name;
+                        }
+                    }
+                    // The later overrides win in order: shrine, then
+                    // same-level door, then tutorial mode. The object's
+                    // Name is appended to whichever caption is left.
+                    if (FocusObject.Class.Type == GameObjectType.SHRINE)
+                    {
+                        Text = "Travel";
+                    }
+                    if (FocusObject.Class.Type == GameObjectType.SAMELEVELDOOR)
+                    {
+                        Text = "Use Censer";
+                    }
+                    if (ArenaTutorialMode)
+                    {
+                        Text = "Finish Tutorial";
+                    }
+                    if (!String.IsNullOrEmpty(FocusObject.Name))
+                    {
+                        Text = Text + " " + FocusObject.Name;
+                    }
+                    // On this level, the caption is always "Enter ?" and
+                    // every other caption is ignored.
+                    if (Levelname == "Hades-lethe")
+                    {
+                        DrawGameText("Enter ?", Loc - new Vector2(0, 25), false, true, InteractAlpha);
+                    }
+                    else if (String.IsNullOrEmpty(Text))
+                    {
+                        DrawGameText("Enter", Loc - new Vector2(0, 25), false, true, InteractAlpha);
+                    }
+                    else
+                    {
+                        DrawGameText(Text, Loc - new Vector2(0, 25), false, true, InteractAlpha);
                     }
                 }
             }
+            if (Texture != null)
+            {
+                if (DrawButton)
+                {
+                    // A locked door shows the button only if the
+                    // inventory holds the lockpick item; otherwise the
+                    // locked icon stays.
+                    if (Texture == cursor_door_locked)
+                    {
+                        if (C.MainInventory.InventorySlotsDictionary.ContainsKey("Consumables\\lockpick01"))
+                        {
+                            Texture = XButton;
+                        }
+                    }
+                    else if (Texture == cursor_door_sealed_key)
+                    {
+                        GameObject FocusObject = (GameObject)FocusEntity;
+                        // A keyed seal shows the button only if the
+                        // inventory has an item under the object's Tag.
+                        if (!String.IsNullOrEmpty(FocusObject.Tag) && C.MainInventory.InventorySlotsDictionary.ContainsKey(FocusObject.Tag))
+                        {
+                            Texture = XButton;
+                        }
+                    }
+                    else if (Texture != cursor_grab || C.InteractType != InteractType.PICKUP)
+                    {
+                        // The sealed and combat-blocked icons are never
+                        // swapped for the button.
+                        if (Texture != cursor_door_sealed && Texture != cursor_door_combat)
+                        {
+                            Texture = XButton;
+                        }
+                    }
+                }
+                if (C.InteractWaitTime > RealTime)
+                {
+                    Vector2 Position = Loc - new Vector2(Texture.Width / 2, Texture.Height / 2);
+                    Spritebatch.Draw(_screenManager.UIDict.Texture,
+                        Position,
+                        Texture.Location,
+                        new Color(0.1f * InteractAlpha, 0.1f * InteractAlpha, 0.1f * InteractAlpha, InteractAlpha));
+                    // The generic hold fill is measured against the icon
+                    // height plus 10 and then clamped, so the icon shows
+                    // full before the timer runs out. Example: height 32
+                    // gives Currenth 42; with 20% of the wait left, 42 -
+                    // 8.4 = 33.6, clamped to 32. The icon reads full
+                    // once 10/42 (about 24%) of the wait is left.
+                    Single Currenth = Texture.Height + 10;
+                    Single Current = (Single)(Currenth - (Currenth * ((C.InteractWaitTime - RealTime) / C.InteractWaitTimeTotal)));
+                    if (Current > Texture.Height)
+                    {
+                        Current = Texture.Height;
+                    }
+                    Spritebatch.Draw(_screenManager.UIDict.Texture,
+                        new Rectangle((int)Position.X, (int)Position.Y, Texture.Width, (int)Current),
+                        new Rectangle(Texture.Location.X, Texture.Location.Y, Texture.Width, (int)Current),
+                        new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
+                }
+                else
+                {
+                    Spritebatch.Draw(_screenManager.UIDict.Texture,
+                        Loc - new Vector2(Texture.Width / 2, Texture.Height / 2),
+                        Texture.Location,
+                        new Color(InteractAlpha, InteractAlpha, InteractAlpha, InteractAlpha));
+                }
+            }
+            if (FocusEntity != null && FocusEntity.Type == EntityType.CHARACTER)
+            {
+                Character FocusChar = (Character)FocusEntity;
+                if (FocusChar.Class.DisplayName && !String.IsNullOrEmpty(FocusChar.Name))
+                {
+                    // A character's name is drawn here only while
+                    // ShowNameAlpha is below 0.1, placed at 0.525 of the
+                    // character's height plus 45 px.
+                    if (FocusChar.ShowNameAlpha < 0.1f)
+                    {
+                        DrawGameText(FocusChar.Name, ConvertUnits.ToDisplayUnits(FocusChar.Position + new Vector2(0, FocusChar.Height * 0.525f)) + new Vector2(0, 45), true, false, InteractAlpha);
+                    }
+                }
+            }
+
         }
 
 
